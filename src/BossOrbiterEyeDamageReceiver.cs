@@ -1,0 +1,22 @@
+using UnityEngine;
+
+/// <summary>
+/// Forwards damage to the BossOrbiterEye on the same GameObject.
+/// </summary>
+public class BossOrbiterEyeDamageReceiver : DamageReceiver
+{
+    public BossOrbiterEye m_hit_point_component;
+    
+    protected override void OnStart()
+    {
+        base.OnStart();
+        
+        // Must sit beside a BossOrbiterEye, or OnDamage will throw.
+        m_hit_point_component = GetComponent<BossOrbiterEye>();
+    }
+
+    protected override bool OnDamage(GameObject attacker, GameObject collider, Vector2 blast_source_position, Vector2 blast_vector, float amount, WeaponType weapon_type, float shield_damage_scale)
+    {
+        return m_hit_point_component.Damage(attacker, collider, blast_source_position, blast_vector, amount, weapon_type, shield_damage_scale);
+    }
+}

@@ -1,0 +1,70 @@
+using UnityEngine;
+using System.Collections;
+using UnityEngine.UI;
+
+public class TextAppear : MonoBehaviour {
+	
+	string text;
+	Text uitext;	
+	bool running;
+	
+	public AudioClip character_sound;
+
+	// Use this for initialization
+	void Awake () {
+		uitext = GetComponent<Text>();
+		
+		// The text set in the editor is captured first so Reset can clear it from the display.
+		text = uitext.text;
+		
+		Reset();
+	}
+	
+	public void Open()
+	{
+		running = true;
+		StartCoroutine("RunUI");
+	}
+	
+	public void Reset()
+	{
+		uitext.text = string.Empty;
+		running = false;
+	}
+	
+	public void SetText(string txt)
+	{
+		text = txt;
+	}
+	
+	public bool IsFinished()
+	{
+		return !running;
+	}
+	
+	public IEnumerator RunUI(){		
+		int num_chars = text.Length;
+		int idx = 0;
+		
+		SFX.Handle loop_sound = SFX.Play(ESound.UI_TEXT_APPEAR_LOOP, transform.position.x * SoundEffectConfig.s_pan_width_multipler, SFX.EPlayFlags.LOOP);
+
+		
+		// The loop uses <= so the last pass shows the whole string; each character takes 0.05 s,
+		// so 20 characters take about 1.05 s.
+		while (idx <= num_chars)
+		{
+			uitext.text = text.Substring(0, idx);
+
+			SFX.PlayMenuClip( character_sound );
+			
+			yield return new WaitForSeconds(0.05f);
+			
+			idx++;
+		}
+		
+		// The looping sound is stopped only when the loop ends, so stopping the coroutine early
+		// leaves it playing.
+		SFX.Stop(loop_sound);
+		running = false;
+	}
+}

@@ -1,0 +1,17 @@
+using UnityEngine;
+
+/// <summary>
+/// Has no behaviour; it only marks an object.
+/// </summary>
+public class UI2HudState : MonoBehaviour
+{
+	// Use this for initialization
+	void Start()
+	{
+	}
+    
+	// Update is called once per frame
+	void Update()
+	{
+	}
+}

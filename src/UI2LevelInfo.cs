@@ -1,0 +1,32 @@
+using UnityEngine;
+using UnityEngine.Serialization;
+using UnityEngine.UI;
+
+public class UI2LevelInfo : MonoBehaviour
+{
+	private UI2Box m_box;
+
+	///////////////////////////////////////////////////////////////////////////////
+	//
+	// Startup
+	//
+	///////////////////////////////////////////////////////////////////////////////
+	private void Start()
+	{
+		m_box = GetComponent<UI2Box>();
+	}
+
+
+	///////////////////////////////////////////////////////////////////////////////
+	//
+	// Update
+	//
+	///////////////////////////////////////////////////////////////////////////////
+	private void Update()
+	{
+		// Start may not have found a UI2Box, and no level may be chosen yet.
+		if (m_box != null && game.CurrentLevel != null) {
+			m_box.m_text = game.CurrentLevel.m_title;
+		}
+	}
+}
