@@ -27,7 +27,7 @@ public class Bomb : MonoBehaviour
         m_enemy_component = GetComponent<enemy>();
         m_start_time = Time.time;
         m_state = EState.MOVING_SLOW;
-        m_enemy_component.OrientToStartingVelocity();
+        m_enemy_component.OrientToStartingVelocity(360.0f);
         
         if (m_enemy_component.spawn_effect != null)
         {

@@ -83,7 +83,7 @@ public class EnemyConfig : ScriptableObject
     /// </summary>
     public float GetDamage()
     {
-        if (GameSettings.GetGameDifficulty() == GameDifficulty.Normal)
+        if (GameSettings.GetGameDifficulty() == GameSettings.Difficulty.Normal)
         {
             return damage;
         }
@@ -92,7 +92,7 @@ public class EnemyConfig : ScriptableObject
 
     public float GetBaseSpeed()
     {
-        if (GameSettings.GetGameDifficulty() == GameDifficulty.Normal)
+        if (GameSettings.GetGameDifficulty() == GameSettings.Difficulty.Normal)
         {
             return speed_base;
         }
@@ -101,7 +101,7 @@ public class EnemyConfig : ScriptableObject
 
     public float GetLaunchPhaseInterval()
     {
-        if (GameSettings.GetGameDifficulty() == GameDifficulty.Normal)
+        if (GameSettings.GetGameDifficulty() == GameSettings.Difficulty.Normal)
         {
             return launch_phase_interval;
         }
@@ -110,7 +110,7 @@ public class EnemyConfig : ScriptableObject
 
     public float GetMovementPause()
     {
-        if (GameSettings.GetGameDifficulty() == GameDifficulty.Normal)
+        if (GameSettings.GetGameDifficulty() == GameSettings.Difficulty.Normal)
         {
             return movement_pause;
         }

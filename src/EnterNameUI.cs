@@ -54,7 +54,7 @@ public class EnterNameUI : State {
 
     public override State.Result OnLeave() {
         // Stays in this state until the close animation has reached zero.
-        return GetComponent<UIScreenAnimator>().m_transition == 0f ? State.Result.CONTINUE : State.Result.STAY;
+        return GetComponent<UIScreenAnimator>().m_transition == 0f ? State.Result.Finished : State.Result.Continue;
     }
 
     void Validate() {

@@ -111,6 +111,6 @@ public class MessageBoxUI :State {
 	{
 		// The state stays until the close transition reaches exactly 0, so the close animation
 		// finishes before the box leaves.
-		return GetComponent<UIScreenAnimator>().m_transition == 0.0f ? Result.Leave : Result.Continue;
+		return GetComponent<UIScreenAnimator>().m_transition == 0.0f ? Result.Finished : Result.Continue;
 	}
 }

@@ -234,7 +234,7 @@ public class SFX : MonoBehaviour
 	private void RefreshSoundEffectList()
 	{
 		SoundEffectConfig[] array = new SoundEffectConfig[66];
-		SoundEffectListConfig.SoundEffectSlot[] slots = m_sound_effect_list.m_slots;
+		List<SoundEffectListConfig.SoundEffectSlot> slots = m_sound_effect_list.m_slots;
 		foreach (SoundEffectListConfig.SoundEffectSlot soundEffectSlot in slots)
 		{
 			if (!(soundEffectSlot.effect == null))

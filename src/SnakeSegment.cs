@@ -1,4 +1,3 @@
-using game;
 using UnityEngine;
 
 /// <summary>
@@ -89,8 +88,8 @@ public class SnakeSegment : MonoBehaviour {
                 {
                     // progress falls from 1 to 0 as the pulse runs out, so the fade eases from the
                     // pulse amount back to 1.
-                    float progress  = m_enemy_component.pulse_time / GameConfig.visuals.m_enemy_hit_pulse_length;
-                    float value     = Mathf.Lerp(1, GameConfig.visuals.m_enemy_hit_pulse_amount, progress);
+                    float progress  = m_enemy_component.pulse_time / game.GameConfig.visuals.m_enemy_hit_pulse_length;
+                    float value     = Mathf.Lerp(1, game.GameConfig.visuals.m_enemy_hit_pulse_amount, progress);
                     m_sdf_setter.SetFades(value);
                 }
                 else if ( m_enemy_component.spawn_time <= 0 )
@@ -170,7 +169,7 @@ public class SnakeSegment : MonoBehaviour {
         {
             if ( m_enemy_component.settings.vulnerable_weapon != WeaponType.Invalid && weapon_type != WeaponType.Invalid && m_enemy_component.settings.vulnerable_weapon != weapon_type)
             {
-                amount    *= GameConfig.incorrect_weapon_damage_multiplier;
+                amount    *= game.GameConfig.incorrect_weapon_damage_multiplier;
             }
 
             // A segment with a parent cannot pass on more damage than its own remaining health, so
@@ -184,7 +183,7 @@ public class SnakeSegment : MonoBehaviour {
             // passed because the weapon multiplier has already been applied above.
             if ( m_enemy_component.DeductHealth(blast_source_position, blast_vector, amount, WeaponType.Invalid, shield_damage_scale) )
             {
-                game.game.Instance.OnKillEnemy( weapon_type, attacker, gameObject );
+                game.Instance.OnKillEnemy( weapon_type, attacker, gameObject );
             }
 
             // Exact equality works only because of the clamp above. A segment without a parent is

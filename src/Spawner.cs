@@ -420,7 +420,7 @@ public class Spawner
 		// m_hold_pattern then blends the lead angle toward spawn_ang: 0 keeps each enemy's own
 		// bearing and 1 gives all the same heading. The wrap makes the blend turn the short way
 		// round.
-		if( wave.m_enemy.spawn_velocity == EnemyConfig.SpawnVelocity.AimAtCentreOfSphere )
+		if( wave.m_enemy.spawn_velocity == EnemyConfig.SpawnVelocity.TowardsCentre )
 		{
 			// Make it appear to land half-way up the tower
 			spawn_lead_ang = Mathf.Atan2( spawn_pos_x, spawn_pos_z-25.0f );

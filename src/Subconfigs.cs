@@ -12,7 +12,7 @@ public class RechargeConfig
     /// </summary>
     public float GetPause()
     {
-        return GameSettings.GetGameDifficulty() == GameSettings.EGameDifficulty.EASY ? pause : pause_on_hard;
+        return GameSettings.GetGameDifficulty() == GameSettings.Difficulty.Normal ? pause : pause_on_hard;
     }
 }
 

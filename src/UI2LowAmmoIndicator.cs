@@ -71,7 +71,7 @@ public class UI2LowAmmoIndicator : MonoBehaviour
 			m_elapsed_time -= Time.deltaTime;
 
 			// Animate the effect levels
-			m_fade_level = m_fade_level.MoveTowards(1f, m_fade_in_speed * Time.deltaTime);
+			m_fade_level = Mathf.MoveTowards(m_fade_level, 1f, m_fade_in_speed * Time.deltaTime);
 			function = Easings.Functions.CubicEaseIn;
 		}
 		else {
@@ -79,7 +79,7 @@ public class UI2LowAmmoIndicator : MonoBehaviour
 			m_elapsed_time = 0f;
 
 			// Animate the effect levels
-			m_fade_level = m_fade_level.MoveTowards(0f, m_fade_out_speed * Time.deltaTime);
+			m_fade_level = Mathf.MoveTowards(m_fade_level, 0f, m_fade_out_speed * Time.deltaTime);
 			function = Easings.Functions.CubicEaseOut;
 		}
 
@@ -100,11 +100,11 @@ public class UI2LowAmmoIndicator : MonoBehaviour
 				gun.instance.GetWeaponState(gun.instance.current_weapon, out state);
 				// Pulses for m_pulse_hold seconds after the current weapon was last used.
 				if (Time.time - state.last_used_time < m_pulse_hold) {
-					m_highlight_level = m_highlight_level.MoveTowards(1f, m_pulse_fade_in_speed * Time.deltaTime);
+					m_highlight_level = Mathf.MoveTowards(m_highlight_level, 1f, m_pulse_fade_in_speed * Time.deltaTime);
 					colour = Color.Lerp(m_highlight_colour_0, m_highlight_colour_1, (float) Easings.Interpolate(m_highlight_level, Easings.Functions.CubicEaseIn));
 				}
 				else {
-					m_highlight_level = m_highlight_level.MoveTowards(0f, m_pulse_fade_out_speed * Time.deltaTime);
+					m_highlight_level = Mathf.MoveTowards(m_highlight_level, 0f, m_pulse_fade_out_speed * Time.deltaTime);
 					colour = Color.Lerp(m_highlight_colour_0, m_highlight_colour_1, (float) Easings.Interpolate(m_highlight_level, Easings.Functions.CubicEaseOut));
 				}
 			}

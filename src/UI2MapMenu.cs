@@ -277,7 +277,7 @@ public class UI2MapMenu : MonoBehaviour
     public void OnPlayClicked()
 	{
 		game.Instance.m_requested_level = m_selected_level;
-        StateMachine.TopState.SpawnSubState<GameSessionState>();
+        StateMachine.TopState.SpawnSubState<GameSessionState>("GameSessionState");
 	}
 
 	public void OnLevelNodeClicked(UIMapMenuLevelNode node)

@@ -17,7 +17,7 @@ public class UI2ObjectiveBox : MonoBehaviour
 	{
 		switch (m_objective_state)
 		{
-			case ObjectiveTracker.State.None: 
+			case ObjectiveTracker.State.Normal: 
 				target_base_colour = m_normal_base_colour; 
 				break;
 			case ObjectiveTracker.State.Fail: 

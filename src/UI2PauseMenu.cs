@@ -36,7 +36,7 @@ public class UI2PauseMenu : MonoBehaviour
 
 		// Replays the same level by requesting it again before spawning a new session.
 		game.Instance.m_requested_level = game.Instance.m_current_level;
-        StateMachine.TopState.SpawnSubState<GameSessionState>();
+        StateMachine.TopState.SpawnSubState<GameSessionState>("GameSessionState");
 	}
 
 	public void OnMenuOpen()

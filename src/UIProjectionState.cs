@@ -150,7 +150,7 @@ public class UIProjectionState : State {
 		m_fade = Mathf.Max(0.0f, m_fade - Time.deltaTime * m_fade_speed);
 
 		// Reports Done only once the fade reaches zero, so leaving waits for the fade-out.
-		return m_fade > 0.0f ? Result.Continue : Result.Done;
+		return m_fade > 0.0f ? Result.Continue : Result.Finished;
 	}
 
 }

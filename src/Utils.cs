@@ -54,7 +54,7 @@ static public class Utils
 	}
 
 	// Override the alpha component of a colour
-	static public Color SetAlpha( Color x, float a )
+	static public Color SetAlpha( this Color x, float a )
 	{
 		x.a = a;
 		return x;
@@ -78,7 +78,7 @@ static public class Utils
 		// equality.
 		return Mathf.Abs( a - b ) <= epsilon;
 	}
-	static public bool IsEffectivelyEqual( Vector2 a, Vector2 b, float epsilon = float.Epsilon )
+	static public bool IsEffectivelyEqual( this Vector2 a, Vector2 b, float epsilon = float.Epsilon )
 	{
 		return IsEffectivelyEqual( a.x, b.x, epsilon ) && IsEffectivelyEqual( a.y, b.y, epsilon );
 	}
@@ -92,7 +92,7 @@ static public class Utils
 	}
 
 	// Helper function to move colour towards target while in play or editmode
-	static public Color MoveColourTowards( Color current, Color target, float amount )
+	static public Color MoveColourTowards( this Color current, Color target, float amount )
 	{
 		Color new_col = current;
 		new_col.r = Mathf.MoveTowards( new_col.r, target.r, amount );

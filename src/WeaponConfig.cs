@@ -16,6 +16,6 @@ public class WeaponConfig : ScriptableObject
     /// </summary>
     public float GetMaxAmmo()
     {
-        return GameSettings.GetGameDifficulty() == GameSettings.EGameDifficulty.EASY ? max_ammo : max_ammo_hard;
+        return GameSettings.GetGameDifficulty() == GameSettings.Difficulty.Normal ? max_ammo : max_ammo_hard;
     }
 };

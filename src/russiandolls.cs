@@ -37,7 +37,7 @@ public class russiandollbig : MonoBehaviour {
 				Vector2 b = new Vector2(new_pos.x, new_pos.y);
 				Vector2 vel = enemy.body.GetPointVelocity(b);
 
-				GameObject obj = game.SpawnEnemyImmediate(enemy.settings.child, b);
+				GameObject obj = game.SpawnEnemyImmediate(enemy.settings.child, b, 0.0f);
 				obj.GetComponent<enemy>().starting_velocity = vel + (b - a).normalized * 2.0f;
 				obj.GetComponent<enemy>().starting_angular_velocity = enemy.angular_velocity;
 				obj.SetActive(true);

@@ -1,0 +1,22 @@
+// Stand-in for the PaperPlaneTools Rate Box plugin: there is no store to rate in, so Show only
+// logs that the rating prompt was asked for and counts it.
+using UnityEngine;
+
+namespace PaperPlaneTools
+{
+	public class RateBox
+	{
+		static RateBox s_instance;
+
+		public static RateBox Instance { get { return s_instance ?? (s_instance = new RateBox()); } }
+
+		/// <summary>How many times Show was called.</summary>
+		public int ShowRequests { get; private set; }
+
+		public void Show()
+		{
+			ShowRequests++;
+			Debug.Log("RateBox: asked to show the rating prompt");
+		}
+	}
+}

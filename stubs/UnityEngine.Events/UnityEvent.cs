@@ -1,0 +1,120 @@
+// Stand-in for the Unity engine's UnityEvent (UnityEngine.Events): listeners added at run time and
+// "persistent" calls, as a scene wires them, that Instantiate carries over to the copies.
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using System.Runtime.ExceptionServices;
+
+namespace UnityEngine.Events
+{
+	public delegate void UnityAction();
+	public delegate void UnityAction<T0>(T0 arg0);
+	public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
+
+	// A call wired as the scene would: a method found by name on the target when the event fires.
+	// argumentMode: 0 = none or the event's own argument, 1 = string, 2 = float, 3 = int, 4 = bool.
+	[Serializable]
+	public class PersistentCall
+	{
+		public UnityEngine.Object target;
+		public string methodName;
+		public string stringArgument;
+		public float floatArgument;
+		public int intArgument;
+		public bool boolArgument;
+		public int argumentMode;
+	}
+
+	[Serializable]
+	public abstract class UnityEventBase
+	{
+		[SerializeField] List<PersistentCall> m_PersistentCalls = new List<PersistentCall>();
+		[NonSerialized] List<Delegate> m_Calls = new List<Delegate>();
+
+		public int GetPersistentEventCount() { return m_PersistentCalls.Count; }
+		public UnityEngine.Object GetPersistentTarget(int index) { return m_PersistentCalls[index].target; }
+		public string GetPersistentMethodName(int index) { return m_PersistentCalls[index].methodName; }
+
+		public void AddPersistentListener(UnityEngine.Object target, string methodName) { AddPersistent(new PersistentCall { target = target, methodName = methodName }); }
+		public void AddPersistentListener(UnityEngine.Object target, string methodName, string argument) { AddPersistent(new PersistentCall { target = target, methodName = methodName, stringArgument = argument, argumentMode = 1 }); }
+		public void AddPersistentListener(UnityEngine.Object target, string methodName, float argument) { AddPersistent(new PersistentCall { target = target, methodName = methodName, floatArgument = argument, argumentMode = 2 }); }
+		public void AddPersistentListener(UnityEngine.Object target, string methodName, int argument) { AddPersistent(new PersistentCall { target = target, methodName = methodName, intArgument = argument, argumentMode = 3 }); }
+		public void AddPersistentListener(UnityEngine.Object target, string methodName, bool argument) { AddPersistent(new PersistentCall { target = target, methodName = methodName, boolArgument = argument, argumentMode = 4 }); }
+
+		void AddPersistent(PersistentCall call) { m_PersistentCalls.Add(call); }
+
+		// Removes the listeners added at run time; persistent calls stay, as in the engine.
+		public void RemoveAllListeners() { m_Calls.Clear(); }
+
+		internal void AddCall(Delegate call) { m_Calls.Add(call); }
+		internal void RemoveCall(Delegate call) { m_Calls.RemoveAll(d => d.Equals(call)); }
+		internal Delegate[] RuntimeCalls() { return m_Calls.ToArray(); }
+
+		// Persistent calls run first; a destroyed or missing target is skipped.
+		internal void InvokePersistent(Type eventArgType, object eventArg)
+		{
+			foreach (PersistentCall call in m_PersistentCalls.ToArray())
+			{
+				if (call == null || !call.target || string.IsNullOrEmpty(call.methodName)) continue;
+				Type want = eventArgType;
+				object arg = eventArg;
+				switch (call.argumentMode)
+				{
+					case 1: want = typeof(string); arg = call.stringArgument; break;
+					case 2: want = typeof(float); arg = call.floatArgument; break;
+					case 3: want = typeof(int); arg = call.intArgument; break;
+					case 4: want = typeof(bool); arg = call.boolArgument; break;
+				}
+				MethodInfo m = FindMethod(call.target.GetType(), call.methodName, want);
+				if (m == null)
+				{
+					Debug.LogWarning("UnityEvent: no method " + call.methodName + " on " + call.target);
+					continue;
+				}
+				try { m.Invoke(call.target, m.GetParameters().Length == 1 ? new[] { arg } : null); }
+				catch (TargetInvocationException e) { ExceptionDispatchInfo.Capture(e.InnerException ?? e).Throw(); }
+			}
+		}
+
+		// A method of that name, public or not, taking the argument if there is one, else taking nothing.
+		static MethodInfo FindMethod(Type type, string name, Type argType)
+		{
+			MethodInfo none = null;
+			for (Type t = type; t != null; t = t.BaseType)
+				foreach (MethodInfo m in t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+				{
+					if (m.Name != name || m.IsGenericMethod) continue;
+					ParameterInfo[] ps = m.GetParameters();
+					if (ps.Length == 1 && argType != null && ps[0].ParameterType.IsAssignableFrom(argType)) return m;
+					if (ps.Length == 0 && none == null) none = m;
+				}
+			return none;
+		}
+	}
+
+	[Serializable]
+	public class UnityEvent : UnityEventBase
+	{
+		public void AddListener(UnityAction call) { AddCall(call); }
+		public void RemoveListener(UnityAction call) { RemoveCall(call); }
+
+		public void Invoke()
+		{
+			InvokePersistent(null, null);
+			foreach (Delegate d in RuntimeCalls()) ((UnityAction)d)();
+		}
+	}
+
+	[Serializable]
+	public class UnityEvent<T0> : UnityEventBase
+	{
+		public void AddListener(UnityAction<T0> call) { AddCall(call); }
+		public void RemoveListener(UnityAction<T0> call) { RemoveCall(call); }
+
+		public void Invoke(T0 arg0)
+		{
+			InvokePersistent(typeof(T0), arg0);
+			foreach (Delegate d in RuntimeCalls()) ((UnityAction<T0>)d)(arg0);
+		}
+	}
+}

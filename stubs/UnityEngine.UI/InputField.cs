@@ -1,0 +1,58 @@
+// Stand-in for the Unity engine's UI module (UnityEngine.UI.InputField): keeps its text (cut to the
+// character limit), fires onValueChanged when it changes and onEndEdit when editing ends. No keys are
+// typed into it.
+using System;
+using UnityEngine.Events;
+
+namespace UnityEngine.UI
+{
+	public class InputField : Selectable
+	{
+		[Serializable]
+		public class SubmitEvent : UnityEvent<string> { }
+
+		[Serializable]
+		public class OnChangeEvent : UnityEvent<string> { }
+
+		[SerializeField] int m_CharacterLimit;
+		[SerializeField] SubmitEvent m_OnEndEdit = new SubmitEvent();
+		[SerializeField] OnChangeEvent m_OnValueChanged = new OnChangeEvent();
+		[SerializeField] protected string m_Text = "";
+		[NonSerialized] bool m_HasFocus;
+
+		public SubmitEvent onEndEdit { get { return m_OnEndEdit; } set { m_OnEndEdit = value; } }
+		public OnChangeEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
+		public bool isFocused { get { return m_HasFocus; } }
+
+		public string text
+		{
+			get { return m_Text; }
+			set
+			{
+				if (m_Text == value) return;
+				value = value ?? "";
+				m_Text = m_CharacterLimit > 0 && value.Length > m_CharacterLimit ? value.Substring(0, m_CharacterLimit) : value;
+				m_OnValueChanged.Invoke(m_Text);
+			}
+		}
+
+		public int characterLimit
+		{
+			get { return m_CharacterLimit; }
+			set
+			{
+				m_CharacterLimit = Math.Max(0, value);
+				if (m_CharacterLimit > 0 && m_Text.Length > m_CharacterLimit) text = m_Text.Substring(0, m_CharacterLimit);
+			}
+		}
+
+		public void ActivateInputField() { m_HasFocus = true; }
+
+		public void DeactivateInputField()
+		{
+			if (!m_HasFocus) return;
+			m_HasFocus = false;
+			m_OnEndEdit.Invoke(m_Text);
+		}
+	}
+}

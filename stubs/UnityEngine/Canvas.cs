@@ -1,0 +1,164 @@
+// Stand-in for the Unity engine's UI, text and immediate-mode GUI types in the UnityEngine namespace:
+// Canvas, CanvasGroup, CanvasRenderer, UIVertex, Font, the text generator, GUIStyle, GUI and GUILayout.
+// They keep their state and draw nothing; the text generator measures text with plain stand-in metrics.
+using System;
+using System.Text.RegularExpressions;
+
+namespace UnityEngine
+{
+	public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
+
+	[RequireComponent(typeof(RectTransform))]
+	public sealed class Canvas : Behaviour
+	{
+		public RenderMode renderMode { get; set; }
+		public Camera worldCamera { get; set; }
+		public int sortingOrder { get; set; }
+	}
+
+	public sealed class CanvasGroup : Behaviour
+	{
+		public float alpha { get; set; } = 1f;
+		public bool interactable { get; set; } = true;
+		public bool blocksRaycasts { get; set; } = true;
+		public bool ignoreParentGroups { get; set; }
+	}
+
+	// What a graphic hands on for drawing: its tint and material.
+	public sealed class CanvasRenderer : Component
+	{
+		[NonSerialized] Color m_Color = Color.white;
+		[NonSerialized] Material m_Material;
+		[NonSerialized] Texture m_Texture;
+
+		public bool cull { get; set; }
+
+		public void SetColor(Color color) { m_Color = color; }
+		public Color GetColor() { return m_Color; }
+		public void SetAlpha(float alpha) { m_Color.a = alpha; }
+		public float GetAlpha() { return m_Color.a; }
+		public void SetMaterial(Material material, Texture texture) { m_Material = material; m_Texture = texture; }
+		public Material GetMaterial() { return m_Material; }
+		public void Clear() { }
+	}
+
+	public interface ICanvasRaycastFilter
+	{
+		bool IsRaycastLocationValid(Vector2 sp, Camera eventCamera);
+	}
+
+	public struct UIVertex
+	{
+		public Vector3 position;
+		public Vector3 normal;
+		public Vector4 tangent;
+		public Color color;
+		public Vector2 uv0;
+		public Vector2 uv1;
+
+		public static UIVertex simpleVert = new UIVertex
+		{
+			position = Vector3.zero,
+			normal = new Vector3(0f, 0f, -1f),
+			tangent = new Vector4(1f, 0f, 0f, -1f),
+			color = Color.white,
+			uv0 = Vector2.zero,
+			uv1 = Vector2.zero
+		};
+	}
+
+	public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
+	public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
+	public enum HorizontalWrapMode { Wrap, Overflow }
+	public enum VerticalWrapMode { Truncate, Overflow }
+
+	public sealed class Font : Object
+	{
+		public Font() { }
+		public Font(string name) { this.name = name; }
+	}
+
+	public struct TextGenerationSettings
+	{
+		public Font font;
+		public Color color;
+		public int fontSize;
+		public float lineSpacing;
+		public bool richText;
+		public float scaleFactor;
+		public FontStyle fontStyle;
+		public TextAnchor textAnchor;
+		public bool resizeTextForBestFit;
+		public int resizeTextMinSize;
+		public int resizeTextMaxSize;
+		public VerticalWrapMode verticalOverflow;
+		public HorizontalWrapMode horizontalOverflow;
+		public Vector2 generationExtents;
+		public Vector2 pivot;
+	}
+
+	// Stand-in metrics: a character is half the font size wide and a line is the font size times the
+	// line spacing high, both times the scale factor; rich text tags take no room.
+	public sealed class TextGenerator
+	{
+		public TextGenerator() { }
+		public TextGenerator(int initialCapacity) { }
+
+		static string[] Lines(string str, TextGenerationSettings settings)
+		{
+			str = str ?? "";
+			if (settings.richText) str = Regex.Replace(str, "<[^>]*>", "");
+			return str.Split('\n');
+		}
+
+		static float CharWidth(TextGenerationSettings settings) { return settings.fontSize * 0.5f * Scale(settings); }
+		static float Scale(TextGenerationSettings settings) { return settings.scaleFactor > 0f ? settings.scaleFactor : 1f; }
+
+		public float GetPreferredWidth(string str, TextGenerationSettings settings)
+		{
+			int longest = 0;
+			foreach (string line in Lines(str, settings)) longest = Math.Max(longest, line.Length);
+			return longest * CharWidth(settings);
+		}
+
+		// Lines wrap at the width of generationExtents when the text wraps.
+		public float GetPreferredHeight(string str, TextGenerationSettings settings)
+		{
+			float width = settings.generationExtents.x;
+			bool wrap = settings.horizontalOverflow == HorizontalWrapMode.Wrap && width > 0f;
+			int lines = 0;
+			foreach (string line in Lines(str, settings))
+				lines += wrap ? Math.Max(1, (int)Math.Ceiling(line.Length * CharWidth(settings) / width)) : 1;
+			float spacing = settings.lineSpacing != 0f ? settings.lineSpacing : 1f;
+			return lines * settings.fontSize * spacing * Scale(settings);
+		}
+	}
+
+	// ---- immediate-mode GUI: styles keep their settings, the drawing calls do nothing ----
+
+	public class GUIStyleState
+	{
+		public Color textColor;
+	}
+
+	public class GUIStyle
+	{
+		public TextAnchor alignment { get; set; }
+		public int fontSize { get; set; }
+		public GUIStyleState normal { get; set; } = new GUIStyleState();
+	}
+
+	public static class GUI
+	{
+		public static void Label(Rect position, string text, GUIStyle style) { }
+	}
+
+	public static class GUILayout
+	{
+		public static void BeginArea(Rect screenRect, GUIStyle style) { }
+		public static void EndArea() { }
+		public static void BeginVertical() { }
+		public static void EndVertical() { }
+		public static void Label(string text, GUIStyle style) { }
+	}
+}

@@ -1,0 +1,96 @@
+// Stand-in for Unity's Standard Assets image effects: the components keep their settings and
+// render nothing.
+using UnityEngine;
+
+namespace UnityStandardAssets.ImageEffects
+{
+	public class PostEffectsBase : MonoBehaviour
+	{
+		protected bool supportHDRTextures = true;
+		protected bool supportDX11 = false;
+		protected bool isSupported = true;
+
+		// The given material, or a new one made from the shader (none without a shader).
+		protected Material CheckShaderAndCreateMaterial(Shader s, Material m2Create)
+		{
+			if (m2Create != null) return m2Create;
+			return s != null ? new Material(s) : null;
+		}
+
+		protected void OnEnable() { isSupported = true; }
+
+		protected void Start() { CheckResources(); }
+
+		public virtual bool CheckResources() { return isSupported; }
+
+		protected bool CheckSupport() { return CheckSupport(false); }
+
+		protected bool CheckSupport(bool needDepth) { isSupported = true; return true; }
+
+		protected bool CheckSupport(bool needDepth, bool needHdr) { return CheckSupport(needDepth); }
+
+		protected void ReportAutoDisable()
+		{
+			Debug.LogWarning("The image effect " + ToString() + " has been disabled as it's not supported on the current platform.");
+		}
+
+		protected void NotSupported()
+		{
+			enabled = false;
+			isSupported = false;
+		}
+	}
+
+	public class MotionBlur : MonoBehaviour
+	{
+		public float blurAmount = 0.8f;
+		public bool extraBlur = false;
+
+		void OnRenderImage(RenderTexture source, RenderTexture destination) { }
+	}
+
+	public class Bloom : PostEffectsBase
+	{
+		public enum BloomQuality { Cheap = 0, High = 1 }
+
+		public BloomQuality quality = BloomQuality.High;
+		public float bloomIntensity = 0.5f;
+		public float bloomThreshold = 0.5f;
+		public Color bloomThresholdColor = Color.white;
+		public int bloomBlurIterations = 2;
+
+		public override bool CheckResources() { return isSupported; }
+
+		void OnRenderImage(RenderTexture source, RenderTexture destination) { }
+	}
+
+	public enum AAMode { FXAA2 = 0, FXAA3Console = 1, FXAA1PresetA = 2, FXAA1PresetB = 3, NFAA = 4, SSAA = 5, DLAA = 6 }
+
+	public class Antialiasing : PostEffectsBase
+	{
+		public AAMode mode = AAMode.FXAA3Console;
+
+		public override bool CheckResources() { return isSupported; }
+
+		void OnRenderImage(RenderTexture source, RenderTexture destination) { }
+	}
+
+	public class ColorCorrectionCurves : PostEffectsBase
+	{
+		public enum ColorCorrectionMode { Simple = 0, Advanced = 1 }
+
+		public AnimationCurve redChannel = AnimationCurve.Linear(0f, 0f, 1f, 1f);
+		public AnimationCurve greenChannel = AnimationCurve.Linear(0f, 0f, 1f, 1f);
+		public AnimationCurve blueChannel = AnimationCurve.Linear(0f, 0f, 1f, 1f);
+		public float saturation = 1f;
+		public ColorCorrectionMode mode = ColorCorrectionMode.Simple;
+		public bool updateTextures = true;
+
+		public override bool CheckResources() { return isSupported; }
+
+		// The curves would be baked into lookup textures here; nothing is drawn, so it only marks them done.
+		public void UpdateParameters() { updateTextures = false; }
+
+		void OnRenderImage(RenderTexture source, RenderTexture destination) { }
+	}
+}
