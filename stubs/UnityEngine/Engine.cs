@@ -212,7 +212,8 @@ namespace UnityEngine
 				while (e is TargetInvocationException && e.InnerException != null) e = e.InnerException;
 				exceptionCount++;
 				lastException = e;
-				Console.Error.WriteLine(e.GetType().Name + ": " + e.Message + "\n" + e.StackTrace);
+				string[] trace = (e.StackTrace ?? "").Split('\n');
+				Console.Error.WriteLine(e.GetType().Name + ": " + e.Message + "\n" + string.Join("\n", trace, 0, Math.Min(3, trace.Length)));
 				result = null;
 				return false;
 			}

@@ -58,8 +58,8 @@ namespace UnityEngine
 
 	public sealed class Rigidbody2D : Component
 	{
-		Vector2 m_velocity;
-		float m_angular_velocity;
+		[NonSerialized] Vector2 m_velocity;
+		[NonSerialized] float m_angular_velocity;
 		float m_mass = 1f;
 		float m_drag;
 		float m_angular_drag = 0.05f;

@@ -104,23 +104,25 @@ namespace UnityEngine
 		{
 			get
 			{
-				// Rotation matrix entries for R = Ry * Rx * Rz.
-				float m02 = 2f * (x * z + w * y);
-				float m22 = 1f - 2f * (x * x + y * y);
-				float m12 = 2f * (y * z - w * x);
-				float m10 = 2f * (x * y + w * z);
-				float m11 = 1f - 2f * (x * x + z * z);
-				float m00 = 1f - 2f * (y * y + z * z);
-				float m20 = 2f * (x * z - w * y);
-				float sx = Math.Max(-1f, Math.Min(1f, -m12));
-				double ex = Math.Asin(sx), ey, ez;
-				if (Math.Abs(sx) < 0.9999f)
+				// Rotation matrix entries for R = Ry * Rx * Rz; m12 = -sin(x).
+				double qx = x, qy = y, qz = z, qw = w;
+				double m02 = 2.0 * (qx * qz + qw * qy);
+				double m22 = 1.0 - 2.0 * (qx * qx + qy * qy);
+				double m12 = 2.0 * (qy * qz - qw * qx);
+				double m10 = 2.0 * (qx * qy + qw * qz);
+				double m11 = 1.0 - 2.0 * (qx * qx + qz * qz);
+				double m00 = 1.0 - 2.0 * (qy * qy + qz * qz);
+				double m20 = 2.0 * (qx * qz - qw * qy);
+				double cosX = Math.Sqrt(m02 * m02 + m22 * m22);
+				double ex = Math.Atan2(-m12, cosX), ey, ez;
+				if (cosX > 5e-4)
 				{
 					ey = Math.Atan2(m02, m22);
 					ez = Math.Atan2(m10, m11);
 				}
 				else
 				{
+					// x is +-90 degrees: y and z turn about the same axis, so all of it goes to y.
 					ey = Math.Atan2(-m20, m00);
 					ez = 0.0;
 				}
@@ -141,7 +143,7 @@ namespace UnityEngine
 				d += 360.0;
 			}
 			float f = (float)d;
-			return f >= 360f ? 0f : f;
+			return f >= 360f || f == 0f ? 0f : f;
 		}
 
 		public static Quaternion FromToRotation(Vector3 fromDirection, Vector3 toDirection)
@@ -221,11 +223,6 @@ namespace UnityEngine
 				q = new Quaternion((m02 + m20) / s, (m12 + m21) / s, 0.25f * s, (m10 - m01) / s);
 			}
 			return Normalized(q);
-		}
-
-		public static Quaternion Slerp(Quaternion a, Quaternion b, float t)
-		{
-			return SlerpUnclamped(a, b, Mathf.Clamp01(t));
 		}
 
 		static Quaternion SlerpUnclamped(Quaternion a, Quaternion b, float t)

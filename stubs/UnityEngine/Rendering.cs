@@ -385,7 +385,6 @@ namespace UnityEngine
 		}
 
 		public void SetVertices(List<Vector3> inVertices) { vertices = inVertices.ToArray(); }
-		public void GetVertices(List<Vector3> list) { list.Clear(); list.AddRange(m_vertices); }
 		public void SetNormals(List<Vector3> inNormals) { normals = inNormals.ToArray(); }
 		public void SetColors(List<Color> inColors) { colors = inColors.ToArray(); }
 
@@ -393,8 +392,6 @@ namespace UnityEngine
 		public void SetUVs(int channel, List<Vector3> uvs) { m_uvs[channel] = uvs.ConvertAll(v => (Vector4)v).ToArray(); }
 		public void SetUVs(int channel, List<Vector4> uvs) { m_uvs[channel] = uvs.ToArray(); }
 		public void SetUVs(int channel, Vector2[] uvs) { m_uvs[channel] = Array.ConvertAll(uvs ?? new Vector2[0], v => (Vector4)v); }
-
-		public void GetUVs(int channel, List<Vector4> uvs) { uvs.Clear(); if (m_uvs[channel] != null) uvs.AddRange(m_uvs[channel]); }
 
 		public void SetIndices(int[] indices, MeshTopology topology, int submesh) { SetIndices(indices, topology, submesh, true); }
 
@@ -421,25 +418,6 @@ namespace UnityEngine
 			Vector3 lo = m_vertices[0], hi = m_vertices[0];
 			foreach (Vector3 v in m_vertices) { lo = Vector3.Min(lo, v); hi = Vector3.Max(hi, v); }
 			m_bounds.SetMinMax(lo, hi);
-		}
-
-		public void RecalculateNormals()
-		{
-			var n = new Vector3[m_vertices.Length];
-			for (int s = 0; s < m_indices.Count; ++s)
-			{
-				if (m_topologies[s] != MeshTopology.Triangles) continue;
-				int[] t = m_indices[s];
-				for (int i = 0; i + 2 < t.Length; i += 3)
-				{
-					Vector3 a = m_vertices[t[i]], b = m_vertices[t[i + 1]], c = m_vertices[t[i + 2]];
-					Vector3 e1 = b - a, e2 = c - a;
-					Vector3 f = new Vector3(e1.y * e2.z - e1.z * e2.y, e1.z * e2.x - e1.x * e2.z, e1.x * e2.y - e1.y * e2.x);
-					n[t[i]] += f; n[t[i + 1]] += f; n[t[i + 2]] += f;
-				}
-			}
-			for (int i = 0; i < n.Length; ++i) n[i] = n[i].normalized;
-			m_normals = n;
 		}
 
 		public void MarkDynamic() { m_dynamic = true; }
@@ -495,7 +473,7 @@ namespace UnityEngine
 		FilterMode m_filter_mode = FilterMode.Bilinear;
 		int m_aniso_level = 1;
 
-		internal Texture() { }
+		protected Texture() { }
 
 		public virtual int width { get { return m_width; } set { m_width = value; } }
 		public virtual int height { get { return m_height; } set { m_height = value; } }
@@ -581,16 +559,6 @@ namespace UnityEngine
 
 		public Color GetPixel(int x, int y) { return m_pixels[Wrap(y, height) * width + Wrap(x, width)]; }
 
-		public Color GetPixelBilinear(float u, float v)
-		{
-			float x = u * width - 0.5f, y = v * height - 0.5f;
-			int x0 = (int)Math.Floor(x), y0 = (int)Math.Floor(y);
-			float fx = x - x0, fy = y - y0;
-			Color a = Color.Lerp(GetPixel(x0, y0), GetPixel(x0 + 1, y0), fx);
-			Color b = Color.Lerp(GetPixel(x0, y0 + 1), GetPixel(x0 + 1, y0 + 1), fx);
-			return Color.Lerp(a, b, fy);
-		}
-
 		public void SetPixel(int x, int y, Color color)
 		{
 			if (x < 0 || y < 0 || x >= width || y >= height) return;
@@ -621,22 +589,6 @@ namespace UnityEngine
 		public void Apply() { }
 		public void Apply(bool updateMipmaps) { }
 		public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
-
-		/// <summary>Gives the texture a new size; its pixels start blank.</summary>
-		public bool Resize(int width, int height)
-		{
-			base.width = width;
-			base.height = height;
-			m_pixels = new Color[width * height];
-			return true;
-		}
-
-		public bool Resize(int width, int height, TextureFormat format, bool hasMipMap)
-		{
-			m_format = format;
-			m_mip_chain = hasMipMap;
-			return Resize(width, height);
-		}
 
 		/// <summary>Copies a rect of the active render texture's pixels (blank for the screen) to (destX, destY).</summary>
 		public void ReadPixels(Rect source, int destX, int destY) { ReadPixels(source, destX, destY, true); }
@@ -928,8 +880,6 @@ namespace UnityEngine
 		// of the duration when not looping), the last particle then lives out its lifetime.
 		[NonSerialized] bool m_cycle;
 		[NonSerialized] float m_start, m_stop = float.PositiveInfinity, m_emitted_until = float.NegativeInfinity;
-		[NonSerialized] bool m_paused;
-		[NonSerialized] float m_paused_at;
 
 		public MainModule main { get { return new MainModule(this); } }
 		public EmissionModule emission { get { return new EmissionModule(this); } }
@@ -937,15 +887,9 @@ namespace UnityEngine
 		public float startLifetime { get { return m_start_lifetime; } set { m_start_lifetime = value; } }
 		public float startSpeed { get { return m_start_speed; } set { m_start_speed = value; } }
 		public float startSize { get { return m_start_size; } set { m_start_size = value; } }
-		public float duration { get { return m_duration; } }
-		public bool loop { get { return m_loop; } set { m_loop = value; } }
-		public bool playOnAwake { get { return m_play_on_awake; } set { m_play_on_awake = value; } }
 
-		float Now { get { return m_paused ? m_paused_at : Time.time; } }
 		float Speed { get { return m_simulation_speed > 0f ? m_simulation_speed : 1e-6f; } }
-
 		float EmissionEnd { get { return Mathf.Min(m_stop, m_loop ? float.PositiveInfinity : m_start + m_duration / Speed); } }
-
 		bool Emits { get { return m_emission_enabled && (m_rate_over_time > 0f || m_bursts.Count > 0); } }
 
 		float ParticlesEnd
@@ -957,12 +901,9 @@ namespace UnityEngine
 			}
 		}
 
-		bool Running { get { return m_cycle && (Now < EmissionEnd || Now < ParticlesEnd); } }
-
-		public bool isPlaying { get { return !m_paused && Running; } }
-		public bool isPaused { get { return m_paused; } }
-		public bool isStopped { get { return !m_paused && !Running; } }
-		public bool isEmitting { get { return !m_paused && m_cycle && Now < EmissionEnd; } }
+		public bool isEmitting { get { return m_cycle && Time.time < EmissionEnd; } }
+		public bool isPlaying { get { return isEmitting || Time.time < ParticlesEnd; } }
+		public bool isStopped { get { return !isPlaying; } }
 
 		/// <summary>Seconds into the cycle (within the duration).</summary>
 		public float time
@@ -970,19 +911,19 @@ namespace UnityEngine
 			get
 			{
 				if (!m_cycle) return 0f;
-				float t = (Mathf.Min(Now, EmissionEnd) - m_start) * m_simulation_speed;
+				float t = (Mathf.Min(Time.time, EmissionEnd) - m_start) * m_simulation_speed;
 				return m_loop ? Mathf.Repeat(t, m_duration) : Mathf.Clamp(t, 0f, m_duration);
 			}
-			set { m_start = Now - value / Speed; }
+			set { m_start = Time.time - value / Speed; }
 		}
 
-		/// <summary>About how many particles are alive: the rate times the lifetime while emitting.</summary>
+		/// <summary>About how many particles are alive: the rate times the lifetime while emitting, and the bursts.</summary>
 		public int particleCount
 		{
 			get
 			{
-				if (!Running) return 0;
-				float n = isEmitting ? m_rate_over_time * Mathf.Min(m_start_lifetime, (Now - m_start) * Speed) : 0f;
+				if (!isPlaying) return 0;
+				float n = isEmitting ? m_rate_over_time * Mathf.Min(m_start_lifetime, (Time.time - m_start) * Speed) : 0f;
 				foreach (Burst b in m_bursts) n += (b.minCount + b.maxCount) / 2;
 				return Mathf.Min(m_max_particles, Mathf.RoundToInt(n));
 			}
@@ -999,16 +940,9 @@ namespace UnityEngine
 		public void Play() { Play(true); }
 		public void Play(bool withChildren) { foreach (ParticleSystem ps in Systems(withChildren)) ps.PlayOne(); }
 
+		// A new cycle, unless this one is still emitting.
 		void PlayOne()
 		{
-			if (m_paused)
-			{
-				float gap = Time.time - m_paused_at;
-				m_paused = false;
-				m_start += gap;
-				if (!float.IsInfinity(m_stop)) m_stop += gap;
-				return;
-			}
 			if (isEmitting) return;
 			m_cycle = true;
 			m_start = Time.time;
@@ -1018,22 +952,14 @@ namespace UnityEngine
 		public void Stop() { Stop(true, ParticleSystemStopBehavior.StopEmitting); }
 		public void Stop(bool withChildren) { Stop(withChildren, ParticleSystemStopBehavior.StopEmitting); }
 
+		/// <summary>Emission ends now; the particles live out their lifetime unless cleared.</summary>
 		public void Stop(bool withChildren, ParticleSystemStopBehavior stopBehavior)
 		{
 			foreach (ParticleSystem ps in Systems(withChildren))
 			{
-				if (ps.m_paused) { ps.m_paused = false; ps.m_cycle = false; }
 				if (ps.m_cycle && Time.time < ps.m_stop) ps.m_stop = Time.time;
 				if (stopBehavior == ParticleSystemStopBehavior.StopEmittingAndClear) ps.ClearOne();
 			}
-		}
-
-		public void Pause() { Pause(true); }
-
-		public void Pause(bool withChildren)
-		{
-			foreach (ParticleSystem ps in Systems(withChildren))
-				if (!ps.m_paused && ps.Running) { ps.m_paused_at = Time.time; ps.m_paused = true; }
 		}
 
 		public void Clear() { Clear(true); }
@@ -1045,23 +971,10 @@ namespace UnityEngine
 			if (!isEmitting) m_cycle = false;
 		}
 
-		public void Simulate(float t) { Simulate(t, true, true); }
-
-		public void Simulate(float t, bool withChildren, bool restart)
-		{
-			foreach (ParticleSystem ps in Systems(withChildren))
-			{
-				if (restart) { ps.m_cycle = true; ps.m_stop = float.PositiveInfinity; }
-				ps.m_paused = true;
-				ps.m_paused_at = Time.time;
-				ps.m_start = (restart ? Time.time : ps.m_start) - t / ps.Speed;
-			}
-		}
-
 		/// <summary>Particles made now live out the start lifetime.</summary>
 		public void Emit(int count)
 		{
-			if (count > 0) m_emitted_until = Mathf.Max(m_emitted_until, Now + m_start_lifetime / Speed);
+			if (count > 0) m_emitted_until = Mathf.Max(m_emitted_until, Time.time + m_start_lifetime / Speed);
 		}
 
 		public bool IsAlive() { return IsAlive(true); }
@@ -1069,15 +982,15 @@ namespace UnityEngine
 		public bool IsAlive(bool withChildren)
 		{
 			foreach (ParticleSystem ps in Systems(withChildren))
-				if (ps.m_paused || ps.Running) return true;
+				if (ps.isPlaying) return true;
 			return false;
 		}
 
 		void OnEnable() { if (m_play_on_awake) PlayOne(); }
 
+		// A deactivated system is stopped and cleared.
 		void OnDisable()
 		{
-			m_paused = false;
 			m_cycle = false;
 			m_emitted_until = float.NegativeInfinity;
 		}

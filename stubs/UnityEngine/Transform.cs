@@ -47,7 +47,7 @@ namespace UnityEngine
 
 		public Vector3 right { get { return rotation * Vector3.right; } set { rotation = Quaternion.FromToRotation(Vector3.right, value); } }
 		public Vector3 up { get { return rotation * Vector3.up; } set { rotation = Quaternion.FromToRotation(Vector3.up, value); } }
-		public Vector3 forward { get { return rotation * Vector3.forward; } set { rotation = Quaternion.LookRotation(value); } }
+		public Vector3 forward { get { return rotation * Vector3.forward; } set { rotation = Quaternion.LookRotation(value, Vector3.up); } }
 
 		static Vector3 Mul(Vector3 v, Vector3 s) { return new Vector3(v.x * s.x, v.y * s.y, v.z * s.z); }
 		static Vector3 Divide(Vector3 v, Vector3 s) { return new Vector3(s.x != 0f ? v.x / s.x : 0f, s.y != 0f ? v.y / s.y : 0f, s.z != 0f ? v.z / s.z : 0f); }
@@ -58,6 +58,7 @@ namespace UnityEngine
 			return m_parent != null ? m_parent.TransformPoint(local) : local;
 		}
 
+
 		public Vector3 TransformPoint(float x, float y, float z) { return TransformPoint(new Vector3(x, y, z)); }
 
 		public Vector3 InverseTransformPoint(Vector3 p)
@@ -66,29 +67,6 @@ namespace UnityEngine
 			return Divide(Quaternion.Inverse(m_local_rotation) * (local - m_local_position), m_local_scale);
 		}
 
-		public Vector3 TransformDirection(Vector3 d) { return rotation * d; }
-		public Vector3 InverseTransformDirection(Vector3 d) { return Quaternion.Inverse(rotation) * d; }
-
-		public Vector3 TransformVector(Vector3 v)
-		{
-			Vector3 local = m_local_rotation * Mul(m_local_scale, v);
-			return m_parent != null ? m_parent.TransformVector(local) : local;
-		}
-
-		public Vector3 InverseTransformVector(Vector3 v)
-		{
-			Vector3 local = m_parent != null ? m_parent.InverseTransformVector(v) : v;
-			return Divide(Quaternion.Inverse(m_local_rotation) * local, m_local_scale);
-		}
-
-		public void Translate(Vector3 translation) { position += rotation * translation; }
-		public void Translate(Vector3 translation, Space relativeTo) { position += relativeTo == Space.World ? translation : rotation * translation; }
-		public void Rotate(Vector3 eulers) { m_local_rotation = m_local_rotation * Quaternion.Euler(eulers); }
-		public void Rotate(float x, float y, float z) { Rotate(new Vector3(x, y, z)); }
-		public void Rotate(Vector3 axis, float angle) { m_local_rotation = m_local_rotation * Quaternion.AngleAxis(angle, axis); }
-		public void LookAt(Vector3 worldPosition) { rotation = Quaternion.LookRotation(worldPosition - position); }
-		public void LookAt(Transform target) { LookAt(target.position); }
-		public void SetPositionAndRotation(Vector3 p, Quaternion r) { position = p; rotation = r; }
 
 		// ---- hierarchy ----
 
@@ -135,28 +113,11 @@ namespace UnityEngine
 			else if (was_running && !running) Engine.Deactivate(gameObject);
 		}
 
-		public int GetSiblingIndex() { return m_parent != null ? m_parent.m_children.IndexOf(this) : 0; }
-
-		public void SetSiblingIndex(int index)
+		public void SetAsLastSibling()
 		{
 			if (m_parent == null) return;
 			m_parent.m_children.Remove(this);
-			m_parent.m_children.Insert(Math.Max(0, Math.Min(index, m_parent.m_children.Count)), this);
-		}
-
-		public void SetAsFirstSibling() { SetSiblingIndex(0); }
-		public void SetAsLastSibling() { SetSiblingIndex(int.MaxValue); }
-
-		public bool IsChildOf(Transform p)
-		{
-			for (Transform t = this; t != null; t = t.m_parent)
-				if (t == p) return true;
-			return false;
-		}
-
-		public void DetachChildren()
-		{
-			foreach (Transform c in m_children.ToArray()) c.SetParent(null);
+			m_parent.m_children.Add(this);
 		}
 
 		// Find by name, or by a path of names separated by '/'.
@@ -179,15 +140,10 @@ namespace UnityEngine
 		public IEnumerator GetEnumerator() { return m_children.ToArray().GetEnumerator(); }
 	}
 
-	public enum Space { World, Self }
-
 	public class RectTransform : Transform
 	{
 		public enum Axis { Horizontal, Vertical }
-		public enum Edge { Left, Right, Top, Bottom }
 
-		public Vector2 anchorMin = new Vector2(0.5f, 0.5f);
-		public Vector2 anchorMax = new Vector2(0.5f, 0.5f);
 		public Vector2 pivot = new Vector2(0.5f, 0.5f);
 		public Vector2 sizeDelta = new Vector2(100f, 100f);
 
@@ -197,51 +153,23 @@ namespace UnityEngine
 			set { m_local_position = new Vector3(value.x, value.y, m_local_position.z); }
 		}
 
-		public Vector3 anchoredPosition3D { get { return m_local_position; } set { m_local_position = value; } }
 
-		Vector2 ParentSize
-		{
-			get
-			{
-				RectTransform p = m_parent as RectTransform;
-				return p != null ? p.rect.size : new Vector2(Screen.width, Screen.height);
-			}
-		}
-
-		public Rect rect
-		{
-			get
-			{
-				Vector2 ps = ParentSize;
-				Vector2 size = new Vector2(sizeDelta.x + (anchorMax.x - anchorMin.x) * ps.x, sizeDelta.y + (anchorMax.y - anchorMin.y) * ps.y);
-				return new Rect(-pivot.x * size.x, -pivot.y * size.y, size.x, size.y);
-			}
-		}
-
-		public Vector2 offsetMin { get { return anchoredPosition - (sizeDelta * pivot); } }
-		public Vector2 offsetMax { get { return anchoredPosition + (sizeDelta * (Vector2.one - pivot)); } }
+		public Rect rect { get { return new Rect(-pivot.x * sizeDelta.x, -pivot.y * sizeDelta.y, sizeDelta.x, sizeDelta.y); } }
 
 		public void SetSizeWithCurrentAnchors(Axis axis, float size)
 		{
-			Vector2 ps = ParentSize;
-			int i = (int)axis;
 			Vector2 sd = sizeDelta;
-			sd[i] = size - (anchorMax[i] - anchorMin[i]) * ps[i];
+			if (axis == Axis.Horizontal) sd.x = size; else sd.y = size;
 			sizeDelta = sd;
 		}
 
-		public void GetLocalCorners(Vector3[] corners)
+		public void GetWorldCorners(Vector3[] corners)
 		{
 			Rect r = rect;
 			corners[0] = new Vector3(r.xMin, r.yMin, 0f);
 			corners[1] = new Vector3(r.xMin, r.yMax, 0f);
 			corners[2] = new Vector3(r.xMax, r.yMax, 0f);
 			corners[3] = new Vector3(r.xMax, r.yMin, 0f);
-		}
-
-		public void GetWorldCorners(Vector3[] corners)
-		{
-			GetLocalCorners(corners);
 			for (int i = 0; i < 4; ++i) corners[i] = TransformPoint(corners[i]);
 		}
 	}
