@@ -19,6 +19,8 @@ public static partial class Scenes
 		manager.m_menu_templates = new List<GameObject>();
 
 		manager.m_menu_templates.Add(MainMenu(root));
+		BuildLevelMenus(root, manager);
+		BuildOptionsMenu(root, manager);
 	}
 
 	// A menu template: inactive until its state starts it, disabled when it leaves.
