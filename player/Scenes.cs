@@ -33,6 +33,7 @@ public static partial class Scenes
 		QualitySettings.SetQualityLevel(2);
 		SceneManager.RegisterScene("BackgroundTests", () => Finish(BuildBackgroundScene));
 		SceneManager.RegisterScene("UI2Scene", () => Finish(BuildUIScene));
+		Steamworks.SteamUserStats.ResetStandIn();
 		ConfigServer.Start();
 		GameSettingsAutoSelector.SERVER_URL = ConfigServer.url;
 	}

@@ -114,6 +114,35 @@ public class AchievementsManager : MonoBehaviour {
 		if( Instance == null ) {
 			Instance = this;
 		}
+
+		AppID = SteamUtils.GetAppID();
+		NumAchievements = System.Enum.GetValues(typeof(EAchievement)).Length;
+		NumStats = System.Enum.GetValues(typeof(EStat)).Length;
+		AchievementDataArray = new AchievementData[NumAchievements];
+		for( int i = 0; i < NumAchievements; ++i ) {
+			AchievementDataArray[i] = AchievementData.Create((EAchievement)i);
+		}
+
+		// One rule per stat, in EStat order: threshold, progress interval, achievement
+		StatDataArray = new StatData[] {
+			StatData.Create(EStat.STAT_KILLED_ASTEROIDS, 500, 50, EAchievement.ACH_KILL_X_ASTEROIDS),
+			StatData.Create(EStat.STAT_KILLED_EVADERS, 200, 20, EAchievement.ACH_KILL_X_EVADERS),
+			StatData.Create(EStat.STAT_KILLED_SPLITTERS, 200, 20, EAchievement.ACH_KILL_X_SPLITTERS),
+			StatData.Create(EStat.STAT_GOALS_ACHIEVED, 90, 10, EAchievement.ACH_ALL_GOALS),
+			StatData.Create(EStat.STAT_REPELLED_PROJECTILES, 100, 10, EAchievement.ACH_REPEL_X_PROJECTILES)
+		};
+
+		CBUserStatsReceived = Callback<UserStatsReceived_t>.Create(OnUserStatsReceived);
+		CBUserStatsStored = Callback<UserStatsStored_t>.Create(OnUserStatsStored);
+		CBAchievementStored = Callback<UserAchievementStored_t>.Create(OnAchievementStored);
+
+		if( SteamAPI.Init() ) {
+			RequestStats();
+		}
+	}
+
+	void Update() {
+		SteamAPI.RunCallbacks();
 	}
 
 	/// <summary>
@@ -129,6 +158,9 @@ public class AchievementsManager : MonoBehaviour {
 	}
 
 	public static bool ResetAllStats () {
+		if( Instance != null && Instance.bInitialised ) {
+			return SteamUserStats.ResetAllStats(true) && Instance.RequestStats();
+		}
 		return false;
 	}
 
@@ -184,7 +216,7 @@ public class AchievementsManager : MonoBehaviour {
 	}
 
 	private bool RequestStats() {
-		return false;
+		return SteamUserStats.RequestCurrentStats();
 	}
 
 	private bool StoreStats() {
@@ -195,12 +227,27 @@ public class AchievementsManager : MonoBehaviour {
 	}
 
 	private void OnUserStatsReceived(UserStatsReceived_t response) {
+		if( response.m_nGameID != (ulong)AppID.m_AppId ) {
+			return;
+		}
+		if( response.m_eResult == EResult.k_EResultOK ) {
+			for( int i = 0; i < NumAchievements; ++i ) {
+				SteamUserStats.GetAchievement(AchievementDataArray[i].name, out AchievementDataArray[i].isAchieved);
+			}
+			bInitialised = true;
+		} else {
+			Debug.Log("RequestStats failed: " + response.m_eResult);
+		}
 	}
 
 	private void OnUserStatsStored(UserStatsStored_t response) {
+		if( response.m_eResult != EResult.k_EResultOK ) {
+			Debug.Log("StoreStats failed: " + response.m_eResult);
+		}
 	}
 
 	private void OnAchievementStored(UserAchievementStored_t response) {
+		Debug.Log("Achievement stored: " + response.m_rgchAchievementName);
 	}
 
 	/// <summary>

@@ -172,7 +172,6 @@ public class GameState : State
             {
                 // The health is read again after the delay, so it decides won or lost.
                 var won = m_gun.health > 0;
-                AchievementsManager.OnLevelFinished(won);
                 game.ObjectiveTracker.EndLevel(won);
                 game.Instance.DestroyEverything();
 
@@ -186,6 +185,7 @@ public class GameState : State
                     m_level_profile_data.completions++;
                     GetParent().SpawnSubState(UI2Manager.GetMenu("LevelCompleteMenu"));
                 }
+                AchievementsManager.OnLevelFinished(won);
 
                 SendEndLevelTelemetry(won);
                 // The profile is saved after deaths or completions are counted, so they persist.

@@ -259,11 +259,7 @@ namespace UnityEngine
 
 		internal Vector2 WorldAnchor() { return transform.TransformPoint(m_anchor); }
 
-		internal Vector2 WorldConnectedAnchor()
-		{
-			Rigidbody2D other = connectedBody;
-			return other != null ? (Vector2)other.transform.TransformPoint(m_connected_anchor) : m_connected_anchor;
-		}
+		internal Vector2 WorldConnectedAnchor() { return connectedBody.transform.TransformPoint(m_connected_anchor); }
 	}
 
 	public sealed class DistanceJoint2D : AnchoredJoint2D
@@ -552,9 +548,11 @@ namespace UnityEngine
 					else if (c is Joint2D && ((Joint2D)c).enabled) joints.Add((Joint2D)c);
 				}
 			}
+			// Only joints to a body in the world hold; one to a point of the world does nothing here.
+			joints.RemoveAll(j => j.connectedBody == null || !j.connectedBody.InWorld);
 			foreach (Joint2D j in joints) j.Configure();
 			foreach (Rigidbody2D b in bodies) b.Integrate(dt);
-			foreach (Joint2D j in joints) if (j.connectedBody == null || j.connectedBody.InWorld) j.Constrain();
+			foreach (Joint2D j in joints) j.Constrain();
 			Contacts();
 		}
 
