@@ -3,7 +3,8 @@
 //   frames N            run N frames
 //   touch X Y [N]       a finger at screen pixel X,Y held for N frames, then lifted
 //   key NAME            a KeyCode pressed for one frame
-//   click OBJECT METHOD call METHOD on the active object named OBJECT, as a button's listener does
+//   click OBJECT METHOD [NUMBER]  call METHOD on the active object named OBJECT, as a button's or
+//                       slider's listener does
 //   status              the state tree, level, score, enemies and gun
 //   quit                (the end of input quits too)
 using System;
@@ -49,7 +50,7 @@ public static class Program
 				Input.SetKey((KeyCode)Enum.Parse(typeof(KeyCode), w[1]), false);
 				break;
 			case "click":
-				Console.WriteLine(Click(w[1], w.Length > 2 ? w[2] : "OnClick") ? "clicked " + w[1] : "no active object " + w[1] + " with " + (w.Length > 2 ? w[2] : "OnClick"));
+				Console.WriteLine(Click(w[1], w.Length > 2 ? w[2] : "OnClick", w.Length > 3 ? (object)float.Parse(w[3]) : null) ? "clicked " + w[1] : "no active object " + w[1] + " with " + (w.Length > 2 ? w[2] : "OnClick"));
 				break;
 			case "status":
 				Console.Write(Status());
@@ -78,13 +79,13 @@ public static class Program
 		Input.SetTouches();
 	}
 
-	public static bool Click(string obj, string method)
+	public static bool Click(string obj, string method, object arg = null)
 	{
 		foreach (GameObject go in Engine.SceneObjects())
 		{
 			if (go.name != obj || !go.activeInHierarchy) continue;
 			foreach (MonoBehaviour c in go.GetComponents<MonoBehaviour>())
-				if (Engine.CallMessage(c, method, null)) return true;
+				if (Engine.CallMessage(c, method, arg)) return true;
 		}
 		return false;
 	}

@@ -41,6 +41,7 @@ public static partial class Scenes
 	public static void Shutdown()
 	{
 		ConfigServer.Stop();
+		StopLiveUpdate();
 	}
 
 	static string FindResources()

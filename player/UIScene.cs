@@ -1,5 +1,6 @@
 // UI2Scene: UI2Manager with the menu templates the scripts name, each with its menu script and the
-// child objects and events that script uses, wired as the scene wires them, and the in-level HUD.
+// child objects and events that script uses, wired as the scene wires them, the in-level HUD and
+// the dialogue box.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -19,8 +20,14 @@ public static partial class Scenes
 		manager.m_menu_templates = new List<GameObject>();
 
 		manager.m_menu_templates.Add(MainMenu(root));
+		manager.m_menu_templates.Add(MapMenu(root));
+		UI2MenuComponent credits;
+		manager.m_menu_templates.Add(Menu("Credits", root, out credits));
+		credits.OnBackButtonClicked.AddPersistentListener(credits, "Leave");
 		BuildLevelMenus(root, manager);
 		BuildOptionsMenu(root, manager);
+		BuildUpgradesMenu(root, manager);
+		BuildDialogues(root);
 	}
 
 	// A menu template: inactive until its state starts it, disabled when it leaves.
@@ -44,6 +51,101 @@ public static partial class Scenes
 		open.m_menu_name = "MapMenu";
 		button.onClick.AddPersistentListener(play_button, "createProfileIfNecessary");
 		play_button.OnProfileReady.AddPersistentListener(open, "OnClick");
+		return go;
+	}
+
+	// The level map: the populator lays out one node per level of the shown solar system.
+	static GameObject MapMenu(GameObject root)
+	{
+		UI2MenuComponent menu;
+		GameObject go = Menu("MapMenu", root, out menu);
+		menu.OnBackButtonClicked.AddPersistentListener(menu, "Leave");
+		UI2MapMenu map = Add<UI2MapMenu>(go);
+		map.m_solarsystem_title_box = Box("SolarSystemTitle", go);
+		map.m_level_title_box = Box("LevelTitle", go);
+		map.m_solarsystem_down_button = UIButton("SolarSystemDownButton", go, map, "OnSolarSystemDownButtonClick");
+		map.m_solarsystem_up_button = UIButton("SolarSystemUpButton", go, map, "OnSolarSystemUpButtonClick");
+		map.m_level_panel = UI("LevelPanel", go);
+		map.m_level_score_box = Box("LevelScore", map.m_level_panel);
+		UIButton("Play", map.m_level_panel, map, "OnPlayClicked");
+		map.m_goal_panels = new UI2GoalPanel[3];
+		for (int i = 0; i < 3; ++i)
+			map.m_goal_panels[i] = Add<UI2GoalPanel>(UI("GoalPanel" + i, map.m_level_panel));
+		GameObject stars = UI("StarCountPanel", go);
+		Add<UI2StarCountPanel>(stars);
+		Box("StarCount", stars);
+		foreach (string debug in new[] { "OnUnlockAllClick", "OnUnlockSelectedClick", "OnCompletedObjectiveClick", "OnResetAchievementsClick" })
+			UIButton("Debug" + debug, go, map, debug);
+
+		UI2TechTreePanelPopulator tree = Add<UI2TechTreePanelPopulator>(UI("LevelTree", go));
+		tree.m_lines = Add<UILines>(UI("Lines", go));
+		tree.m_register_node_event = new UI2TechTreePanelPopulator.RegisterNodeEvent();
+		tree.m_register_node_event.AddPersistentListener(map, "ConfigureNodeCallback");
+		tree.m_transform_event = new UI2TechTreePanelPopulator.TransformPositionEvent();
+		tree.m_transform_event.AddPersistentListener(map, "TransformPositionCallback");
+
+		GameObject prefab = Prefab("UIMapMenuLevelNode");
+		prefab.AddComponent<RectTransform>();
+		UIMapMenuLevelNode node = Add<UIMapMenuLevelNode>(prefab);
+		node.m_fill_image = Add<Image>(UI("Fill", prefab));
+		node.m_normal_border_image = Add<Image>(UI("Border", prefab));
+		node.m_boss_border_image = Add<Image>(UI("BossBorder", prefab));
+		node.m_required_star_panel = UI("RequiredStars", prefab);
+		Add<UI2HexagonToggle>(node.m_required_star_panel).m_foreground = Add<Image>(node.m_required_star_panel);
+		node.m_required_star_box = Box("RequiredStarCount", node.m_required_star_panel);
+		node.m_level_number_panel = UI("LevelNumber", prefab);
+		node.m_level_number_box = Box("LevelNumberText", node.m_level_number_panel);
+		node.m_click_area = UIButton("ClickArea", prefab, node, "OnClick");
+		tree.m_prefab = prefab;
+		return go;
+	}
+
+	// The dialogue box DialogueManager shows, and the reset-game dialogue that asks before erasing
+	// the profiles.
+	static void BuildDialogues(GameObject root)
+	{
+		GameObject go = UI("DialogueManager", root);
+		DialogueManager manager = Add<DialogueManager>(go);
+		manager.dialogPanel = UI("DialoguePanel", go);
+		manager.dialogPanel.SetActive(false);
+		manager.mainTextBox = Box("DialogueText", manager.dialogPanel);
+		manager.leftButton = UIButton("DialogueLeftButton", manager.dialogPanel, manager, "OnLeftButtonClicked").AddComponent<UI2Box>();
+		manager.rightButton = UIButton("DialogueRightButton", manager.dialogPanel, manager, "OnRightButtonClicked").AddComponent<UI2Box>();
+		manager.leftButton.m_settings = manager.rightButton.m_settings = Style;
+
+		DialogueResetGame reset = Add<DialogueResetGame>(UI("ResetGameDialogue", go));
+		reset.localisedMainBodyText = "UI_DIALOGUE_RESET_GAME";
+		reset.localisedLeftButtonText = "UI_NO";
+		reset.localisedRightButtonText = "UI_YES";
+	}
+
+	static UISettings s_ui_settings;
+	static UISettings Style
+	{
+		get
+		{
+			if (s_ui_settings == null)
+			{
+				s_ui_settings = Config<UISettings>();
+				s_ui_settings.m_colour_palette = new[] { Color.clear, Color.white, Color.green, Color.red };
+			}
+			return s_ui_settings;
+		}
+	}
+
+	/// <summary>A styled box; its text is left as the scripts set it.</summary>
+	static UI2Box Box(string name, GameObject parent)
+	{
+		UI2Box box = Add<UI2Box>(UI(name, parent));
+		box.m_settings = Style;
+		return box;
+	}
+
+	/// <summary>A button whose click calls method on target, as the scene wires it.</summary>
+	static GameObject UIButton(string name, GameObject parent, MonoBehaviour target, string method)
+	{
+		GameObject go = UI(name, parent);
+		Add<Button>(go).onClick.AddPersistentListener(target, method);
 		return go;
 	}
 }

@@ -25,6 +25,7 @@ public class Bomb : MonoBehaviour
     void OnEnable()
     {
         m_enemy_component = GetComponent<enemy>();
+        gameObject.layer = LayerMask.NameToLayer("Enemy");
         m_start_time = Time.time;
         m_state = EState.MOVING_SLOW;
         m_enemy_component.OrientToStartingVelocity(360.0f);

@@ -43,8 +43,9 @@ public class DialogueManager : MonoBehaviour
 			
 			// Falls back to the raw key if no translation exists. The button texts are assigned
 			// without translation.
-			string translation = dialogue.localisedMainBodyText;
-			I2.Loc.LocalizationManager.TryGetTermTranslation(dialogue.localisedMainBodyText, out translation);
+			string translation;
+			if( !I2.Loc.LocalizationManager.TryGetTermTranslation(dialogue.localisedMainBodyText, out translation) )
+				translation = dialogue.localisedMainBodyText;
 			manager.mainTextBox.m_text = translation;
 			
 			manager.dialogPanel.SetActive( true );

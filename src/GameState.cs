@@ -44,6 +44,7 @@ public class GameState : State
         m_current_game_state = this;
         game.Instance.isPlaying = true;
         m_finished_time = 0;
+        game.Instance.request_finish_level = false;
         m_shown_tip = false;
 
         game.Instance.DestroyEverything();
@@ -141,8 +142,8 @@ public class GameState : State
         if (m_finished_time == 0)
         {
             // && binds tighter than ||, so this means (all spawning done and no enemies left) or
-            // the gun is dead.
-            if (game.Instance.m_spawner.UpdateSpawning(Time.time - m_game_start_time) && enemy.num_enemies == 0 || m_gun.health <= 0)
+            // the gun is dead, or the debug menu's "Game/Finish Level" asked for the end.
+            if (game.Instance.m_spawner.UpdateSpawning(Time.time - m_game_start_time) && enemy.num_enemies == 0 || m_gun.health <= 0 || game.Instance.request_finish_level)
             {
                 m_finished_time = Time.time;
                 if (m_gun.health <= 0)

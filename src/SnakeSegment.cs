@@ -193,7 +193,8 @@ public class SnakeSegment : MonoBehaviour {
                 if ( m_enemy_component.death_effect != null )
                     Explosion.Create(m_enemy_component.death_effect, m_body.position, m_body.velocity + blast_vector, 1.0f);
 
-                Pools.Free(gameObject);
+                m_parent_segment.m_child_segment = null;
+                gameObject.SetActive(false);
             }
         }
 

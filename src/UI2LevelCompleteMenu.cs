@@ -118,6 +118,9 @@ public class UI2LevelCompleteMenu : MonoBehaviour
 	///////////////////////////////////////////////////////////////////////////////
 	public void OnContinueClick()
 	{
+		// Mark level as completed
+		TutorialManager.OnLevelCompleted();
+
 		LevelConfig next_level = game.Instance.GetNextLevel(game.CurrentLevel);
 		if (next_level != null) {
 			// Check we have enough stars to unlock this level
@@ -142,9 +145,6 @@ public class UI2LevelCompleteMenu : MonoBehaviour
 			State map_menu = main_menu.SpawnSubState(UI2Manager.GetMenu("MapMenu"), 0, false);
 			map_menu.SpawnSubState(UI2Manager.GetMenu("Credits"), 0, false);
 		}
-
-		// Mark level as completed
-		TutorialManager.OnLevelCompleted();
 	}
 
 	public void OnRetryClick()

@@ -585,6 +585,10 @@ public class ValueDatabase
 					throw ParserException( stream, "Unable to load " + actual_filename + " with error " + ex.Message );
 				}
 			}
+			else if ( !stream.IsFinished() )
+			{
+				throw ParserException( stream, "Unexpected character '" + stream.Peek() + "'" );
+			}
 		}
 
 		// finalize

@@ -367,7 +367,7 @@ public class ValueDatabaseDeviceRemote : ValueDatabase.SourceDevice
         udpClient.EnableBroadcast = true;
 
         Byte[] query_msg = System.Text.Encoding.ASCII.GetBytes("VALUEDATABASEDEVICE");
-        IPEndPoint ep_send = new IPEndPoint(IPAddress.Broadcast, VDB_BROADCAST_PORT);
+        IPEndPoint ep_send = new IPEndPoint(vdb_broadcast_address, VDB_BROADCAST_PORT);
         IPEndPoint ep_recv = new IPEndPoint(IPAddress.Any, 0);
 
         while (!stop_scan_thread && owner.IsAlive)
@@ -833,6 +833,8 @@ public class ValueDatabaseDeviceRemote : ValueDatabase.SourceDevice
   #region Networking
 
   const int VDB_BROADCAST_PORT = 11722;
+  // where the scan for services is sent
+  public static IPAddress vdb_broadcast_address = IPAddress.Broadcast;
   const int VDB_DATA_PORT = 11723;
 
   const int VDB_PROTOCOL_VERSION = 1;
@@ -914,7 +916,7 @@ public class ValueDatabaseDeviceRemote : ValueDatabase.SourceDevice
             VDBLog(true, "Connection error - invalid network message");
             disconnect = true;
           }
-          else if (msg_id < 0 || msg_id > VDB_NUM_MESSAGE_TYPES)
+          else if (msg_id < 0 || msg_id >= VDB_NUM_MESSAGE_TYPES)
           {
             ThreadLog("Invalid message id");
             VDBLog(true, "Connection error - invalid network message");

@@ -543,7 +543,7 @@ public class enemy : MonoBehaviour {
 			DamageReceiver[] dmgrecs = cols.Select(a => Utils.FindParentWithComponent<DamageReceiver>(a.gameObject)).Distinct().ToArray();
 			for (int i = 0; i < dmgrecs.Length; ++i) {
 				DamageReceiver dr = dmgrecs[i];
-				Vector2 diff = position - pos;
+				Vector2 diff = Utils.V2(dr.transform.position) - pos;
 				float dist = diff.magnitude;
 				float dmg = 0.0f;
 				if (dist < aoe.inner_radius) {
@@ -552,7 +552,7 @@ public class enemy : MonoBehaviour {
 					dmg = Mathf.Lerp(aoe.inner_damage, aoe.outer_damage, (dist - aoe.inner_radius) / (aoe.outer_radius - aoe.inner_radius));
 				}
 				if (dmg > 0.0f) {
-					dr.Damage(null, cols[i].gameObject, pos, diff * 15 / dist, dmg, settings.weapon_type, settings.enemy_shield_damage_scale);
+					dr.Damage(null, dr.gameObject, pos, diff * 15 / dist, dmg, settings.weapon_type, settings.enemy_shield_damage_scale);
 				}
 			}
 
@@ -581,7 +581,9 @@ public class enemy : MonoBehaviour {
 				}
 				gun_dmg = Mathf.Max(dmg, gun_dmg);
 			}
-			game.Instance.OnEnemyHitGun(gun_shield_col != null ? gun_shield_col : gun_col, gameObject, gun_dmg);
+			if (gun_shield_col != null || gun_col != null) {
+				game.Instance.OnEnemyHitGun(gun_shield_col != null ? gun_shield_col : gun_col, gameObject, gun_dmg);
+			}
 		}
 	}
 

@@ -11,6 +11,10 @@ public class russiandollbig : MonoBehaviour {
 		enemy = GetComponent<enemy>();
 	}
 
+	private void OnEnable() {
+		create_time = 0;
+	}
+
 	private void Update() {
 		if (enemy.is_frozen) {
 			enemy.InterpolateTowardsFrozenVelocity();

@@ -83,10 +83,10 @@ public static class ConfigServer
 				foreach (JsonElement entry in doc.RootElement.GetProperty("devices").EnumerateArray())
 				{
 					if (entry.GetProperty("device").GetString() == device && entry.GetProperty("graphicsDevice").GetString() == graphics)
-						return "{\"version\":" + doc.RootElement.GetProperty("version").GetInt32() + ",\"devices\":[" + entry.GetRawText() + "]}";
+						return entry.GetRawText();
 				}
 			}
 		}
-		return "{\"version\":0,\"devices\":[]}";
+		return "{}";
 	}
 }

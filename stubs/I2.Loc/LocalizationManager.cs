@@ -74,10 +74,10 @@ namespace I2.Loc
 			return translation;
 		}
 
-		// A missing term, or one with no text for the current language, gives null and false.
+		// A missing term, or one with no text for the current language, gives an empty text and false.
 		public static bool TryGetTermTranslation(string Term, out string Translation)
 		{
-			Translation = null;
+			Translation = string.Empty;
 			if (string.IsNullOrEmpty(Term)) return false;
 			string language = CurrentLanguage;
 			foreach (LanguageSource source in s_sources)

@@ -1,7 +1,7 @@
 // Stand-in for the Unity engine's player loop. This class is the stand-in's own harness, not an
 // engine API: the start program and the tests call Frame() to run one frame (Start, FixedUpdate
-// steps with the 2D physics, Update, coroutines and invokes, LateUpdate, end-of-frame coroutines,
-// destruction) and Reset() to begin a fresh world. It also holds the scene's objects and calls the
+// steps with the 2D physics, Update, coroutines and invokes, LateUpdate, the render's messages,
+// end-of-frame coroutines, destruction) and Reset() to begin a fresh world. It also holds the scene's objects and calls the
 // scripts' messages (Awake, OnEnable, ...) by name as the engine does.
 using System;
 using System.Collections;
@@ -219,11 +219,20 @@ namespace UnityEngine
 			}
 		}
 
-		static void Broadcast(string message)
+		// The render, which draws nothing: the cameras' scripts get OnPreCull and OnPreRender, the
+		// renderers' scripts OnWillRenderObject.
+		static void Render()
+		{
+			Broadcast("OnPreCull", go => go.GetComponent<Camera>() != null && go.GetComponent<Camera>().enabled);
+			Broadcast("OnPreRender", go => go.GetComponent<Camera>() != null && go.GetComponent<Camera>().enabled);
+			Broadcast("OnWillRenderObject", go => go.GetComponent<Renderer>() != null && go.GetComponent<Renderer>().enabled);
+		}
+
+		static void Broadcast(string message, Func<GameObject, bool> filter = null)
 		{
 			foreach (GameObject go in SceneObjects())
 			{
-				if (!go.IsRunning) continue;
+				if (!go.IsRunning || (filter != null && !filter(go))) continue;
 				foreach (Component c in go.m_components.ToArray())
 				{
 					Behaviour b = c as Behaviour;
@@ -373,6 +382,7 @@ namespace UnityEngine
 			RunInvokes();
 			RunCoroutines("update");
 			Broadcast("LateUpdate");
+			Render();
 			RunCoroutines("end");
 			DestroyQueued();
 			Time.EndFrame();
