@@ -60,6 +60,14 @@ public static partial class Scenes
 		UI2HudManager hud_manager = Add<UI2HudManager>(hud);
 		hud_manager.m_standard_hud = Hud("StandardHud", hud);
 		hud_manager.m_large_hud = Hud("LargeHud", hud);
+		UI2LowAmmoIndicator low_ammo = Add<UI2LowAmmoIndicator>(UI("LowAmmoIndicator", hud));
+		low_ammo.m_base_image = Add<SpriteRenderer>(Obj("Base", low_ammo.gameObject));
+		low_ammo.m_highlight_image = Add<SpriteRenderer>(Obj("Highlight", low_ammo.gameObject));
+		low_ammo.m_base_colour = low_ammo.m_highlight_colour_1 = Color.red;
+		low_ammo.m_highlight_colour_0 = Color.white;
+		low_ammo.m_fade_hold = low_ammo.m_pulse_hold = 0.5f;
+		low_ammo.m_fade_in_speed = low_ammo.m_fade_out_speed = low_ammo.m_pulse_fade_in_speed = low_ammo.m_pulse_fade_out_speed = 4f;
+		BossHealthBox(hud);
 	}
 
 	static UI2Box LevelBox(string name, GameObject parent, UISettings settings, string text, bool localize)
@@ -124,6 +132,7 @@ public static partial class Scenes
 		hud.m_human_grid = LevelGrid("HumanGrid", left.gameObject, UIPrefab<UI2HumanBox>("HumanBox"), 0);
 		hud.m_objective_grid = LevelGrid("ObjectiveGrid", left.gameObject, UIPrefab<UI2ObjectiveBox>("ObjectiveBox"), 0);
 		GameObject weapon_box = UIPrefab<UI2WeaponBoxController>("WeaponBox");
+		weapon_box.GetComponent<UI2WeaponBoxController>().m_weapon_fill_image = Add<Image>(UI("Fill", weapon_box));
 		Add<Button>(weapon_box).onClick.AddPersistentListener(weapon_box.GetComponent<UI2WeaponBoxController>(), "OnClick");
 		hud.m_weapons_grid = LevelGrid("WeaponsGrid", right.gameObject, weapon_box, 0);
 		hud.m_abilities_grid = LevelGrid("AbilitiesGrid", right.gameObject, weapon_box, 0);

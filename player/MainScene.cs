@@ -69,7 +69,7 @@ public static partial class Scenes
 		sfx.menuGroup = settings.audioMix.FindMatchingGroups("Menu")[0];
 		sfx.gameGroup = settings.audioMix.FindMatchingGroups("Game")[0];
 		BuildEffects(go, sfx);
-		Add<TutorialManager>(managers).m_tutorials = new TutorialBase[0];
+		BuildTutorials(Add<TutorialManager>(managers));
 		SpriteBatchSDF batches = Add<SpriteBatchSDF>(managers);
 		BuildSpriteBatches(batches, g);
 
@@ -197,6 +197,7 @@ public static partial class Scenes
 	{
 		GameObject root = Body(Prefab("Gun"), "Gun", 1f, RigidbodyType2D.Kinematic);
 		root.tag = "Gun";
+		Add<PowerupCollector>(root);
 		GameObject turret = Obj("BigTurret", root);
 		SdfSprite("Barrel", turret);
 		TurretAim aim = Add<TurretAim>(turret);
@@ -325,7 +326,19 @@ public static partial class Scenes
 
 	class Enemies
 	{
-		public EnemyConfig asteroid, exploder, zipper, evader, orbiter, bomber, carrier, doll, snake, biggun;
+		public EnemyConfig asteroid, exploder, zipper, evader, orbiter, bomber, carrier, doll, snake, biggun, shield_boost;
+	}
+
+	// A power-up: a pick-up on the PowerUp layer that homes on the gun and passes through (a
+	// trigger); the gun's PowerupCollector collects it.
+	static EnemyConfig PowerUpType(game g, string type)
+	{
+		EnemyConfig c = EnemyType(g, type, 1f, 1f, 0, 0.5f, typeof(russiandollsmall), typeof(PowerUp));
+		c.homing_speed = 2f;
+		c.homing_interpolator = 0.5f;
+		EnemyPrefab(g, c).layer = LayerMask.NameToLayer("PowerUp");
+		EnemyPrefab(g, c).GetComponent<CircleCollider2D>().isTrigger = true;
+		return c;
 	}
 
 	static Enemies BuildEnemies(game g)
@@ -395,17 +408,21 @@ public static partial class Scenes
 		e.biggun.launch_phase_interval = e.biggun.launch_phase_interval_hard = 3f;
 		e.biggun.child = shell;
 		Obj("Barrel", EnemyPrefab(g, e.biggun));
+
+		e.shield_boost = PowerUpType(g, "PUShieldBoost");
+		foreach (string type in new[] { "PUInfiniteAmmo", "PUSuperWeapons", "PUDiamond", "PUHuman" })
+			PowerUpType(g, type);
 		return e;
 	}
 
 	// ---- levels ----
 
-	static LevelConfig.Wave Wave(EnemyConfig enemy, LevelConfig.SpawnPattern pattern, float start, float length, float frequency, long seed, float range = 0f)
+	static LevelConfig.Wave Wave(EnemyConfig enemy, LevelConfig.SpawnPattern pattern, float start, float length, float frequency, long seed, float range = 0f, EnemyConfig drops = null)
 	{
 		return new LevelConfig.Wave
 		{
 			m_name = enemy.type, m_enemy = enemy, m_pattern = pattern, m_start = start, m_length = length, m_frequency = frequency,
-			m_rand_seed = seed, m_spawn_distance_range_override = range != 0f, m_spawn_distance_range = range
+			m_rand_seed = seed, m_spawn_distance_range_override = range != 0f, m_spawn_distance_range = range, m_drops_powerup = drops
 		};
 	}
 
@@ -450,8 +467,7 @@ public static partial class Scenes
 		return new SolarSystemConfig.Entry { m_name = name, m_tree = tree };
 	}
 
-	// Two systems, each level a line after the last. A boss level is not among them: the bosses'
-	// prefabs (BossShooter, BossOrbiter, BossBigGun) are whole rigs of parts, not made here.
+	// Two systems, each level a line after the last; the first ends in a boss level (BossScene.cs).
 	static SolarSystemConfig BuildSolarSystems(game g)
 	{
 		Enemies e = BuildEnemies(g);
@@ -464,9 +480,10 @@ public static partial class Scenes
 			SolarSystem("SOLAR_SYSTEM_1",
 				Level("1_1", Wave(e.asteroid, P.Top, 0f, 2f, 2f, 11, 24f)),
 				Level("1_2", Wave(e.asteroid, P.Random, 0f, 6f, 2f, 12), Wave(e.exploder, P.Low, 3f, 3f, 1f, 13)),
-				Level("1_3", Wave(e.zipper, P.Low, 0f, 2f, 1.5f, 14), Wave(e.evader, P.High, 2f, 3f, 1f, 15)),
+				Level("1_3", Wave(e.zipper, P.Low, 0f, 2f, 1.5f, 14), Wave(e.evader, P.High, 2f, 3f, 1f, 15, drops: e.shield_boost)),
 				Level("1_4", Wave(e.doll, P.Circle, 0f, 0f, 4f, 16, 3f), Wave(e.asteroid, P.Circle2, 4f, 0f, 6f, 17, 3f)),
-				Level("1_5", Wave(e.orbiter, P.Spiral, 0f, 4f, 2f, 18, 4f), Wave(e.bomber, P.Top, 4f, 2f, 1f, 19, 10f))),
+				Level("1_5", Wave(e.orbiter, P.Spiral, 0f, 4f, 2f, 18, 4f), Wave(e.bomber, P.Top, 4f, 2f, 1f, 19, 10f)),
+				BuildBosses(g, e)),
 			SolarSystem("SOLAR_SYSTEM_2",
 				Level("2_1", Wave(e.carrier, P.Top, 0f, 0f, 1f, 21), Wave(e.asteroid, P.Random, 3f, 5f, 1f, 22)),
 				Level("2_2", Wave(e.snake, P.Low, 0f, 4f, 0.5f, 23), Wave(e.evader, P.Random, 4f, 3f, 1f, 24)),

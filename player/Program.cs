@@ -81,6 +81,7 @@ public static class Program
 
 	public static bool Click(string obj, string method, object arg = null)
 	{
+		Engine.RunStarts();
 		foreach (GameObject go in Engine.SceneObjects())
 		{
 			if (go.name != obj || !go.activeInHierarchy) continue;

@@ -174,7 +174,7 @@ public class BossBigGun : MonoBehaviour {
 			Vector3 pos = wings[i].transform.localPosition;
 			Vector3 scale = wings[i].transform.localScale;	
 			Utils.DestroyObject(wings[i].gameObject);
-			GameObject wing = Pools.Alloc(m_wing_template, Pools.AllocFlags.ACTIVATE);
+			GameObject wing = Pools.Alloc(m_wing_template, m_body_container.transform, Pools.AllocFlags.ACTIVATE);
 			wing.transform.parent = m_body_container.transform;
 			wing.transform.localPosition = pos;
 			wing.transform.localScale = scale;
@@ -214,7 +214,7 @@ public class BossBigGun : MonoBehaviour {
 			Vector3 pos = sm_targets[i].transform.localPosition;
 			Vector3 scale = sm_targets[i].transform.localScale;
 			Utils.DestroyObject(sm_targets[i].gameObject);
-			GameObject go = Pools.Alloc(m_small_target_template, Pools.AllocFlags.ACTIVATE);
+			GameObject go = Pools.Alloc(m_small_target_template, m_target_container.transform, Pools.AllocFlags.ACTIVATE);
 			go.transform.parent = m_target_container.transform;
 			go.transform.localPosition = pos;
 			go.transform.localScale = scale;
@@ -226,7 +226,7 @@ public class BossBigGun : MonoBehaviour {
 		
 		for (int i = 0; i < m_small_targets.Length; ++i)
 		{
-			GameObject go = Explosion.Create(m_vfx_target_death_smoke, m_small_targets[i].transform.position);
+			GameObject go = Explosion.Create(m_vfx_small_target_death_smoke, m_small_targets[i].transform.position);
 			if (go != null)
 			{
 				go.transform.parent = m_small_targets[i].transform;

@@ -204,7 +204,7 @@ public class BossBigGunWingTarget : MonoBehaviour {
                     if (m_owner.m_wing_target_shield_recharge_rate > 0.0f)
                     {
                         // Regen shield over time
-                        m_shield_level = Mathf.Min(m_shield_level + Time.fixedDeltaTime * m_owner.m_wing_target_shield_recharge_rate, m_owner.m_wing_target_max_shield);
+                        m_shield_level = Mathf.Min(m_shield_level + Time.deltaTime * m_owner.m_wing_target_shield_recharge_rate, m_owner.m_wing_target_max_shield);
                     }
                     else
                     {
@@ -233,7 +233,7 @@ public class BossBigGunWingTarget : MonoBehaviour {
             {
                 m_shield_hit_damage_particlesystem_childobject.Stop();
             }
-            m_play_shield_hit_damage = Mathf.Clamp01(m_play_shield_hit_damage - Time.fixedDeltaTime);
+            m_play_shield_hit_damage = Mathf.Clamp01(m_play_shield_hit_damage - Time.deltaTime);
         }
 
         if (m_shield_hit_nodamage_particlesystem_childobject != null)
@@ -246,7 +246,7 @@ public class BossBigGunWingTarget : MonoBehaviour {
             {
                 m_shield_hit_nodamage_particlesystem_childobject.Stop();
             }
-            m_play_shield_hit_nodamage = Mathf.Clamp01(m_play_shield_hit_nodamage - Time.fixedDeltaTime);
+            m_play_shield_hit_nodamage = Mathf.Clamp01(m_play_shield_hit_nodamage - Time.deltaTime);
         }
 
     }

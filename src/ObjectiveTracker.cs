@@ -261,13 +261,13 @@ public class ObjectiveTracker : MonoBehaviour
 							}
 						}
 
-						// Does the enemy match the filter
+						// Does the enemy match the filter, killed by the filter's weapon if it has one
 						if (objective.m_enemy_filter != null)
 						{
 							int enemy_filter_count = 0;
 							for (int j=0; j<deaths.Count; j++)
 							{
-								if (deaths[j].m_enemy == objective.m_enemy_filter)
+								if (deaths[j].m_enemy == objective.m_enemy_filter && (objective.m_weapon_filter == WeaponType.Invalid || deaths[j].m_weapon == objective.m_weapon_filter))
 								{
 									enemy_filter_count++;
 								}

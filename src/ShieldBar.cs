@@ -68,9 +68,8 @@ public class ShieldBar : MonoBehaviour {
 		
 		ArcSegmentBox [] block_array = GetComponentsInChildren<ArcSegmentBox>(false);
 		
-		// The gaps are counted as Length - 2, so the centring is off by one interval. With 9
-		// blocks of 10 and a gap of 2, the total is 104 and the start is -52.
-		float total_angle = m_block_angle_size * block_array.Length + m_block_interval_size * (block_array.Length-1-1);
+		// With 9 blocks of 10 and a gap of 2, the total is 106 and the start is -53.
+		float total_angle = m_block_angle_size * block_array.Length + m_block_interval_size * (block_array.Length-1);
 		float current_position = - total_angle * 0.5f;
 		for(int i=0; i<block_array.Length; ++i)
 		{

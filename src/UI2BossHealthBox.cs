@@ -62,7 +62,7 @@ public class UI2BossHealthBox : MonoBehaviour
 			// only sticks when m_read_from_game is off.
 			m_previous_on_screen = m_on_screen;
 			m_on_screen = false;
-			if(game.Instance.isPlaying && gun.instance != null && m_active_boss != null)
+			if(game.Instance.isPlaying && gun.instance != null && m_active_boss != null && m_active_boss.activeInHierarchy)
 			{
 				m_on_screen = true;
 			}

@@ -565,7 +565,6 @@ public class gun : MonoBehaviour {
         WeaponConfig config = game.GameConfig.gun.GetWeaponConfig(current_weapon, weak);
 
         LightningBolt active_lightning_bolt = active_lightning_bolts[next_lightning_bolt];
-        next_lightning_bolt++;
 
         LightningConfig lightning_config = (LightningConfig)config;
         

@@ -54,4 +54,28 @@ public class AchievementTests
 		Assert.True(Achieved(AchievementsManager.EAchievement.ACH_COMBO_POINTS_X));
 		Assert.True(Achieved(AchievementsManager.EAchievement.ACH_COMBO_MULTIPLIER_X));
 	}
+
+	[Fact]
+	public void WinningWithLightningOnlyAndNoHitSetsTheirAchievementsAndCountsTheLevelsGoals()
+	{
+		LevelTests.Play("1_1");
+		Input.SetKey(KeyCode.Alpha2, true);
+		Engine.Frame();
+		Input.SetKey(KeyCode.Alpha2, false);
+		for (int f = 0; f < 1500 && LevelTests.Menu() != "LevelCompleteMenu"; ++f)
+		{
+			enemy target = UnityEngine.Object.FindObjectsOfType<enemy>().FirstOrDefault(e => !e.is_frozen);
+			if (target == null) { Engine.Frame(); continue; }
+			Vector3 p = Camera.main.WorldToScreenPoint(target.position3d);
+			Program.Touch(p.x, p.y, 20);
+		}
+		Assert.Equal("LevelCompleteMenu", LevelTests.Menu());
+		Assert.True(Achieved(AchievementsManager.EAchievement.ACH_LIGHTNING_ONLY));
+		Assert.True(Achieved(AchievementsManager.EAchievement.ACH_TAKE_NO_DAMAGE));
+		Assert.False(Achieved(AchievementsManager.EAchievement.ACH_BEAM_ONLY));
+		int goals;
+		SteamUserStats.GetStat("STAT_GOALS_ACHIEVED", out goals);
+		Assert.Equal(3, goals);
+		Assert.Equal(0, Engine.exceptionCount);
+	}
 }

@@ -12,6 +12,7 @@ public class EffectsTests
 	static LevelConfig StartLevel(int system)
 	{
 		Program.Click("PlayButton", "createProfileIfNecessary");
+		GameSettings.SetTutorialsEnabled(false);
 		game.Instance.m_requested_level = (LevelConfig)game.Instance.m_solarsystems.m_solar_systems[system].m_tree.m_nodes[0].m_data;
 		StateMachine.TopState.SpawnSubState<GameSessionState>("GameSessionState");
 		return game.Instance.m_requested_level;

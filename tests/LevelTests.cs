@@ -7,19 +7,20 @@ using Xunit;
 public class LevelTests
 {
 	// Boots with a profile and starts the level as the map menu's Play does.
-	static string Play(string id, LevelConfig level = null)
+	internal static string Play(string id, LevelConfig level = null)
 	{
 		string data = World.Boot(20);
 		Program.Click("PlayButton", "createProfileIfNecessary");
+		GameSettings.SetTutorialsEnabled(false);  // their pauses are TutorialTests'
 		game.Instance.m_requested_level = level ?? game.Instance.GetLevel(id);
 		StateMachine.TopState.SpawnSubState<GameSessionState>("GameSessionState");
 		Engine.Frames(2);
 		return data;
 	}
 
-	static string Menu() { GameObject m = UI2Manager.GetCurrentMenu(); return m != null ? m.name : null; }
+	internal static string Menu() { GameObject m = UI2Manager.GetCurrentMenu(); return m != null ? m.name : null; }
 
-	static EnemyConfig Enemy(string type)
+	internal static EnemyConfig Enemy(string type)
 	{
 		foreach (SolarSystemConfig.Entry system in game.Instance.m_solarsystems.m_solar_systems)
 			foreach (TechTreeNode node in system.m_tree.m_nodes)
@@ -30,7 +31,7 @@ public class LevelTests
 	}
 
 	// A level that spawns nothing for ten minutes, with the gun taking no damage.
-	static void PlayIdle()
+	internal static void PlayIdle()
 	{
 		LevelConfig level = ScriptableObject.CreateInstance<LevelConfig>();
 		level.m_id = "idle";
@@ -41,7 +42,7 @@ public class LevelTests
 		game.Instance.invincible = true;
 	}
 
-	static enemy Spawn(string type, float x, float y, float vx = 0f, float vy = 0f)
+	internal static enemy Spawn(string type, float x, float y, float vx = 0f, float vy = 0f)
 	{
 		GameObject go = game.SpawnEnemyImmediate(Enemy(type), new Vector2(x, y), 0f);
 		go.GetComponent<enemy>().starting_velocity = new Vector2(vx, vy);
@@ -51,7 +52,7 @@ public class LevelTests
 
 	static int Count(string type) { return Object.FindObjectsOfType<enemy>().Count(e => e.settings.type == type); }
 
-	static void Seconds(float s) { Engine.Frames(Mathf.RoundToInt(s * 60f)); }
+	internal static void Seconds(float s) { Engine.Frames(Mathf.RoundToInt(s * 60f)); }
 
 	static bool Until(System.Func<bool> done, float s)
 	{

@@ -56,9 +56,8 @@ public class MenuTests
 		World.Boot(5);
 		game g = game.Instance;
 		Assert.Equal("1_3", g.GetNextLevel(g.GetLevel("1_2")).m_id);
-		Assert.Equal("2_1", g.GetNextLevel(g.GetLevel("1_5")).m_id);
+		Assert.Equal("2_1", g.GetNextLevel(g.GetLevel("1_6")).m_id);
 		Assert.Null(g.GetNextLevel(g.GetLevel("2_4")));
-		g.GetLevel("1_5").m_is_boss = true;
 		g.GetLevel("1_3").m_required_stars = 1;
 
 		Click("PlayButton");
@@ -153,6 +152,7 @@ public class MenuTests
 	{
 		World.Boot(5);
 		ProfileManager.Create();
+		GameSettings.SetTutorialsEnabled(false);
 		game.Instance.m_requested_level = game.Instance.GetLevel("1_4");
 		StateMachine.TopState.SpawnSubState<GameSessionState>("GameSessionState");
 		Engine.Frames(2);

@@ -388,7 +388,9 @@ namespace UnityEngine
 			Time.EndFrame();
 		}
 
-		static void RunStarts()
+		/// <summary>Runs the Start of the components enabled since the last frame, as the engine does
+		/// before its input is handled.</summary>
+		public static void RunStarts()
 		{
 			while (s_pending_start.Count > 0)
 			{
