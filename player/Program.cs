@@ -5,7 +5,7 @@
 //   key NAME            a KeyCode pressed for one frame
 //   click OBJECT METHOD [NUMBER]  call METHOD on the active object named OBJECT, as a button's or
 //                       slider's listener does
-//   status              the state tree, level, score, enemies and gun
+//   status              the state tree, level, score, enemies (with their screen pixels) and gun
 //   quit                (the end of input quits too)
 using System;
 using System.Collections.Generic;
@@ -101,7 +101,14 @@ public static class Program
 		{
 			sb.AppendLine("level: " + (g.m_current_level != null ? g.m_current_level.m_id : "none") + (g.isPlaying ? " (playing)" : ""));
 			sb.AppendLine("score: " + g.level_score + " game score: " + g.game_score + " multiplier: " + g.multiplier);
-			sb.AppendLine("enemies alive: " + UnityEngine.Object.FindObjectsOfType<enemy>().Length);
+			enemy[] enemies = UnityEngine.Object.FindObjectsOfType<enemy>();
+			sb.Append("enemies alive: " + enemies.Length);
+			foreach (enemy e in enemies)
+			{
+				Vector3 p = Camera.main.WorldToScreenPoint(e.transform.position);
+				sb.Append(" " + e.settings.type + "@" + Mathf.RoundToInt(p.x) + "," + Mathf.RoundToInt(p.y));
+			}
+			sb.AppendLine();
 		}
 		gun gn = gun.instance;
 		if (gn != null && gn.isActiveAndEnabled)
