@@ -30,15 +30,10 @@ namespace TMPro
 		[SerializeField] protected float m_characterSpacing;
 
 		public virtual string text { get { return m_text; } set { m_text = value ?? string.Empty; } }
-		public TMP_FontAsset font { get { return m_fontAsset; } set { m_fontAsset = value; } }
 		// With auto sizing the largest allowed size is shown: there is no layout for the text to overflow.
 		public float fontSize { get { return m_enableAutoSizing ? m_fontSizeMax : m_fontSize; } set { m_fontSize = value; } }
-		public float fontSizeMin { get { return m_fontSizeMin; } set { m_fontSizeMin = value; } }
 		public float fontSizeMax { get { return m_fontSizeMax; } set { m_fontSizeMax = value; } }
 		public bool enableAutoSizing { get { return m_enableAutoSizing; } set { m_enableAutoSizing = value; } }
-		public TextAlignmentOptions alignment { get { return m_textAlignment; } set { m_textAlignment = value; } }
-		public virtual Vector4 margin { get { return m_margin; } set { m_margin = value; } }
-		public float characterSpacing { get { return m_characterSpacing; } set { m_characterSpacing = value; } }
 
 		// Half an em per character plus the spacing (in hundredths of an em), for the longest line.
 		public virtual float preferredWidth
@@ -52,10 +47,6 @@ namespace TMPro
 		}
 
 		public virtual float preferredHeight { get { return m_text.Split('\n').Length * fontSize + m_margin.y + m_margin.w; } }
-
-		public void SetText(string text) { this.text = text; }
-
-		public void ForceMeshUpdate() { }
 	}
 
 	public class TextMeshPro : TMP_Text

@@ -61,7 +61,6 @@ namespace UnityEngine.Networking
 		/// <summary>True when the request could not be made or got no answer (not for HTTP error codes).</summary>
 		public bool isError { get { lock (m_lock) return m_network_error; } }
 		public string error { get { lock (m_lock) return m_error; } }
-		public long responseCode { get { lock (m_lock) return m_response_code; } }
 		public bool isDone { get { lock (m_lock) return m_done; } }
 
 		public void SetRequestHeader(string name, string value)

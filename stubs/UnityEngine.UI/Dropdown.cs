@@ -41,9 +41,6 @@ namespace UnityEngine.UI
 		[SerializeField] OptionDataList m_Options = new OptionDataList();
 		[SerializeField] DropdownEvent m_OnValueChanged = new DropdownEvent();
 
-		public Text captionText { get { return m_CaptionText; } set { m_CaptionText = value; RefreshShownValue(); } }
-		public Image captionImage { get { return m_CaptionImage; } set { m_CaptionImage = value; RefreshShownValue(); } }
-
 		public List<OptionData> options
 		{
 			get { return m_Options.options; }

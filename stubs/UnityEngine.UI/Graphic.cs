@@ -41,8 +41,6 @@ namespace UnityEngine.UI
 			}
 		}
 
-		public virtual bool raycastTarget { get { return m_RaycastTarget; } set { m_RaycastTarget = value; } }
-
 		public virtual Material defaultMaterial { get { return defaultGraphicMaterial; } }
 
 		public virtual Material material
@@ -98,16 +96,6 @@ namespace UnityEngine.UI
 			{
 				m_MaterialDirty = false;
 				UpdateMaterial();
-			}
-		}
-
-		/// <summary>Stand-in harness: the vertices and indices of the latest build, rebuilt first if dirty.</summary>
-		public VertexHelper vertexHelper
-		{
-			get
-			{
-				Rebuild();
-				return m_Built;
 			}
 		}
 
@@ -176,8 +164,6 @@ namespace UnityEngine.UI
 	public abstract class MaskableGraphic : Graphic
 	{
 		[SerializeField] bool m_Maskable = true;
-
-		public bool maskable { get { return m_Maskable; } set { m_Maskable = value; } }
 	}
 
 	// Collects the vertices and triangle indices a graphic builds.
@@ -187,20 +173,12 @@ namespace UnityEngine.UI
 		readonly List<int> m_Indices = new List<int>();
 
 		public int currentVertCount { get { return m_Verts.Count; } }
-		public int currentIndexCount { get { return m_Indices.Count; } }
-
-		/// <summary>Stand-in harness: the vertices and indices collected so far.</summary>
-		public IReadOnlyList<UIVertex> vertices { get { return m_Verts; } }
-		public IReadOnlyList<int> indices { get { return m_Indices; } }
 
 		public void Clear()
 		{
 			m_Verts.Clear();
 			m_Indices.Clear();
 		}
-
-		public void PopulateUIVertex(ref UIVertex vertex, int i) { vertex = m_Verts[i]; }
-		public void SetUIVertex(UIVertex vertex, int i) { m_Verts[i] = vertex; }
 
 		public void AddVert(Vector3 position, Color color, Vector2 uv0, Vector2 uv1, Vector3 normal, Vector4 tangent)
 		{
@@ -236,20 +214,5 @@ namespace UnityEngine.UI
 			if (indices != null) m_Indices.AddRange(indices);
 		}
 
-		// Every three vertices make a triangle.
-		public void AddUIVertexTriangleStream(List<UIVertex> verts)
-		{
-			if (verts == null) return;
-			int start = currentVertCount;
-			m_Verts.AddRange(verts);
-			for (int i = 0; i < verts.Count; ++i) m_Indices.Add(start + i);
-		}
-
-		// The triangles, three vertices each.
-		public void GetUIVertexStream(List<UIVertex> stream)
-		{
-			stream.Clear();
-			foreach (int i in m_Indices) stream.Add(m_Verts[i]);
-		}
 	}
 }

@@ -28,33 +28,6 @@ namespace UnityEngine.UI
 			}
 		}
 
-		public Sprite overrideSprite
-		{
-			get { return m_OverrideSprite != null ? m_OverrideSprite : sprite; }
-			set
-			{
-				if (ReferenceEquals(m_OverrideSprite, value)) return;
-				m_OverrideSprite = value;
-				SetAllDirty();
-			}
-		}
-
-		public Type type { get { return m_Type; } set { if (m_Type != value) { m_Type = value; SetVerticesDirty(); } } }
-		public bool preserveAspect { get { return m_PreserveAspect; } set { if (m_PreserveAspect != value) { m_PreserveAspect = value; SetVerticesDirty(); } } }
-		public int fillOrigin { get { return m_FillOrigin; } set { if (m_FillOrigin != value) { m_FillOrigin = value; SetVerticesDirty(); } } }
-
-		public FillMethod fillMethod
-		{
-			get { return m_FillMethod; }
-			set
-			{
-				if (m_FillMethod == value) return;
-				m_FillMethod = value;
-				m_FillOrigin = 0;
-				SetVerticesDirty();
-			}
-		}
-
 		public float fillAmount
 		{
 			get { return m_FillAmount; }

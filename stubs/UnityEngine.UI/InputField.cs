@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine's UI module (UnityEngine.UI.InputField): keeps its text (cut to the
-// character limit), fires onValueChanged when it changes and onEndEdit when editing ends. No keys are
+// character limit), fires onValueChanged when it changes and its end-edit event when editing ends. No keys are
 // typed into it.
 using System;
 using UnityEngine.Events;
@@ -20,9 +20,7 @@ namespace UnityEngine.UI
 		[SerializeField] protected string m_Text = "";
 		[NonSerialized] bool m_HasFocus;
 
-		public SubmitEvent onEndEdit { get { return m_OnEndEdit; } set { m_OnEndEdit = value; } }
 		public OnChangeEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
-		public bool isFocused { get { return m_HasFocus; } }
 
 		public string text
 		{
@@ -35,18 +33,6 @@ namespace UnityEngine.UI
 				m_OnValueChanged.Invoke(m_Text);
 			}
 		}
-
-		public int characterLimit
-		{
-			get { return m_CharacterLimit; }
-			set
-			{
-				m_CharacterLimit = Math.Max(0, value);
-				if (m_CharacterLimit > 0 && m_Text.Length > m_CharacterLimit) text = m_Text.Substring(0, m_CharacterLimit);
-			}
-		}
-
-		public void ActivateInputField() { m_HasFocus = true; }
 
 		public void DeactivateInputField()
 		{

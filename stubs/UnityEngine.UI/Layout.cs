@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine's UI module layout components (UnityEngine.UI.LayoutGroup and its
-// kinds, ContentSizeFitter, LayoutElement, LayoutRebuilder): they keep their settings and report
+// kinds, ContentSizeFitter, LayoutElement): they keep their settings and report
 // their preferred size from their active children; children are not moved and nothing is resized.
 using System;
 using System.Collections.Generic;
@@ -11,8 +11,6 @@ namespace UnityEngine.UI
 	public abstract class LayoutGroup : UIBehaviour
 	{
 		[SerializeField] protected TextAnchor m_ChildAlignment = TextAnchor.UpperLeft;
-
-		public TextAnchor childAlignment { get { return m_ChildAlignment; } set { m_ChildAlignment = value; } }
 
 		protected RectTransform rectTransform { get { return transform as RectTransform; } }
 
@@ -50,8 +48,6 @@ namespace UnityEngine.UI
 	{
 		[SerializeField] protected float m_Spacing;
 
-		public float spacing { get { return m_Spacing; } set { m_Spacing = value; } }
-
 		// Along the layout axis the children's sizes and the spacing add up; across it the largest counts.
 		protected float GetPreferred(int axis, bool isVertical)
 		{
@@ -70,11 +66,6 @@ namespace UnityEngine.UI
 		protected override float GetPreferred(int axis) { return GetPreferred(axis, true); }
 	}
 
-	public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup
-	{
-		protected override float GetPreferred(int axis) { return GetPreferred(axis, false); }
-	}
-
 	public class GridLayoutGroup : LayoutGroup
 	{
 		public enum Constraint { Flexible, FixedColumnCount, FixedRowCount }
@@ -83,11 +74,6 @@ namespace UnityEngine.UI
 		[SerializeField] protected Vector2 m_Spacing = Vector2.zero;
 		[SerializeField] protected Constraint m_Constraint = Constraint.Flexible;
 		[SerializeField] protected int m_ConstraintCount = 2;
-
-		public Vector2 cellSize { get { return m_CellSize; } set { m_CellSize = value; } }
-		public Vector2 spacing { get { return m_Spacing; } set { m_Spacing = value; } }
-		public Constraint constraint { get { return m_Constraint; } set { m_Constraint = value; } }
-		public int constraintCount { get { return m_ConstraintCount; } set { m_ConstraintCount = Math.Max(1, value); } }
 
 		// Columns: as the constraint says, else about the square root of the count. Rows: as the
 		// constraint says, else as many as the cells that fit across the current width need.
@@ -124,9 +110,6 @@ namespace UnityEngine.UI
 
 		[SerializeField] protected FitMode m_HorizontalFit = FitMode.Unconstrained;
 		[SerializeField] protected FitMode m_VerticalFit = FitMode.Unconstrained;
-
-		public FitMode horizontalFit { get { return m_HorizontalFit; } set { m_HorizontalFit = value; } }
-		public FitMode verticalFit { get { return m_VerticalFit; } set { m_VerticalFit = value; } }
 	}
 
 	[RequireComponent(typeof(RectTransform))]
@@ -139,12 +122,5 @@ namespace UnityEngine.UI
 		public virtual bool ignoreLayout { get { return m_IgnoreLayout; } set { m_IgnoreLayout = value; } }
 		public virtual float preferredWidth { get { return m_PreferredWidth; } set { m_PreferredWidth = value; } }
 		public virtual float preferredHeight { get { return m_PreferredHeight; } set { m_PreferredHeight = value; } }
-	}
-
-	public class LayoutRebuilder
-	{
-		// Layout is not run by the stand-in, so there is nothing to rebuild.
-		public static void ForceRebuildLayoutImmediate(RectTransform layoutRoot) { }
-		public static void MarkLayoutForRebuild(RectTransform rect) { }
 	}
 }

@@ -16,25 +16,9 @@ namespace UnityEngine.UI
 		[NonSerialized] Vector2 m_Velocity;
 
 		public RectTransform content { get { return m_Content; } set { m_Content = value; } }
-		public RectTransform viewport { get { return m_Viewport; } set { m_Viewport = value; } }
-		public bool horizontal { get { return m_Horizontal; } set { m_Horizontal = value; } }
-		public bool vertical { get { return m_Vertical; } set { m_Vertical = value; } }
-		public Vector2 velocity { get { return m_Velocity; } set { m_Velocity = value; } }
 
 		public float horizontalNormalizedPosition { get { return GetNormalized(0); } set { SetNormalized(0, value); } }
 		public float verticalNormalizedPosition { get { return GetNormalized(1); } set { SetNormalized(1, value); } }
-
-		public Vector2 normalizedPosition
-		{
-			get { return new Vector2(horizontalNormalizedPosition, verticalNormalizedPosition); }
-			set
-			{
-				SetNormalized(0, value.x);
-				SetNormalized(1, value.y);
-			}
-		}
-
-		public void StopMovement() { m_Velocity = Vector2.zero; }
 
 		RectTransform viewRect { get { return m_Viewport != null ? m_Viewport : transform as RectTransform; } }
 

@@ -41,10 +41,6 @@ namespace UnityEngine.UI
 		public enum Mode { None = 0, Horizontal = 1, Vertical = 2, Automatic = 3, Explicit = 4 }
 
 		public Mode mode;
-		public Selectable selectOnUp;
-		public Selectable selectOnDown;
-		public Selectable selectOnLeft;
-		public Selectable selectOnRight;
 
 		public static Navigation defaultNavigation { get { return new Navigation { mode = Mode.Automatic }; } }
 	}
@@ -60,7 +56,6 @@ namespace UnityEngine.UI
 		[SerializeField] Graphic m_TargetGraphic;
 
 		public Navigation navigation { get { return m_Navigation; } set { m_Navigation = value; } }
-		public Transition transition { get { return m_Transition; } set { m_Transition = value; OnSetProperty(); } }
 		public ColorBlock colors { get { return m_Colors; } set { m_Colors = value; OnSetProperty(); } }
 		public Graphic targetGraphic { get { return m_TargetGraphic; } set { m_TargetGraphic = value; OnSetProperty(); } }
 		public Image image { get { return m_TargetGraphic as Image; } set { targetGraphic = value; } }

@@ -111,19 +111,5 @@ namespace UnityEngine.UI
 		public void UnregisterToggle(Toggle toggle) { m_Toggles.Remove(toggle); }
 
 		public bool AnyTogglesOn() { return m_Toggles.Exists(t => t.isOn); }
-
-		public IEnumerable<Toggle> ActiveToggles() { return m_Toggles.FindAll(t => t.isOn); }
-
-		public void SetAllTogglesOff(bool sendCallback = true)
-		{
-			bool old = m_AllowSwitchOff;
-			m_AllowSwitchOff = true;
-			foreach (Toggle t in m_Toggles.ToArray())
-			{
-				if (sendCallback) t.isOn = false;
-				else t.SetIsOnWithoutNotify(false);
-			}
-			m_AllowSwitchOff = old;
-		}
 	}
 }

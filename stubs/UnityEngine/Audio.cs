@@ -16,9 +16,6 @@ namespace UnityEngine
 		AudioClip() { }
 
 		public float length { get { return m_frequency > 0 ? (float)m_samples / m_frequency : 0f; } }
-		public int samples { get { return m_samples; } }
-		public int channels { get { return m_channels; } }
-		public int frequency { get { return m_frequency; } }
 
 		/// <summary>A blank clip of the given length, as the engine makes one from code.</summary>
 		public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
@@ -37,7 +34,6 @@ namespace UnityEngine
 		public float pitch = 1f;
 		public float panStereo;
 		public bool loop;
-		public bool mute;
 		public bool playOnAwake = true;
 		public int priority = 128;
 		public AudioMixerGroup outputAudioMixerGroup;
@@ -90,33 +86,11 @@ namespace UnityEngine
 			m_start = Time.time + Math.Max(0f, delay);
 		}
 
-		public void PlayOneShot(AudioClip clip) { PlayOneShot(clip, 1f); }
-
-		public void PlayOneShot(AudioClip clip, float volumeScale)
-		{
-			if (clip == null || !isActiveAndEnabled || Speed <= 0f) return;
-			m_one_shots_end = Math.Max(m_one_shots_end, Time.time + clip.length / Speed);
-		}
-
 		public void Stop()
 		{
 			m_playing = false;
 			m_paused = false;
 			m_one_shots_end = float.NegativeInfinity;
-		}
-
-		public void Pause()
-		{
-			if (!m_playing || m_paused) return;
-			m_paused_at = Played;
-			m_paused = true;
-		}
-
-		public void UnPause()
-		{
-			if (!m_paused) return;
-			m_paused = false;
-			time = m_paused_at;
 		}
 
 		void OnEnable() { if (playOnAwake && clip != null) Play(); }

@@ -6,21 +6,14 @@ using System.Text.RegularExpressions;
 
 namespace UnityEngine
 {
-	public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
-
 	[RequireComponent(typeof(RectTransform))]
 	public sealed class Canvas : Behaviour
 	{
-		public RenderMode renderMode { get; set; }
-		public Camera worldCamera { get; set; }
-		public int sortingOrder { get; set; }
 	}
 
 	public sealed class CanvasGroup : Behaviour
 	{
-		public float alpha { get; set; } = 1f;
 		public bool interactable { get; set; } = true;
-		public bool blocksRaycasts { get; set; } = true;
 		public bool ignoreParentGroups { get; set; }
 	}
 
@@ -31,15 +24,9 @@ namespace UnityEngine
 		[NonSerialized] Material m_Material;
 		[NonSerialized] Texture m_Texture;
 
-		public bool cull { get; set; }
-
 		public void SetColor(Color color) { m_Color = color; }
 		public Color GetColor() { return m_Color; }
-		public void SetAlpha(float alpha) { m_Color.a = alpha; }
-		public float GetAlpha() { return m_Color.a; }
 		public void SetMaterial(Material material, Texture texture) { m_Material = material; m_Texture = texture; }
-		public Material GetMaterial() { return m_Material; }
-		public void Clear() { }
 	}
 
 	public interface ICanvasRaycastFilter
@@ -74,8 +61,6 @@ namespace UnityEngine
 
 	public sealed class Font : Object
 	{
-		public Font() { }
-		public Font(string name) { this.name = name; }
 	}
 
 	public struct TextGenerationSettings
@@ -101,9 +86,6 @@ namespace UnityEngine
 	// line spacing high, both times the scale factor; rich text tags take no room.
 	public sealed class TextGenerator
 	{
-		public TextGenerator() { }
-		public TextGenerator(int initialCapacity) { }
-
 		static string[] Lines(string str, TextGenerationSettings settings)
 		{
 			str = str ?? "";

@@ -17,8 +17,6 @@ namespace UnityEngine
 
 		int m_Mask;
 
-		public int value { get { return m_Mask; } set { m_Mask = value; } }
-
 		public static implicit operator int(LayerMask mask) { return mask.m_Mask; }
 		public static implicit operator LayerMask(int intVal) { LayerMask m; m.m_Mask = intVal; return m; }
 
@@ -31,8 +29,6 @@ namespace UnityEngine
 			for (int i = 0; i < names.Length && i < 32; ++i)
 				if (names[i] != null) s_names[i] = names[i];
 		}
-
-		public static string LayerToName(int layer) { return layer >= 0 && layer < 32 ? s_names[layer] : ""; }
 
 		public static int NameToLayer(string layerName)
 		{
@@ -52,7 +48,6 @@ namespace UnityEngine
 		}
 	}
 
-	public enum ForceMode2D { Force = 0, Impulse = 1 }
 	public enum RigidbodyType2D { Dynamic = 0, Kinematic = 1, Static = 2 }
 	[Flags] public enum RigidbodyConstraints2D { None = 0, FreezePositionX = 1, FreezePositionY = 2, FreezeRotation = 4, FreezePosition = 3, FreezeAll = 7 }
 
@@ -76,18 +71,8 @@ namespace UnityEngine
 		public Vector2 velocity { get { return m_velocity; } set { m_velocity = value; m_sleeping = false; } }
 		public float angularVelocity { get { return m_angular_velocity; } set { m_angular_velocity = value; m_sleeping = false; } }
 		public float mass { get { return m_mass; } set { m_mass = Mathf.Max(value, 0.0001f); } }
-		public float drag { get { return m_drag; } set { m_drag = Mathf.Max(value, 0f); } }
-		public float angularDrag { get { return m_angular_drag; } set { m_angular_drag = Mathf.Max(value, 0f); } }
-		public float gravityScale { get { return m_gravity_scale; } set { m_gravity_scale = value; } }
 		public RigidbodyType2D bodyType { get { return m_body_type; } set { m_body_type = value; } }
-		public bool isKinematic { get { return m_body_type == RigidbodyType2D.Kinematic; } set { m_body_type = value ? RigidbodyType2D.Kinematic : RigidbodyType2D.Dynamic; } }
 		public bool simulated { get { return m_simulated; } set { m_simulated = value; } }
-		public RigidbodyConstraints2D constraints { get { return m_constraints; } set { m_constraints = value; } }
-		public bool freezeRotation
-		{
-			get { return (m_constraints & RigidbodyConstraints2D.FreezeRotation) != 0; }
-			set { m_constraints = value ? m_constraints | RigidbodyConstraints2D.FreezeRotation : m_constraints & ~RigidbodyConstraints2D.FreezeRotation; }
-		}
 
 		// The body's pose is its transform's: setting it moves the transform at once.
 		public Vector2 position
@@ -104,29 +89,7 @@ namespace UnityEngine
 
 		public Vector2 worldCenterOfMass { get { return position; } }
 
-		public void AddForce(Vector2 force) { AddForce(force, ForceMode2D.Force); }
-
-		public void AddForce(Vector2 force, ForceMode2D mode)
-		{
-			if (m_body_type != RigidbodyType2D.Dynamic) return;
-			if (mode == ForceMode2D.Impulse) m_velocity += force / m_mass;
-			else m_force += force;
-			m_sleeping = false;
-		}
-
-		public void AddTorque(float torque) { AddTorque(torque, ForceMode2D.Force); }
-
-		public void AddTorque(float torque, ForceMode2D mode)
-		{
-			if (m_body_type != RigidbodyType2D.Dynamic) return;
-			// The inertia is taken as the mass's: a unit disc of that mass about its centre.
-			if (mode == ForceMode2D.Impulse) m_angular_velocity += torque / m_mass * Mathf.Rad2Deg;
-			else m_torque += torque;
-			m_sleeping = false;
-		}
-
 		public void MovePosition(Vector2 position) { m_move_position = position; m_sleeping = false; }
-		public void MoveRotation(float angle) { m_move_rotation = angle; m_sleeping = false; }
 
 		public Vector2 GetPointVelocity(Vector2 point)
 		{
@@ -134,11 +97,6 @@ namespace UnityEngine
 			float w = m_angular_velocity * Mathf.Deg2Rad;
 			return m_velocity + new Vector2(-w * r.y, w * r.x);
 		}
-
-		public void Sleep() { m_sleeping = true; }
-		public void WakeUp() { m_sleeping = false; }
-		public bool IsSleeping() { return m_sleeping; }
-		public bool IsAwake() { return !m_sleeping; }
 
 		internal bool InWorld { get { return m_simulated && !m_destroyed && gameObject != null && gameObject.IsRunning; } }
 
@@ -192,8 +150,6 @@ namespace UnityEngine
 			}
 		}
 
-		public bool OverlapPoint(Vector2 point) { return Physics2D.Overlaps(Shape(), Physics2D.Shape.Circle(point, 0f)); }
-
 		// The collider takes part in the physics: enabled, on a running object, its body simulated.
 		internal bool InWorld
 		{
@@ -241,7 +197,6 @@ namespace UnityEngine
 		bool m_enable_collision;
 
 		public Rigidbody2D connectedBody { get { return m_connected_body; } set { m_connected_body = value; Reconfigure(); } }
-		public bool enableCollision { get { return m_enable_collision; } set { m_enable_collision = value; } }
 		public Rigidbody2D attachedRigidbody { get { return GetComponent<Rigidbody2D>(); } }
 
 		internal virtual void Reconfigure() { }
@@ -270,8 +225,6 @@ namespace UnityEngine
 		[NonSerialized] bool m_configured;
 
 		public float distance { get { return m_distance; } set { m_distance = value; m_auto_configure_distance = false; } }
-		public bool maxDistanceOnly { get { return m_max_distance_only; } set { m_max_distance_only = value; } }
-		public bool autoConfigureDistance { get { return m_auto_configure_distance; } set { m_auto_configure_distance = value; Reconfigure(); } }
 
 		internal override void Reconfigure() { m_configured = false; }
 
@@ -302,11 +255,8 @@ namespace UnityEngine
 	{
 		public Vector2 point { get; internal set; }
 		public Vector2 normal { get; internal set; }
-		public float separation { get; internal set; }
 		public Collider2D collider { get; internal set; }
 		public Collider2D otherCollider { get; internal set; }
-		public Rigidbody2D rigidbody { get { return collider != null ? collider.attachedRigidbody : null; } }
-		public Rigidbody2D otherRigidbody { get { return otherCollider != null ? otherCollider.attachedRigidbody : null; } }
 		public Vector2 relativeVelocity { get; internal set; }
 	}
 
@@ -320,15 +270,8 @@ namespace UnityEngine
 		public Collider2D collider { get { return m_collider; } }
 		/// <summary>The receiving object's own collider.</summary>
 		public Collider2D otherCollider { get { return m_other_collider; } }
-		public Rigidbody2D rigidbody { get { return m_collider != null ? m_collider.attachedRigidbody : null; } }
-		public Rigidbody2D otherRigidbody { get { return m_other_collider != null ? m_other_collider.attachedRigidbody : null; } }
 		public GameObject gameObject { get { return m_collider != null ? m_collider.gameObject : null; } }
-		public Transform transform { get { return m_collider != null ? m_collider.transform : null; } }
 		public Vector2 relativeVelocity { get { return m_relative_velocity; } }
-		public ContactPoint2D[] contacts { get { return m_contacts; } }
-		public int contactCount { get { return m_contacts.Length; } }
-		public bool enabled { get { return true; } }
-		public ContactPoint2D GetContact(int index) { return m_contacts[index]; }
 	}
 
 	public struct RaycastHit2D
@@ -341,17 +284,12 @@ namespace UnityEngine
 		public Vector2 centroid { get; set; }
 		public float distance { get; set; }
 		public float fraction { get; set; }
-		public Rigidbody2D rigidbody { get { return m_collider != null ? m_collider.attachedRigidbody : null; } }
-		public Transform transform { get { return m_collider != null ? m_collider.transform : null; } }
 
 		public static implicit operator bool(RaycastHit2D hit) { return hit.m_collider != null; }
 	}
 
 	public static class Physics2D
 	{
-		public const int AllLayers = -1;
-		public const int DefaultRaycastLayers = ~(1 << 2);
-		public const int IgnoreRaycastLayer = 1 << 2;
 
 		static readonly HashSet<long> s_touching = new HashSet<long>();
 		static readonly int[] s_ignore = new int[32];
@@ -433,17 +371,12 @@ namespace UnityEngine
 			return hits.ToArray();
 		}
 
-		public static Collider2D[] OverlapCircleAll(Vector2 point, float radius) { return OverlapCircleAll(point, radius, DefaultRaycastLayers); }
 		public static Collider2D[] OverlapCircleAll(Vector2 point, float radius, int layerMask) { return OverlapAll(Shape.Circle(point, radius), layerMask); }
 
-		public static Collider2D[] OverlapBoxAll(Vector2 point, Vector2 size, float angle) { return OverlapBoxAll(point, size, angle, DefaultRaycastLayers); }
 		public static Collider2D[] OverlapBoxAll(Vector2 point, Vector2 size, float angle, int layerMask)
 		{
 			return OverlapAll(Shape.Box(point, new Vector2(Mathf.Abs(size.x), Mathf.Abs(size.y)) * 0.5f, angle), layerMask);
 		}
-
-		public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction) { return Raycast(origin, direction, float.PositiveInfinity, DefaultRaycastLayers); }
-		public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction, float distance) { return Raycast(origin, direction, distance, DefaultRaycastLayers); }
 
 		/// <summary>The nearest collider along the ray; a ray starting inside one hits it at once.</summary>
 		public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction, float distance, int layerMask)

@@ -14,14 +14,8 @@ namespace UnityEngine
 {
 	public enum TextureFormat { Alpha8 = 1, ARGB4444 = 2, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, RGB565 = 7, R16 = 9, DXT1 = 10, DXT5 = 12, RGBA4444 = 13, BGRA32 = 14, RHalf = 15, RGHalf = 16, RGBAHalf = 17, RFloat = 18, RGFloat = 19, RGBAFloat = 20, R8 = 63 }
 	public enum FilterMode { Point = 0, Bilinear = 1, Trilinear = 2 }
-	public enum TextureWrapMode { Repeat = 0, Clamp = 1, Mirror = 2, MirrorOnce = 3 }
 	public enum RenderTextureFormat { ARGB32 = 0, Depth = 1, ARGBHalf = 2, Shadowmap = 3, RGB565 = 4, ARGB4444 = 5, ARGB1555 = 6, Default = 7, ARGB2101010 = 8, DefaultHDR = 9, ARGBFloat = 11, RGFloat = 12, RGHalf = 13, RFloat = 14, RHalf = 15, R8 = 16 }
-	public enum RenderTextureReadWrite { Default = 0, Linear = 1, sRGB = 2 }
 	public enum MeshTopology { Triangles = 0, Quads = 2, Lines = 3, LineStrip = 4, Points = 5 }
-	public enum SpriteDrawMode { Simple = 0, Sliced = 1, Tiled = 2 }
-	public enum WrapMode { Default = 0, Once = 1, Clamp = 1, Loop = 2, PingPong = 4, ClampForever = 8 }
-	public enum PlayMode { StopSameLayer = 0, StopAll = 4 }
-	public enum ParticleSystemStopBehavior { StopEmittingAndClear = 0, StopEmitting = 1 }
 
 	// ---- material properties ----
 
@@ -38,8 +32,6 @@ namespace UnityEngine
 			if (i >= 0) values[i] = v;
 			else { ids.Add(id); values.Add(v); }
 		}
-
-		public bool Has(int id) { return ids.IndexOf(id) >= 0; }
 
 		public object Get(int id) { int i = ids.IndexOf(id); return i >= 0 ? values[i] : null; }
 
@@ -84,9 +76,6 @@ namespace UnityEngine
 			if (!s_ids.TryGetValue(name, out id)) s_ids[name] = id = s_ids.Count + 1;
 			return id;
 		}
-
-		public bool isSupported { get { return true; } }
-		public int maximumLOD { get; set; } = -1;
 	}
 
 	public class Material : Object
@@ -94,7 +83,6 @@ namespace UnityEngine
 		Shader m_shader;
 		PropertyStore m_props = new PropertyStore();
 		List<string> m_keywords = new List<string>();
-		int m_render_queue = -1;
 
 		Material() { }
 
@@ -105,13 +93,10 @@ namespace UnityEngine
 			m_shader = source.m_shader;
 			source.m_props.CopyTo(m_props);
 			m_keywords.AddRange(source.m_keywords);
-			m_render_queue = source.m_render_queue;
 			name = source.name;
 		}
 
 		public Shader shader { get { return m_shader; } set { m_shader = value; } }
-		public int renderQueue { get { return m_render_queue >= 0 ? m_render_queue : 2000; } set { m_render_queue = value; } }
-		public int passCount { get { return 1; } }
 
 		public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
 		public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
@@ -120,58 +105,34 @@ namespace UnityEngine
 		public void SetFloat(int nameID, float value) { m_props.Set(nameID, value); }
 		public float GetFloat(string name) { return GetFloat(Shader.PropertyToID(name)); }
 		public float GetFloat(int nameID) { return m_props.GetFloat(nameID); }
-		public void SetInt(string name, int value) { SetFloat(name, value); }
-		public void SetInt(int nameID, int value) { SetFloat(nameID, value); }
-		public int GetInt(string name) { return (int)GetFloat(name); }
-		public int GetInt(int nameID) { return (int)GetFloat(nameID); }
 		public void SetColor(string name, Color value) { SetColor(Shader.PropertyToID(name), value); }
 		public void SetColor(int nameID, Color value) { m_props.Set(nameID, value); }
 		public Color GetColor(string name) { return GetColor(Shader.PropertyToID(name)); }
 		public Color GetColor(int nameID) { return m_props.GetVector(nameID); }
 		public void SetVector(string name, Vector4 value) { SetVector(Shader.PropertyToID(name), value); }
 		public void SetVector(int nameID, Vector4 value) { m_props.Set(nameID, value); }
-		public Vector4 GetVector(string name) { return GetVector(Shader.PropertyToID(name)); }
-		public Vector4 GetVector(int nameID) { return m_props.GetVector(nameID); }
 		public void SetTexture(string name, Texture value) { SetTexture(Shader.PropertyToID(name), value); }
 		public void SetTexture(int nameID, Texture value) { m_props.Set(nameID, value); }
 		public Texture GetTexture(string name) { return GetTexture(Shader.PropertyToID(name)); }
 		public Texture GetTexture(int nameID) { return m_props.Get(nameID) as Texture; }
 
-		/// <summary>Whether the property has been given a value.</summary>
-		public bool HasProperty(string name) { return HasProperty(Shader.PropertyToID(name)); }
-		public bool HasProperty(int nameID) { return m_props.Has(nameID); }
-
 		public void EnableKeyword(string keyword) { if (!m_keywords.Contains(keyword)) m_keywords.Add(keyword); }
-		public void DisableKeyword(string keyword) { m_keywords.Remove(keyword); }
-		public bool IsKeywordEnabled(string keyword) { return m_keywords.Contains(keyword); }
-		public string[] shaderKeywords { get { return m_keywords.ToArray(); } set { m_keywords = new List<string>(value ?? new string[0]); } }
-
-		public bool SetPass(int pass) { return true; }
-
-		public void CopyPropertiesFromMaterial(Material mat) { mat.m_props.CopyTo(m_props); }
 	}
 
 	public sealed class MaterialPropertyBlock
 	{
 		internal PropertyStore m_props = new PropertyStore();
 
-		public bool isEmpty { get { return m_props.ids.Count == 0; } }
 		public void Clear() { m_props.ids.Clear(); m_props.values.Clear(); }
 
 		public void SetFloat(string name, float value) { SetFloat(Shader.PropertyToID(name), value); }
 		public void SetFloat(int nameID, float value) { m_props.Set(nameID, value); }
-		public float GetFloat(string name) { return GetFloat(Shader.PropertyToID(name)); }
-		public float GetFloat(int nameID) { return m_props.GetFloat(nameID); }
-		public void SetInt(string name, int value) { SetFloat(name, value); }
-		public int GetInt(string name) { return (int)GetFloat(name); }
 		public void SetColor(string name, Color value) { SetColor(Shader.PropertyToID(name), value); }
 		public void SetColor(int nameID, Color value) { m_props.Set(nameID, value); }
 		public Color GetColor(string name) { return GetColor(Shader.PropertyToID(name)); }
 		public Color GetColor(int nameID) { return m_props.GetVector(nameID); }
 		public void SetVector(string name, Vector4 value) { SetVector(Shader.PropertyToID(name), value); }
 		public void SetVector(int nameID, Vector4 value) { m_props.Set(nameID, value); }
-		public Vector4 GetVector(string name) { return GetVector(Shader.PropertyToID(name)); }
-		public Vector4 GetVector(int nameID) { return m_props.GetVector(nameID); }
 		public void SetTexture(string name, Texture value) { SetTexture(Shader.PropertyToID(name), value); }
 		public void SetTexture(int nameID, Texture value) { m_props.Set(nameID, value); }
 		public Texture GetTexture(string name) { return GetTexture(Shader.PropertyToID(name)); }
@@ -190,7 +151,6 @@ namespace UnityEngine
 		[NonSerialized] Material m_owned;
 
 		public bool enabled { get { return m_enabled; } set { m_enabled = value; } }
-		public int sortingOrder { get { return m_sorting_order; } set { m_sorting_order = value; } }
 		public string sortingLayerName { get { return m_sorting_layer_name; } set { m_sorting_layer_name = value ?? "Default"; } }
 
 		public Material sharedMaterial
@@ -236,8 +196,6 @@ namespace UnityEngine
 
 		public void GetPropertyBlock(MaterialPropertyBlock dest) { m_block.CopyTo(dest.m_props); }
 
-		public bool HasPropertyBlock() { return m_block.ids.Count > 0; }
-
 		// The box in the renderer's own space that it covers.
 		internal virtual Bounds LocalBounds() { return new Bounds(Vector3.zero, Vector3.zero); }
 
@@ -272,25 +230,15 @@ namespace UnityEngine
 	{
 		Sprite m_sprite;
 		Color m_color = Color.white;
-		bool m_flip_x, m_flip_y;
-		SpriteDrawMode m_draw_mode;
-		Vector2 m_size = Vector2.one;
 
-		public Sprite sprite { get { return m_sprite; } set { m_sprite = value; if (value != null && m_draw_mode == SpriteDrawMode.Simple) m_size = value.bounds.size; } }
+		public Sprite sprite { get { return m_sprite; } set { m_sprite = value; } }
 		public Color color { get { return m_color; } set { m_color = value; } }
-		public bool flipX { get { return m_flip_x; } set { m_flip_x = value; } }
-		public bool flipY { get { return m_flip_y; } set { m_flip_y = value; } }
-		public SpriteDrawMode drawMode { get { return m_draw_mode; } set { m_draw_mode = value; } }
-		public Vector2 size { get { return m_size; } set { m_size = value; } }
 
 		internal override Bounds LocalBounds()
 		{
-			if (m_draw_mode != SpriteDrawMode.Simple) return new Bounds(Vector3.zero, m_size);
 			if (m_sprite == null) return base.LocalBounds();
 			Bounds b = m_sprite.bounds;
 			Vector3 c = b.center;
-			if (m_flip_x) c.x = -c.x;
-			if (m_flip_y) c.y = -c.y;
 			return new Bounds(c, b.size);
 		}
 	}
@@ -335,13 +283,10 @@ namespace UnityEngine
 		public Mesh() { }
 
 		public Vector3[] vertices { get { return (Vector3[])m_vertices.Clone(); } set { m_vertices = (Vector3[])(value ?? new Vector3[0]).Clone(); RecalculateBounds(); } }
-		public Vector3[] normals { get { return (Vector3[])m_normals.Clone(); } set { m_normals = (Vector3[])(value ?? new Vector3[0]).Clone(); } }
 		public Color[] colors { get { return (Color[])m_colors.Clone(); } set { m_colors = (Color[])(value ?? new Color[0]).Clone(); } }
 		public Vector2[] uv { get { return UV2(0); } set { SetUVs(0, value); } }
 		public Vector2[] uv2 { get { return UV2(1); } set { SetUVs(1, value); } }
-		public int vertexCount { get { return m_vertices.Length; } }
 		public Bounds bounds { get { return m_bounds; } set { m_bounds = value; } }
-		public bool isReadable { get { return true; } }
 
 		public int subMeshCount
 		{
@@ -385,11 +330,9 @@ namespace UnityEngine
 		}
 
 		public void SetVertices(List<Vector3> inVertices) { vertices = inVertices.ToArray(); }
-		public void SetNormals(List<Vector3> inNormals) { normals = inNormals.ToArray(); }
 		public void SetColors(List<Color> inColors) { colors = inColors.ToArray(); }
 
 		public void SetUVs(int channel, List<Vector2> uvs) { SetUVs(channel, uvs.ToArray()); }
-		public void SetUVs(int channel, List<Vector3> uvs) { m_uvs[channel] = uvs.ConvertAll(v => (Vector4)v).ToArray(); }
 		public void SetUVs(int channel, List<Vector4> uvs) { m_uvs[channel] = uvs.ToArray(); }
 		public void SetUVs(int channel, Vector2[] uvs) { m_uvs[channel] = Array.ConvertAll(uvs ?? new Vector2[0], v => (Vector4)v); }
 
@@ -403,14 +346,7 @@ namespace UnityEngine
 			if (calculateBounds) RecalculateBounds();
 		}
 
-		public void SetIndices(List<int> indices, MeshTopology topology, int submesh) { SetIndices(indices.ToArray(), topology, submesh, true); }
-
 		public int[] GetIndices(int submesh) { return (int[])m_indices[submesh].Clone(); }
-		public MeshTopology GetTopology(int submesh) { return m_topologies[submesh]; }
-
-		public void SetTriangles(int[] triangles, int submesh) { SetIndices(triangles, MeshTopology.Triangles, submesh, true); }
-		public void SetTriangles(List<int> triangles, int submesh) { SetIndices(triangles.ToArray(), MeshTopology.Triangles, submesh, true); }
-		public int[] GetTriangles(int submesh) { return GetIndices(submesh); }
 
 		public void RecalculateBounds()
 		{
@@ -445,12 +381,9 @@ namespace UnityEngine
 
 		public Texture2D texture { get { return m_texture; } }
 		public Rect rect { get { return m_rect; } }
-		public Rect textureRect { get { return m_rect; } }
 		/// <summary>In pixels from the rect's corner.</summary>
 		public Vector2 pivot { get { return m_pivot; } }
 		public float pixelsPerUnit { get { return m_pixels_per_unit; } }
-		public Vector4 border { get { return m_border; } }
-		public bool packed { get { return false; } }
 
 		/// <summary>In world units about the pivot.</summary>
 		public Bounds bounds
@@ -469,19 +402,13 @@ namespace UnityEngine
 	public class Texture : Object
 	{
 		int m_width, m_height;
-		TextureWrapMode m_wrap_mode = TextureWrapMode.Repeat;
 		FilterMode m_filter_mode = FilterMode.Bilinear;
-		int m_aniso_level = 1;
 
 		protected Texture() { }
 
 		public virtual int width { get { return m_width; } set { m_width = value; } }
 		public virtual int height { get { return m_height; } set { m_height = value; } }
-		public TextureWrapMode wrapMode { get { return m_wrap_mode; } set { m_wrap_mode = value; } }
 		public FilterMode filterMode { get { return m_filter_mode; } set { m_filter_mode = value; } }
-		public int anisoLevel { get { return m_aniso_level; } set { m_aniso_level = value; } }
-		public float mipMapBias { get; set; }
-		public Vector2 texelSize { get { return new Vector2(m_width > 0 ? 1f / m_width : 0f, m_height > 0 ? 1f / m_height : 0f); } }
 
 		// The pixels, bottom row first; null when there are none (a blank texture).
 		internal virtual Color[] Pixels { get { return null; } }
@@ -489,7 +416,7 @@ namespace UnityEngine
 
 	public sealed class Texture2D : Texture
 	{
-		static Texture2D s_white, s_black;
+		static Texture2D s_white;
 
 		TextureFormat m_format = TextureFormat.RGBA32;
 		bool m_mip_chain;
@@ -512,15 +439,12 @@ namespace UnityEngine
 		}
 
 		public TextureFormat format { get { return m_format; } }
-		public int mipmapCount { get { return m_mip_chain ? 1 + (int)Math.Floor(Math.Log(Math.Max(width, height), 2)) : 1; } }
-		public bool isReadable { get { return true; } }
 		public override int width { get { return base.width; } set { throw new InvalidOperationException("Texture2D width is read-only; use Resize"); } }
 		public override int height { get { return base.height; } set { throw new InvalidOperationException("Texture2D height is read-only; use Resize"); } }
 
 		internal override Color[] Pixels { get { return m_pixels; } }
 
 		public static Texture2D whiteTexture { get { return s_white ?? (s_white = Filled(Color.white, "UnityWhite")); } }
-		public static Texture2D blackTexture { get { return s_black ?? (s_black = Filled(Color.black, "UnityBlack")); } }
 
 		static Texture2D Filled(Color c, string n)
 		{
@@ -552,7 +476,6 @@ namespace UnityEngine
 
 		int Wrap(int v, int size)
 		{
-			if (wrapMode == TextureWrapMode.Clamp) return Math.Max(0, Math.Min(size - 1, v));
 			v %= size;
 			return v < 0 ? v + size : v;
 		}
@@ -563,17 +486,6 @@ namespace UnityEngine
 		{
 			if (x < 0 || y < 0 || x >= width || y >= height) return;
 			m_pixels[y * width + x] = Store(color);
-		}
-
-		public Color[] GetPixels() { return (Color[])m_pixels.Clone(); }
-
-		public Color[] GetPixels(int x, int y, int blockWidth, int blockHeight)
-		{
-			var r = new Color[blockWidth * blockHeight];
-			for (int j = 0; j < blockHeight; ++j)
-				for (int i = 0; i < blockWidth; ++i)
-					r[j * blockWidth + i] = GetPixel(x + i, y + j);
-			return r;
 		}
 
 		public void SetPixels(Color[] colors) { SetPixels(0, 0, width, height, colors); }
@@ -587,8 +499,6 @@ namespace UnityEngine
 		}
 
 		public void Apply() { }
-		public void Apply(bool updateMipmaps) { }
-		public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
 
 		/// <summary>Copies a rect of the active render texture's pixels (blank for the screen) to (destX, destY).</summary>
 		public void ReadPixels(Rect source, int destX, int destY) { ReadPixels(source, destX, destY, true); }
@@ -701,16 +611,13 @@ namespace UnityEngine
 
 		int m_depth;
 		RenderTextureFormat m_format = RenderTextureFormat.Default;
-		int m_anti_aliasing = 1;
 		[NonSerialized] bool m_created;
 		[NonSerialized] Color[] m_pixels;
 
 		RenderTexture() { }
 
 		public RenderTexture(int width, int height, int depth) : this(width, height, depth, RenderTextureFormat.Default) { }
-		public RenderTexture(int width, int height, int depth, RenderTextureFormat format) : this(width, height, depth, format, RenderTextureReadWrite.Default) { }
-
-		public RenderTexture(int width, int height, int depth, RenderTextureFormat format, RenderTextureReadWrite readWrite)
+		public RenderTexture(int width, int height, int depth, RenderTextureFormat format)
 		{
 			this.width = width;
 			this.height = height;
@@ -725,7 +632,6 @@ namespace UnityEngine
 		public override int height { get { return base.height; } set { if (value != base.height) { base.height = value; m_pixels = null; } } }
 		public int depth { get { return m_depth; } set { m_depth = value; } }
 		public RenderTextureFormat format { get { return m_format; } set { m_format = value; } }
-		public int antiAliasing { get { return m_anti_aliasing; } set { m_anti_aliasing = value; } }
 
 		// Blank (clear) until something is copied in.
 		internal override Color[] Pixels { get { return m_pixels ?? (m_pixels = new Color[Math.Max(0, width * height)]); } }
@@ -733,15 +639,10 @@ namespace UnityEngine
 
 		public bool Create() { m_created = true; return true; }
 		public void Release() { m_created = false; m_pixels = null; }
-		public bool IsCreated() { return m_created; }
 		public void DiscardContents() { m_pixels = null; }
 
-		public static RenderTexture GetTemporary(int width, int height) { return GetTemporary(width, height, 0, RenderTextureFormat.Default); }
-		public static RenderTexture GetTemporary(int width, int height, int depthBuffer) { return GetTemporary(width, height, depthBuffer, RenderTextureFormat.Default); }
-		public static RenderTexture GetTemporary(int width, int height, int depthBuffer, RenderTextureFormat format) { return GetTemporary(width, height, depthBuffer, format, RenderTextureReadWrite.Default); }
-
 		/// <summary>A render texture of that kind, reused from those released if one fits.</summary>
-		public static RenderTexture GetTemporary(int width, int height, int depthBuffer, RenderTextureFormat format, RenderTextureReadWrite readWrite)
+		public static RenderTexture GetTemporary(int width, int height, int depthBuffer, RenderTextureFormat format)
 		{
 			foreach (RenderTexture rt in s_free_temporaries)
 				if (rt && rt.width == width && rt.height == height && rt.m_depth == depthBuffer && rt.m_format == format)
@@ -749,7 +650,7 @@ namespace UnityEngine
 					s_free_temporaries.Remove(rt);
 					return rt;
 				}
-			var t = new RenderTexture(width, height, depthBuffer, format, readWrite) { name = "TempBuffer" };
+			var t = new RenderTexture(width, height, depthBuffer, format) { name = "TempBuffer" };
 			t.Create();
 			return t;
 		}
@@ -780,12 +681,7 @@ namespace UnityEngine
 
 		public static void Blit(Texture source, RenderTexture dest, Material mat) { Blit(source, dest); }
 		public static void Blit(Texture source, RenderTexture dest, Material mat, int pass) { Blit(source, dest); }
-		public static void Blit(Texture source, Material mat) { }
-		public static void Blit(Texture source, Material mat, int pass) { }
 
-		public static void DrawMesh(Mesh mesh, Vector3 position, Quaternion rotation, Material material, int layer) { }
-		public static void DrawMesh(Mesh mesh, Vector3 position, Quaternion rotation, Material material, int layer, Camera camera) { }
-		public static void DrawMesh(Mesh mesh, Vector3 position, Quaternion rotation, Material material, int layer, Camera camera, int submeshIndex) { }
 		public static void DrawMesh(Mesh mesh, Vector3 position, Quaternion rotation, Material material, int layer, Camera camera, int submeshIndex, MaterialPropertyBlock properties) { }
 	}
 
@@ -801,15 +697,6 @@ namespace UnityEngine
 
 	public sealed class ParticleSystem : Behaviour
 	{
-		public struct MinMaxCurve
-		{
-			float m_constant;
-			public MinMaxCurve(float constant) { m_constant = constant; }
-			public float constant { get { return m_constant; } set { m_constant = value; } }
-			public float Evaluate(float time) { return m_constant; }
-			public static implicit operator MinMaxCurve(float constant) { return new MinMaxCurve(constant); }
-		}
-
 		public struct Burst
 		{
 			float m_time;
@@ -823,8 +710,6 @@ namespace UnityEngine
 			public float time { get { return m_time; } set { m_time = value; } }
 			public short minCount { get { return m_min; } set { m_min = value; } }
 			public short maxCount { get { return m_max; } set { m_max = value; } }
-			public int cycleCount { get { return m_cycles; } set { m_cycles = value; } }
-			public float repeatInterval { get { return m_interval; } set { m_interval = value; } }
 		}
 
 		public struct MainModule
@@ -834,12 +719,6 @@ namespace UnityEngine
 
 			public float duration { get { return m_ps.m_duration; } set { m_ps.m_duration = Mathf.Max(value, 0.05f); } }
 			public bool loop { get { return m_ps.m_loop; } set { m_ps.m_loop = value; } }
-			public bool playOnAwake { get { return m_ps.m_play_on_awake; } set { m_ps.m_play_on_awake = value; } }
-			public float simulationSpeed { get { return m_ps.m_simulation_speed; } set { m_ps.m_simulation_speed = value; } }
-			public MinMaxCurve startLifetime { get { return m_ps.m_start_lifetime; } set { m_ps.m_start_lifetime = value.constant; } }
-			public MinMaxCurve startSpeed { get { return m_ps.m_start_speed; } set { m_ps.m_start_speed = value.constant; } }
-			public MinMaxCurve startSize { get { return m_ps.m_start_size; } set { m_ps.m_start_size = value.constant; } }
-			public int maxParticles { get { return m_ps.m_max_particles; } set { m_ps.m_max_particles = value; } }
 		}
 
 		public struct EmissionModule
@@ -848,7 +727,6 @@ namespace UnityEngine
 			internal EmissionModule(ParticleSystem ps) { m_ps = ps; }
 
 			public bool enabled { get { return m_ps.m_emission_enabled; } set { m_ps.m_emission_enabled = value; } }
-			public MinMaxCurve rateOverTime { get { return m_ps.m_rate_over_time; } set { m_ps.m_rate_over_time = value.constant; } }
 			public int burstCount { get { return m_ps.m_bursts.Count; } }
 
 			public int GetBursts(Burst[] bursts)
@@ -860,8 +738,6 @@ namespace UnityEngine
 
 			public void SetBursts(Burst[] bursts) { SetBursts(bursts, bursts.Length); }
 			public void SetBursts(Burst[] bursts, int size) { m_ps.m_bursts = new List<Burst>(bursts).GetRange(0, size); }
-			public Burst GetBurst(int index) { return m_ps.m_bursts[index]; }
-			public void SetBurst(int index, Burst burst) { m_ps.m_bursts[index] = burst; }
 		}
 
 		float m_duration = 5f;
@@ -917,18 +793,6 @@ namespace UnityEngine
 			set { m_start = Time.time - value / Speed; }
 		}
 
-		/// <summary>About how many particles are alive: the rate times the lifetime while emitting, and the bursts.</summary>
-		public int particleCount
-		{
-			get
-			{
-				if (!isPlaying) return 0;
-				float n = isEmitting ? m_rate_over_time * Mathf.Min(m_start_lifetime, (Time.time - m_start) * Speed) : 0f;
-				foreach (Burst b in m_bursts) n += (b.minCount + b.maxCount) / 2;
-				return Mathf.Min(m_max_particles, Mathf.RoundToInt(n));
-			}
-		}
-
 		List<ParticleSystem> Systems(bool withChildren)
 		{
 			var list = new List<ParticleSystem>();
@@ -949,17 +813,13 @@ namespace UnityEngine
 			m_stop = float.PositiveInfinity;
 		}
 
-		public void Stop() { Stop(true, ParticleSystemStopBehavior.StopEmitting); }
-		public void Stop(bool withChildren) { Stop(withChildren, ParticleSystemStopBehavior.StopEmitting); }
+		public void Stop() { Stop(true); }
 
-		/// <summary>Emission ends now; the particles live out their lifetime unless cleared.</summary>
-		public void Stop(bool withChildren, ParticleSystemStopBehavior stopBehavior)
+		/// <summary>Emission ends now; the particles live out their lifetime.</summary>
+		public void Stop(bool withChildren)
 		{
 			foreach (ParticleSystem ps in Systems(withChildren))
-			{
 				if (ps.m_cycle && Time.time < ps.m_stop) ps.m_stop = Time.time;
-				if (stopBehavior == ParticleSystemStopBehavior.StopEmittingAndClear) ps.ClearOne();
-			}
 		}
 
 		public void Clear() { Clear(true); }
@@ -969,12 +829,6 @@ namespace UnityEngine
 		{
 			m_emitted_until = float.NegativeInfinity;
 			if (!isEmitting) m_cycle = false;
-		}
-
-		/// <summary>Particles made now live out the start lifetime.</summary>
-		public void Emit(int count)
-		{
-			if (count > 0) m_emitted_until = Mathf.Max(m_emitted_until, Time.time + m_start_lifetime / Speed);
 		}
 
 		public bool IsAlive() { return IsAlive(true); }
@@ -1001,8 +855,6 @@ namespace UnityEngine
 	public sealed class AnimationClip : Object
 	{
 		float m_frame_rate = 60f;
-		WrapMode m_wrap_mode;
-		bool m_legacy;
 		List<AnimationCurve> m_curves = new List<AnimationCurve>();
 
 		public AnimationClip() { }
@@ -1020,13 +872,7 @@ namespace UnityEngine
 		}
 
 		public float frameRate { get { return m_frame_rate; } set { m_frame_rate = value; } }
-		public WrapMode wrapMode { get { return m_wrap_mode; } set { m_wrap_mode = value; } }
-		public bool legacy { get { return m_legacy; } set { m_legacy = value; } }
 		public bool empty { get { return m_curves.Count == 0; } }
-
-		/// <summary>Keeps the curve; its last key gives the clip's length. Nothing is animated.</summary>
-		public void SetCurve(string relativePath, Type type, string propertyName, AnimationCurve curve) { m_curves.Add(curve); }
-		public void ClearCurves() { m_curves.Clear(); }
 	}
 
 	public sealed class AnimationState
@@ -1040,7 +886,6 @@ namespace UnityEngine
 		public AnimationClip clip { get { return m_clip; } }
 		public string name { get { return m_name; } set { m_name = value; } }
 		public float length { get { return m_clip != null ? m_clip.length : 0f; } }
-		public WrapMode wrapMode { get; set; }
 		public float weight { get; set; } = 1f;
 		public bool enabled { get { return m_playing; } set { if (value && !m_playing) Rebase(0f); m_playing = value; } }
 
@@ -1056,20 +901,14 @@ namespace UnityEngine
 			set { Rebase(value); }
 		}
 
-		public float normalizedTime { get { return length > 0f ? time / length : 0f; } set { time = value * length; } }
-
 		internal void Rebase(float t) { m_time_base = t; m_set_at = Time.time; }
 
-		internal WrapMode Wrap { get { return wrapMode != WrapMode.Default ? wrapMode : (m_clip != null ? m_clip.wrapMode : WrapMode.Default); } }
-
-		// Playing: enabled, and within the clip unless it repeats or holds its end.
+		// Playing: enabled, and within the clip.
 		internal bool Running
 		{
 			get
 			{
 				if (!m_playing) return false;
-				WrapMode w = Wrap;
-				if (w == WrapMode.Loop || w == WrapMode.PingPong || w == WrapMode.ClampForever) return true;
 				float t = time;
 				return m_speed >= 0f ? t < length : t > 0f;
 			}
@@ -1080,14 +919,11 @@ namespace UnityEngine
 	{
 		AnimationClip m_clip;
 		bool m_play_automatically = true;
-		WrapMode m_wrap_mode;
 		List<AnimationClip> m_clips = new List<AnimationClip>();
 		List<string> m_clip_names = new List<string>();
 		[NonSerialized] Dictionary<string, AnimationState> m_states;
 
 		public AnimationClip clip { get { return m_clip; } set { m_clip = value; } }
-		public bool playAutomatically { get { return m_play_automatically; } set { m_play_automatically = value; } }
-		public WrapMode wrapMode { get { return m_wrap_mode; } set { m_wrap_mode = value; } }
 
 		Dictionary<string, AnimationState> States()
 		{
@@ -1095,28 +931,15 @@ namespace UnityEngine
 			if (m_clip != null && !m_clip_names.Contains(m_clip.name)) { m_clips.Add(m_clip); m_clip_names.Add(m_clip.name); }
 			for (int i = 0; i < m_clips.Count; ++i)
 				if (!m_states.ContainsKey(m_clip_names[i]))
-					m_states[m_clip_names[i]] = new AnimationState { m_clip = m_clips[i], m_name = m_clip_names[i], wrapMode = m_wrap_mode };
+					m_states[m_clip_names[i]] = new AnimationState { m_clip = m_clips[i], m_name = m_clip_names[i] };
 			return m_states;
 		}
 
 		public AnimationState this[string name] { get { AnimationState s; return States().TryGetValue(name, out s) ? s : null; } }
 
-		public void AddClip(AnimationClip clip, string newName)
-		{
-			int i = m_clip_names.IndexOf(newName);
-			if (i >= 0) { m_clips[i] = clip; if (m_states != null) m_states.Remove(newName); }
-			else { m_clips.Add(clip); m_clip_names.Add(newName); }
-		}
-
-		public AnimationClip GetClip(string name) { int i = m_clip_names.IndexOf(name); return i >= 0 ? m_clips[i] : null; }
-		public int GetClipCount() { States(); return m_clips.Count; }
-
 		public bool isPlaying { get { foreach (AnimationState s in States().Values) if (s.Running) return true; return false; } }
-		public bool IsPlaying(string name) { AnimationState s = this[name]; return s != null && s.Running; }
 
 		public bool Play() { return m_clip != null && Play(m_clip.name); }
-		public bool Play(PlayMode mode) { return Play(); }
-		public bool Play(string animation, PlayMode mode) { return Play(animation); }
 
 		/// <summary>Plays the clip of that name from its start, stopping the others.</summary>
 		public bool Play(string animation)
@@ -1130,7 +953,6 @@ namespace UnityEngine
 		}
 
 		public void Stop() { foreach (AnimationState s in States().Values) { s.m_playing = false; s.Rebase(0f); } }
-		public void Stop(string name) { AnimationState s = this[name]; if (s != null) { s.m_playing = false; s.Rebase(0f); } }
 
 		public IEnumerator GetEnumerator() { return new List<AnimationState>(States().Values).GetEnumerator(); }
 
@@ -1144,14 +966,6 @@ namespace UnityEngine
 		internal float m_normalized_time;
 
 		public bool IsName(string name) { return name == m_name || name == "Base Layer." + m_name; }
-		public int fullPathHash { get { return Animator.StringToHash("Base Layer." + m_name); } }
-		public int shortNameHash { get { return Animator.StringToHash(m_name ?? ""); } }
-		public int nameHash { get { return fullPathHash; } }
-		public float normalizedTime { get { return m_normalized_time; } }
-		public float length { get { return 1f; } }
-		public float speed { get { return 1f; } }
-		public bool loop { get { return false; } }
-		public bool IsTag(string tag) { return false; }
 	}
 
 	/// <summary>Keeps its parameters and the state last played; there is no state machine.</summary>
@@ -1179,20 +993,11 @@ namespace UnityEngine
 
 		public void SetBool(string name, bool value) { SetBool(StringToHash(name), value); }
 		public void SetBool(int id, bool value) { m_params[id] = value; }
-		public bool GetBool(string name) { return GetBool(StringToHash(name)); }
 		public bool GetBool(int id) { object v = Param(id); return v is bool && (bool)v; }
 		public void SetFloat(string name, float value) { SetFloat(StringToHash(name), value); }
 		public void SetFloat(int id, float value) { m_params[id] = value; }
 		public float GetFloat(string name) { return GetFloat(StringToHash(name)); }
 		public float GetFloat(int id) { object v = Param(id); return v is float ? (float)v : 0f; }
-		public void SetInteger(string name, int value) { SetInteger(StringToHash(name), value); }
-		public void SetInteger(int id, int value) { m_params[id] = value; }
-		public int GetInteger(string name) { return GetInteger(StringToHash(name)); }
-		public int GetInteger(int id) { object v = Param(id); return v is int ? (int)v : 0; }
-		public void SetTrigger(string name) { SetTrigger(StringToHash(name)); }
-		public void SetTrigger(int id) { m_params[id] = true; }
-		public void ResetTrigger(string name) { ResetTrigger(StringToHash(name)); }
-		public void ResetTrigger(int id) { m_params[id] = false; }
 
 		public void Play(string stateName) { Play(stateName, -1, float.NegativeInfinity); }
 		public void Play(string stateName, int layer) { Play(stateName, layer, float.NegativeInfinity); }
@@ -1206,8 +1011,6 @@ namespace UnityEngine
 			m_state_offset = float.IsNegativeInfinity(normalizedTime) ? 0f : normalizedTime;
 		}
 
-		public void Play(int stateNameHash) { Play(stateNameHash, -1, float.NegativeInfinity); }
-		public void Play(int stateNameHash, int layer) { Play(stateNameHash, layer, float.NegativeInfinity); }
 		public void Play(int stateNameHash, int layer, float normalizedTime) { string n; Play(s_names.TryGetValue(stateNameHash, out n) ? n : "", layer, normalizedTime); }
 
 		public bool IsInTransition(int layerIndex) { return false; }
@@ -1216,7 +1019,5 @@ namespace UnityEngine
 		{
 			return new AnimatorStateInfo { m_name = m_state, m_normalized_time = m_state_offset + (Time.time - m_state_start) * m_speed };
 		}
-
-		public void Rebind() { m_params.Clear(); m_state = ""; }
 	}
 }

@@ -43,8 +43,6 @@ namespace UnityStandardAssets.ImageEffects
 
 	public class MotionBlur : MonoBehaviour
 	{
-		public float blurAmount = 0.8f;
-		public bool extraBlur = false;
 
 		void OnRenderImage(RenderTexture source, RenderTexture destination) { }
 	}
@@ -54,10 +52,6 @@ namespace UnityStandardAssets.ImageEffects
 		public enum BloomQuality { Cheap = 0, High = 1 }
 
 		public BloomQuality quality = BloomQuality.High;
-		public float bloomIntensity = 0.5f;
-		public float bloomThreshold = 0.5f;
-		public Color bloomThresholdColor = Color.white;
-		public int bloomBlurIterations = 2;
 
 		public override bool CheckResources() { return isSupported; }
 
