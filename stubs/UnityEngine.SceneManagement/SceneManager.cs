@@ -23,8 +23,6 @@ namespace UnityEngine.SceneManagement
 		static readonly List<KeyValuePair<string, AsyncOperation>> s_pending = new List<KeyValuePair<string, AsyncOperation>>();
 		static string s_active;
 
-		public static int sceneCount { get { return s_loaded.Count; } }
-
 		/// <summary>Stand-in harness: what loading the named scene builds.</summary>
 		public static void RegisterScene(string name, Action builder) { s_builders[name] = builder; }
 
@@ -48,8 +46,6 @@ namespace UnityEngine.SceneManagement
 			s_active = scene.name;
 			return true;
 		}
-
-		public static void LoadScene(string name, LoadSceneMode mode = LoadSceneMode.Single) { Load(name); }
 
 		public static AsyncOperation LoadSceneAsync(string name, LoadSceneMode mode = LoadSceneMode.Single)
 		{

@@ -274,8 +274,7 @@ namespace UnityEngine
 					continue;
 				}
 				object y = top.Current;
-				if (y is IEnumerator && !(y is CustomYieldInstruction)) { co.m_stack.Push((IEnumerator)y); continue; }
-				if (y is CustomYieldInstruction) { if (!((CustomYieldInstruction)y).keepWaiting) continue; }
+				if (y is IEnumerator) { co.m_stack.Push((IEnumerator)y); continue; }
 				co.m_wait = y;
 				if (y is WaitForSeconds) co.m_resume_time = Time.time + ((WaitForSeconds)y).m_seconds;
 				return;
@@ -287,12 +286,10 @@ namespace UnityEngine
 		{
 			object w = co.m_wait;
 			if (w is WaitForEndOfFrame) return phase == "end";
-			if (w is WaitForFixedUpdate) return phase == "fixed";
 			if (phase != "update") return false;
 			if (w is WaitForSeconds) return Time.time >= co.m_resume_time;
 			if (w is Coroutine) return ((Coroutine)w).m_done;
 			if (w is AsyncOperation) return ((AsyncOperation)w).isDone;
-			if (w is CustomYieldInstruction) return !((CustomYieldInstruction)w).keepWaiting;
 			return true;
 		}
 
@@ -373,7 +370,6 @@ namespace UnityEngine
 				Time.BeginFixedStep();
 				Broadcast("FixedUpdate");
 				Physics2D.Step(Time.fixedDeltaTime);
-				RunCoroutines("fixed");
 				Time.EndFixedStep();
 			}
 

@@ -8,16 +8,12 @@ using System.Reflection;
 
 namespace UnityEngine
 {
-	[Flags]
-	public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSaveInEditor = 4, NotEditable = 8, DontSaveInBuild = 16, DontUnloadUnusedAsset = 32, DontSave = 52, HideAndDontSave = 61 }
-
 	public class Object
 	{
 		static int s_next_id = 1;
 		[NonSerialized] internal bool m_destroyed;
 		[NonSerialized] readonly int m_instance_id = s_next_id++;
 		[NonSerialized] string m_name = "";
-		[NonSerialized] public HideFlags hideFlags;
 
 		public virtual string name { get { return m_name; } set { m_name = value ?? ""; } }
 
@@ -56,17 +52,13 @@ namespace UnityEngine
 			Engine.QueueDestroy(obj, Time.time + t);
 		}
 
-		public static void DestroyImmediate(Object obj) { DestroyImmediate(obj, false); }
-
-		public static void DestroyImmediate(Object obj, bool allowDestroyingAssets)
+		public static void DestroyImmediate(Object obj)
 		{
 			if (!IsAlive(obj)) return;
 			obj.DestroyNow();
 		}
 
 		internal virtual void DestroyNow() { m_destroyed = true; }
-
-		public static void DontDestroyOnLoad(Object target) { }
 
 		// ---- searches ----
 
@@ -103,15 +95,8 @@ namespace UnityEngine
 		// ---- instantiation ----
 
 		public static Object Instantiate(Object original) { return Clone(original, null, null, null, false); }
-		public static Object Instantiate(Object original, Transform parent) { return Clone(original, parent, null, null, false); }
 		public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace) { return Clone(original, parent, null, null, instantiateInWorldSpace); }
-		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) { return Clone(original, null, position, rotation, true); }
-		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent) { return Clone(original, parent, position, rotation, true); }
 		public static T Instantiate<T>(T original) where T : Object { return (T)Clone(original, null, null, null, false); }
-		public static T Instantiate<T>(T original, Transform parent) where T : Object { return (T)Clone(original, parent, null, null, false); }
-		public static T Instantiate<T>(T original, Transform parent, bool instantiateInWorldSpace) where T : Object { return (T)Clone(original, parent, null, null, instantiateInWorldSpace); }
-		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object { return (T)Clone(original, null, position, rotation, true); }
-		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object { return (T)Clone(original, parent, position, rotation, true); }
 
 		static Object Clone(Object original, Transform parent, Vector3? position, Quaternion? rotation, bool world_space)
 		{
@@ -159,7 +144,6 @@ namespace UnityEngine
 			go.m_active_self = source.m_active_self;
 			go.m_tag = source.m_tag;
 			go.m_layer = source.m_layer;
-			go.hideFlags = source.hideFlags;
 			foreach (Component c in source.m_components)
 			{
 				if (c.m_destroyed) continue;

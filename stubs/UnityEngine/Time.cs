@@ -14,17 +14,12 @@ namespace UnityEngine
 
 		public static float timeScale = 1f;
 		public static float fixedDeltaTime = 0.02f;
-		public static float maximumDeltaTime = 0.3333333f;
 
 		public static float time { get { return s_in_fixed ? s_fixed_time : s_time; } }
-		public static float fixedTime { get { return s_fixed_time; } }
-		public static float unscaledTime { get { return s_unscaled_time; } }
 		public static float deltaTime { get { return s_in_fixed ? fixedDeltaTime : s_delta; } }
 		public static float unscaledDeltaTime { get { return s_unscaled_delta; } }
-		public static float smoothDeltaTime { get { return s_delta; } }
 		public static int frameCount { get { return s_frame_count; } }
 		public static float realtimeSinceStartup { get { return s_unscaled_time; } }
-		public static float timeSinceLevelLoad { get { return s_time; } }
 
 		internal static void ResetClock()
 		{
@@ -39,7 +34,7 @@ namespace UnityEngine
 		{
 			s_unscaled_delta = unscaled;
 			s_unscaled_time += unscaled;
-			s_delta = Math.Min(unscaled, maximumDeltaTime) * timeScale;
+			s_delta = Math.Min(unscaled, 0.3333333f) * timeScale;
 			s_time += s_delta;
 		}
 
@@ -54,7 +49,6 @@ namespace UnityEngine
 	{
 		public int fingerId { get; set; }
 		public Vector2 position { get; set; }
-		public Vector2 deltaPosition { get; set; }
 		public float deltaTime { get; set; }
 		public int tapCount { get; set; }
 		public TouchPhase phase { get; set; }
@@ -65,23 +59,13 @@ namespace UnityEngine
 		static Touch[] s_touches = new Touch[0];
 		static readonly HashSet<KeyCode> s_held = new HashSet<KeyCode>();
 		static readonly HashSet<KeyCode> s_down = new HashSet<KeyCode>();
-		static readonly HashSet<KeyCode> s_up = new HashSet<KeyCode>();
 		static readonly HashSet<KeyCode> s_next_held = new HashSet<KeyCode>();
 		static readonly List<Touch> s_next_touches = new List<Touch>();
 
-		public static Vector3 mousePosition;
-		public static bool multiTouchEnabled = true;
-
 		public static Touch[] touches { get { return (Touch[])s_touches.Clone(); } }
 		public static int touchCount { get { return s_touches.Length; } }
-		public static Touch GetTouch(int index) { return s_touches[index]; }
 
-		public static bool GetKey(KeyCode key) { return s_held.Contains(key); }
 		public static bool GetKeyDown(KeyCode key) { return s_down.Contains(key); }
-		public static bool GetKeyUp(KeyCode key) { return s_up.Contains(key); }
-		public static bool GetMouseButton(int button) { return GetKey(KeyCode.Mouse0 + button); }
-		public static bool GetMouseButtonDown(int button) { return GetKeyDown(KeyCode.Mouse0 + button); }
-		public static bool GetMouseButtonUp(int button) { return GetKeyUp(KeyCode.Mouse0 + button); }
 
 		/// <summary>Stand-in harness: the keys held during the next frame.</summary>
 		public static void SetKey(KeyCode key, bool held)
@@ -99,9 +83,7 @@ namespace UnityEngine
 		internal static void BeginFrame()
 		{
 			s_down.Clear();
-			s_up.Clear();
 			foreach (KeyCode k in s_next_held) if (!s_held.Contains(k)) s_down.Add(k);
-			foreach (KeyCode k in s_held) if (!s_next_held.Contains(k)) s_up.Add(k);
 			s_held.Clear();
 			s_held.UnionWith(s_next_held);
 			s_touches = s_next_touches.ToArray();
@@ -109,9 +91,8 @@ namespace UnityEngine
 
 		internal static void ResetState()
 		{
-			s_held.Clear(); s_down.Clear(); s_up.Clear(); s_next_held.Clear(); s_next_touches.Clear();
+			s_held.Clear(); s_down.Clear(); s_next_held.Clear(); s_next_touches.Clear();
 			s_touches = new Touch[0];
-			mousePosition = Vector3.zero;
 		}
 	}
 
@@ -120,49 +101,24 @@ namespace UnityEngine
 		None = 0, Backspace = 8, Tab = 9, Return = 13, Escape = 27, Space = 32,
 		Alpha0 = 48, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
 		A = 97, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
-		Delete = 127, UpArrow = 273, DownArrow, RightArrow, LeftArrow,
-		F1 = 282, F2, F3, F4, F5, F6, F7, F8, F9, F10, F11, F12,
-		Mouse0 = 323, Mouse1, Mouse2
+		F1 = 282, F2, F3, F4, F5, F6, F7, F8, F9, F10, F11, F12
 	}
 
 	public static class Debug
 	{
-		public static bool isDebugBuild = true;
-
 		public static void Log(object message) { Console.WriteLine(message); }
-		public static void Log(object message, Object context) { Log(message); }
 		public static void LogFormat(string format, params object[] args) { Console.WriteLine(string.Format(format, args)); }
 		public static void LogWarning(object message) { Console.WriteLine("Warning: " + message); }
-		public static void LogWarning(object message, Object context) { LogWarning(message); }
-		public static void LogWarningFormat(string format, params object[] args) { LogWarning(string.Format(format, args)); }
 		public static void LogError(object message) { Console.WriteLine("Error: " + message); }
-		public static void LogError(object message, Object context) { LogError(message); }
-		public static void LogErrorFormat(string format, params object[] args) { LogError(string.Format(format, args)); }
-		public static void LogException(Exception e) { Console.WriteLine("Exception: " + e); }
 		public static void DrawLine(Vector3 start, Vector3 end) { }
 		public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
-		public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration) { }
-		public static void DrawRay(Vector3 start, Vector3 dir) { }
-		public static void DrawRay(Vector3 start, Vector3 dir, Color color) { }
-		public static void Assert(bool condition) { if (!condition) LogError("Assertion failed"); }
-		public static void Assert(bool condition, object message) { if (!condition) LogError(message); }
 	}
 
 	// ---- attributes the scripts carry; they change nothing here but SerializeField and RequireComponent ----
 
 	[AttributeUsage(AttributeTargets.Field)] public sealed class SerializeField : Attribute { }
-	[AttributeUsage(AttributeTargets.Field)] public sealed class HideInInspector : Attribute { }
 	[AttributeUsage(AttributeTargets.Class)] public sealed class ExecuteInEditMode : Attribute { }
-	[AttributeUsage(AttributeTargets.Class)] public sealed class DisallowMultipleComponent : Attribute { }
 	[AttributeUsage(AttributeTargets.Class)] public sealed class AddComponentMenu : Attribute { public AddComponentMenu(string menuName) { } public AddComponentMenu(string menuName, int order) { } }
-	[AttributeUsage(AttributeTargets.Class)] public sealed class CreateAssetMenuAttribute : Attribute { public string fileName; public string menuName; public int order; }
-	[AttributeUsage(AttributeTargets.Field)] public sealed class HeaderAttribute : Attribute { public HeaderAttribute(string header) { } }
-	[AttributeUsage(AttributeTargets.Field)] public sealed class TooltipAttribute : Attribute { public TooltipAttribute(string tooltip) { } }
-	[AttributeUsage(AttributeTargets.Field)] public sealed class SpaceAttribute : Attribute { public SpaceAttribute() { } public SpaceAttribute(float height) { } }
-	[AttributeUsage(AttributeTargets.Field)] public sealed class RangeAttribute : Attribute { public RangeAttribute(float min, float max) { } }
-	[AttributeUsage(AttributeTargets.Field)] public sealed class MultilineAttribute : Attribute { public MultilineAttribute() { } public MultilineAttribute(int lines) { } }
-	[AttributeUsage(AttributeTargets.Field)] public sealed class TextAreaAttribute : Attribute { public TextAreaAttribute() { } public TextAreaAttribute(int minLines, int maxLines) { } }
-	[AttributeUsage(AttributeTargets.Method)] public sealed class ContextMenu : Attribute { public ContextMenu(string itemName) { } }
 
 	[AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
 	public sealed class RequireComponent : Attribute
