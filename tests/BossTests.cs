@@ -6,28 +6,15 @@ using Xunit;
 
 public class BossTests
 {
-	static string Menu() { GameObject m = UI2Manager.GetCurrentMenu(); return m != null ? m.name : null; }
-
-	static void Seconds(float s) { Engine.Frames(Mathf.RoundToInt(s * 60f)); }
-
-	static bool Until(Func<bool> done, float s)
-	{
-		for (int i = 0; i < s * 60f && !done(); ++i) Engine.Frame();
-		return done();
-	}
-
 	static enemy Find(string type) { return UnityEngine.Object.FindObjectsOfType<enemy>().FirstOrDefault(e => e.settings.type == type); }
 
 	// Starts the level as the map menu's Play does, with the gun taking no damage, and waits for its boss.
 	static enemy Play(string type, string level = null)
 	{
 		World.Boot(20);
-		Program.Click("PlayButton", "createProfileIfNecessary");
-		game.Instance.m_requested_level = level != null ? game.Instance.GetLevel(level) : Scenes.BossLevel("boss", Scenes.Boss(type));
-		StateMachine.TopState.SpawnSubState<GameSessionState>("GameSessionState");
-		Engine.Frames(2);
+		LevelTests.Start(level != null ? game.Instance.GetLevel(level) : Scenes.BossLevel("boss", Scenes.Boss(type)));
 		game.Instance.invincible = true;
-		Assert.True(Until(() => Find(type) != null, 2f));
+		Assert.True(LevelTests.Until(() => Find(type) != null, 2f));
 		return Find(type);
 	}
 
@@ -50,7 +37,7 @@ public class BossTests
 
 	static void BarShows(enemy boss)
 	{
-		Seconds(0.5f);
+		LevelTests.Seconds(0.5f);
 		Assert.True(UI2BossHealthBox.instance.m_on_screen);
 		Assert.Same(boss.gameObject, UI2BossHealthBox.instance.m_active_boss);
 	}
@@ -58,7 +45,7 @@ public class BossTests
 	static void LevelWon()
 	{
 		Assert.Equal(0f, UI2BossHealthBox.instance.m_boss_current_health);
-		Assert.True(Until(() => Menu() == "LevelCompleteMenu", 30f));
+		Assert.True(LevelTests.Until(() => LevelTests.Menu() == "LevelCompleteMenu", 30f));
 		Assert.True(game.Instance.level_score > 0);
 		Assert.Equal(0, Engine.exceptionCount);
 	}
@@ -125,20 +112,10 @@ public class BossTests
 		LevelWon();
 	}
 
-	// A level that spawns nothing for ten minutes, with the gun taking no damage, and the three bosses in it.
+	// The idle level, with the three bosses in it.
 	static void PlayIdle(out BossOrbiter orbiter, out BossBigGun big, out BossShooter shooter)
 	{
-		LevelConfig level = ScriptableObject.CreateInstance<LevelConfig>();
-		level.m_id = "idle";
-		level.m_title = "0.0";
-		level.m_waves.Add(new LevelConfig.Wave { m_enemy = ScriptableObject.CreateInstance<EnemyConfig>(), m_frequency = 0f, m_length = 600f });
-		level.m_objectives = new[] { new LevelConfig.Objective(), new LevelConfig.Objective(), new LevelConfig.Objective() };
-		World.Boot(20);
-		Program.Click("PlayButton", "createProfileIfNecessary");
-		game.Instance.m_requested_level = level;
-		StateMachine.TopState.SpawnSubState<GameSessionState>("GameSessionState");
-		Engine.Frames(2);
-		game.Instance.invincible = true;
+		LevelTests.PlayIdle();
 		orbiter = Spawn<BossOrbiter>(-6f);
 		big = Spawn<BossBigGun>(0f);
 		shooter = Spawn<BossShooter>(6f);
@@ -210,9 +187,9 @@ public class BossTests
 		Assert.Equal(0f, wing.m_shield_level);
 		Assert.Equal(0.25f, wing.m_health, 3);
 		// It comes back after its pause (2 s) at its rate per second, whatever the frame rate.
-		Seconds(1.9f);
+		LevelTests.Seconds(1.9f);
 		Assert.Equal(0f, wing.m_shield_level);
-		Seconds(1.1f);
+		LevelTests.Seconds(1.1f);
 		Assert.InRange(wing.m_shield_level, 0.48f, 0.52f);
 
 		// The shooter's shield takes no harm from the gun's shots, only from its own strong

@@ -8,14 +8,12 @@ public class EffectsTests
 {
 	static T Find<T>() where T : UnityEngine.Object { return UnityEngine.Object.FindObjectOfType<T>(); }
 
-	// As the map menu's play button does, with a profile made as the main menu's play button makes it.
+	// The first level of a solar system, started as the map menu's Play does.
 	static LevelConfig StartLevel(int system)
 	{
-		Program.Click("PlayButton", "createProfileIfNecessary");
-		GameSettings.SetTutorialsEnabled(false);
-		game.Instance.m_requested_level = (LevelConfig)game.Instance.m_solarsystems.m_solar_systems[system].m_tree.m_nodes[0].m_data;
-		StateMachine.TopState.SpawnSubState<GameSessionState>("GameSessionState");
-		return game.Instance.m_requested_level;
+		LevelConfig level = (LevelConfig)game.Instance.m_solarsystems.m_solar_systems[system].m_tree.m_nodes[0].m_data;
+		LevelTests.Start(level);
+		return level;
 	}
 
 	static AudioSource[] Playing() { return Find<SFX>().GetComponentsInChildren<AudioSource>().Where(s => s.isPlaying).ToArray(); }

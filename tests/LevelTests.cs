@@ -10,12 +10,17 @@ public class LevelTests
 	internal static string Play(string id, LevelConfig level = null)
 	{
 		string data = World.Boot(20);
+		Start(level ?? game.Instance.GetLevel(id));
+		return data;
+	}
+
+	internal static void Start(LevelConfig level, bool tutorials = false)
+	{
 		Program.Click("PlayButton", "createProfileIfNecessary");
-		GameSettings.SetTutorialsEnabled(false);  // their pauses are TutorialTests'
-		game.Instance.m_requested_level = level ?? game.Instance.GetLevel(id);
+		if (!tutorials) GameSettings.SetTutorialsEnabled(false);  // their pauses are TutorialTests'
+		game.Instance.m_requested_level = level;
 		StateMachine.TopState.SpawnSubState<GameSessionState>("GameSessionState");
 		Engine.Frames(2);
-		return data;
 	}
 
 	internal static string Menu() { GameObject m = UI2Manager.GetCurrentMenu(); return m != null ? m.name : null; }
@@ -30,15 +35,21 @@ public class LevelTests
 		return null;
 	}
 
-	// A level that spawns nothing for ten minutes, with the gun taking no damage.
-	internal static void PlayIdle()
+	// A level of the given id that spawns nothing for ten minutes.
+	internal static LevelConfig Idle(string id)
 	{
 		LevelConfig level = ScriptableObject.CreateInstance<LevelConfig>();
-		level.m_id = "idle";
+		level.m_id = id;
 		level.m_title = "0.0";
 		level.m_waves.Add(new LevelConfig.Wave { m_enemy = ScriptableObject.CreateInstance<EnemyConfig>(), m_frequency = 0f, m_length = 600f });
 		level.m_objectives = new[] { new LevelConfig.Objective(), new LevelConfig.Objective(), new LevelConfig.Objective() };
-		Play(null, level);
+		return level;
+	}
+
+	// The idle level, with the gun taking no damage.
+	internal static void PlayIdle()
+	{
+		Play(null, Idle("idle"));
 		game.Instance.invincible = true;
 	}
 
@@ -54,7 +65,7 @@ public class LevelTests
 
 	internal static void Seconds(float s) { Engine.Frames(Mathf.RoundToInt(s * 60f)); }
 
-	static bool Until(System.Func<bool> done, float s)
+	internal static bool Until(System.Func<bool> done, float s)
 	{
 		for (int i = 0; i < s * 60f && !done(); ++i) Engine.Frame();
 		return done();

@@ -9,22 +9,8 @@ public class TutorialTests
 	static string Play(string id, LevelConfig level = null, string data = null)
 	{
 		data = World.Boot(20, data);
-		Program.Click("PlayButton", "createProfileIfNecessary");
-		game.Instance.m_requested_level = level ?? game.Instance.GetLevel(id);
-		StateMachine.TopState.SpawnSubState<GameSessionState>("GameSessionState");
-		Engine.Frames(2);
+		LevelTests.Start(level ?? game.Instance.GetLevel(id), true);
 		return data;
-	}
-
-	// A level of the given id that spawns nothing for ten minutes.
-	static LevelConfig Idle(string id)
-	{
-		LevelConfig level = ScriptableObject.CreateInstance<LevelConfig>();
-		level.m_id = id;
-		level.m_title = "0.0";
-		level.m_waves.Add(new LevelConfig.Wave { m_enemy = ScriptableObject.CreateInstance<EnemyConfig>(), m_frequency = 0f, m_length = 600f });
-		level.m_objectives = new[] { new LevelConfig.Objective(), new LevelConfig.Objective(), new LevelConfig.Objective() };
-		return level;
 	}
 
 	static TutorialBase Active { get { return TutorialManager.Instance.m_active_tutorial; } }
@@ -121,7 +107,7 @@ public class TutorialTests
 		Assert.Null(Active);
 		Assert.True(Played("Lightning"));
 
-		Play(null, Idle("1_8"));
+		Play(null, LevelTests.Idle("1_8"));
 		Engine.Frames(90);
 		var beam = Assert.IsType<TutorialBeam>(Active);
 		Press(Hud.m_weapons_grid.m_objects[2]);
@@ -136,7 +122,7 @@ public class TutorialTests
 	[Fact]
 	public void ShieldDownWaitsForTheShieldAndShieldRepelForTheLevelsEnd()
 	{
-		Play(null, Idle("idle"));
+		Play(null, LevelTests.Idle("idle"));
 		Collider2D shield = Object.FindObjectOfType<Shield>().GetComponent<Collider2D>();
 		gun.instance.OnHit(shield, null, 20f);
 		var down = Assert.IsType<TutorialShieldDown>(Active);
@@ -185,7 +171,7 @@ public class TutorialTests
 		Assert.True(Played("Civilian") && Played("CivilianDeath"));
 
 		// In 1_1 the hint comes with the first weak shot once ammo has been low for 0.2 s.
-		Play(null, Idle("1_1"));
+		Play(null, LevelTests.Idle("1_1"));
 		ProfileManager.active_profile.SetPlayedTutorial("FireCannon", true);
 		for (int i = 0; i < 10; ++i)
 		{
