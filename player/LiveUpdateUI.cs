@@ -31,9 +31,8 @@ public static partial class Scenes
 		vdb.service_list_entry_template = Prefab("ServiceEntry");
 		Add<Text>(UI("TitleText", vdb.service_list_entry_template));
 		GameObject connect = UI("ConnectButton", vdb.service_list_entry_template);
-		LiveUpdateConnectButton connect_click = Add<LiveUpdateConnectButton>(connect);
-		connect_click.panel = vdb;
-		Add<Button>(connect).onClick.AddPersistentListener(connect_click, "OnClick");
+		Button connect_button = Add<Button>(connect);
+		connect_button.onClick.AddPersistentListener(vdb, "OnConnectClicked", connect_button);
 		Add<Text>(UI("Text", connect));
 
 		ValueDatabaseDeviceRemote.vdb_broadcast_address = IPAddress.Loopback;
@@ -62,11 +61,4 @@ public static partial class Scenes
 		ValueDatabaseDeviceRemote.Instance.EndScanning();
 		ValueDatabaseDeviceRemote.Instance.StopListener();
 	}
-}
-
-public class LiveUpdateConnectButton : MonoBehaviour
-{
-	public ValueDatabaseBehaviour panel;
-
-	public void OnClick() { panel.OnConnectClicked(GetComponent<Button>()); }
 }

@@ -11,18 +11,14 @@ namespace UnityEngine.Events
 	public delegate void UnityAction<T0>(T0 arg0);
 	public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
 
-	// A call wired as the scene would: a method found by name on the target when the event fires.
-	// argumentMode: 0 = none or the event's own argument, 1 = string, 2 = float, 3 = int, 4 = bool.
+	// A call wired as the scene would: a method found by name on the target when the event fires,
+	// given the object argument if the call has one, else the event's own argument.
 	[Serializable]
 	public class PersistentCall
 	{
 		public UnityEngine.Object target;
 		public string methodName;
-		public string stringArgument;
-		public float floatArgument;
-		public int intArgument;
-		public bool boolArgument;
-		public int argumentMode;
+		public UnityEngine.Object objectArgument;
 	}
 
 	[Serializable]
@@ -31,15 +27,8 @@ namespace UnityEngine.Events
 		[SerializeField] List<PersistentCall> m_PersistentCalls = new List<PersistentCall>();
 		[NonSerialized] List<Delegate> m_Calls = new List<Delegate>();
 
-		public int GetPersistentEventCount() { return m_PersistentCalls.Count; }
-		public UnityEngine.Object GetPersistentTarget(int index) { return m_PersistentCalls[index].target; }
-		public string GetPersistentMethodName(int index) { return m_PersistentCalls[index].methodName; }
-
 		public void AddPersistentListener(UnityEngine.Object target, string methodName) { AddPersistent(new PersistentCall { target = target, methodName = methodName }); }
-		public void AddPersistentListener(UnityEngine.Object target, string methodName, string argument) { AddPersistent(new PersistentCall { target = target, methodName = methodName, stringArgument = argument, argumentMode = 1 }); }
-		public void AddPersistentListener(UnityEngine.Object target, string methodName, float argument) { AddPersistent(new PersistentCall { target = target, methodName = methodName, floatArgument = argument, argumentMode = 2 }); }
-		public void AddPersistentListener(UnityEngine.Object target, string methodName, int argument) { AddPersistent(new PersistentCall { target = target, methodName = methodName, intArgument = argument, argumentMode = 3 }); }
-		public void AddPersistentListener(UnityEngine.Object target, string methodName, bool argument) { AddPersistent(new PersistentCall { target = target, methodName = methodName, boolArgument = argument, argumentMode = 4 }); }
+		public void AddPersistentListener(UnityEngine.Object target, string methodName, UnityEngine.Object argument) { AddPersistent(new PersistentCall { target = target, methodName = methodName, objectArgument = argument }); }
 
 		void AddPersistent(PersistentCall call) { m_PersistentCalls.Add(call); }
 
@@ -58,12 +47,10 @@ namespace UnityEngine.Events
 				if (call == null || !call.target || string.IsNullOrEmpty(call.methodName)) continue;
 				Type want = eventArgType;
 				object arg = eventArg;
-				switch (call.argumentMode)
+				if (call.objectArgument != null)
 				{
-					case 1: want = typeof(string); arg = call.stringArgument; break;
-					case 2: want = typeof(float); arg = call.floatArgument; break;
-					case 3: want = typeof(int); arg = call.intArgument; break;
-					case 4: want = typeof(bool); arg = call.boolArgument; break;
+					want = call.objectArgument.GetType();
+					arg = call.objectArgument;
 				}
 				MethodInfo m = FindMethod(call.target.GetType(), call.methodName, want);
 				if (m == null)
