@@ -45,11 +45,12 @@ public static partial class Scenes
 		Add<DeathWave>(g.death_wave_prefab).audio = BlankClip;
 		Add<MeshRenderer>(Obj("Wave", g.death_wave_prefab)).material = BlankMaterial();
 
-		// The player's `click` finds an object by its name: each entry is named after its path
-		// (a space as '_'), each panel's button "Open_" and the panel's path.
+		// The player's `click` finds an object by its name: each entry, and a toggle entry's toggle,
+		// is named after its path (a space as '_'), each panel's button "Open_" and the panel's path.
 		Engine.beforeFrame += () =>
 		{
 			foreach (debugnode n in ui.GetComponentsInChildren<debugnode>(true)) n.gameObject.name = n.variable.path.Replace(' ', '_');
+			foreach (debugtoggle t in ui.GetComponentsInChildren<debugtoggle>(true)) t.toggle.name = t.gameObject.name;
 			foreach (debugpanelbutton b in ui.GetComponentsInChildren<debugpanelbutton>(true)) b.gameObject.name = b.target_panel.name.Replace("Panel_", "Open_");
 		};
 	}

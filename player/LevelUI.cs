@@ -11,7 +11,8 @@ public static partial class Scenes
 	static void BuildLevelMenus(GameObject root, UI2Manager manager)
 	{
 		UISettings settings = Config<UISettings>();
-		settings.m_colour_palette = new[] { Color.clear, Color.white, Color.black, Color.green, Color.red, new Color(0.5f, 0.5f, 0.5f, 1f) };
+		// Texts take the first colour; UI2Box draws no background of the first.
+		settings.m_colour_palette = new[] { Color.white, Color.white, Color.black, Color.green, Color.red, new Color(0.5f, 0.5f, 0.5f, 1f) };
 		settings.m_small_font_size = 20f;
 		settings.m_medium_font_size = 30f;
 		settings.m_big_font_size = 40f;

@@ -13,7 +13,7 @@ public static partial class Scenes
 	{
 		GameObject ui = g.ui_objects.liveupdate;
 		ValueDatabaseBehaviour vdb = Add<ValueDatabaseBehaviour>(ui);
-		vdb.toggle_button = LiveUpdateButton("ToggleButton", ui, vdb, "OnToggleClicked");
+		vdb.toggle_button = LiveUpdateButton("LiveUpdateToggleButton", ui, vdb, "OnToggleClicked");
 		vdb.full_screen_panel = UI("FullScreenPanel", ui);
 		vdb.service_list_content = UI("Content", UI("ServiceList", vdb.full_screen_panel));
 		vdb.log_list = UI("LogList", vdb.full_screen_panel);

@@ -1,10 +1,12 @@
 // The start: a console program that does the engine's part. It sets up the stand-in, builds the
 // game's scene (Scenes.cs), runs the frame loop and reads commands from standard input, one a line:
 //   frames N            run N frames
-//   touch X Y [N]       a finger at screen pixel X,Y held for N frames, then lifted
+//   touch X Y [X Y ...] [N]  a finger at each screen pixel X,Y, all held for N frames, then lifted
 //   key NAME            a KeyCode pressed for one frame
-//   click OBJECT METHOD [NUMBER]  call METHOD on the active object named OBJECT, as a button's or
-//                       slider's listener does
+//   click NAME [NUMBER] work the active UI control named NAME as a hand does: a button is clicked,
+//                       a toggle flipped, a slider or dropdown set to NUMBER
+//   click OBJECT METHOD [NUMBER]  call METHOD on the active object named OBJECT that is no control
+//   screen              what the screen shows: texts, fills, controls' values and OnGUI labels
 //   status              the state tree, level, score, enemies (with their screen pixels) and gun
 //   quit                (the end of input quits too)
 using System;
@@ -12,6 +14,8 @@ using System.Collections.Generic;
 using System.IO;
 using System.Text;
 using UnityEngine;
+using UnityEngine.UI;
+using TMPro;
 
 public static class Program
 {
@@ -42,7 +46,9 @@ public static class Program
 				Engine.Frames(w.Length > 1 ? int.Parse(w[1]) : 1);
 				break;
 			case "touch":
-				Touch(float.Parse(w[1]), float.Parse(w[2]), w.Length > 3 ? int.Parse(w[3]) : 1);
+				var fingers = new Vector2[(w.Length - 1) / 2];
+				for (int i = 0; i < fingers.Length; ++i) fingers[i] = new Vector2(float.Parse(w[1 + 2 * i]), float.Parse(w[2 + 2 * i]));
+				Touch(w.Length % 2 == 0 ? int.Parse(w[w.Length - 1]) : 1, fingers);
 				break;
 			case "key":
 				Input.SetKey((KeyCode)Enum.Parse(typeof(KeyCode), w[1]), true);
@@ -50,7 +56,14 @@ public static class Program
 				Input.SetKey((KeyCode)Enum.Parse(typeof(KeyCode), w[1]), false);
 				break;
 			case "click":
-				Console.WriteLine(Click(w[1], w.Length > 2 ? w[2] : "OnClick", w.Length > 3 ? (object)float.Parse(w[3]) : null) ? "clicked " + w[1] : "no active object " + w[1] + " with " + (w.Length > 2 ? w[2] : "OnClick"));
+				float number;
+				if (w.Length < 3 || float.TryParse(w[2], out number))
+					Console.WriteLine(Press(w[1], w.Length > 2 ? float.Parse(w[2]) : 0f));
+				else
+					Console.WriteLine(Click(w[1], w[2], w.Length > 3 ? (object)float.Parse(w[3]) : null) ? "clicked " + w[1] : "no active object " + w[1] + " with " + w[2] + " that is no control");
+				break;
+			case "screen":
+				Console.Write(Screen());
 				break;
 			case "status":
 				Console.Write(Status());
@@ -64,18 +77,19 @@ public static class Program
 		return true;
 	}
 
-	public static void Touch(float x, float y, int frames)
+	public static void Touch(float x, float y, int frames) { Touch(frames, new Vector2(x, y)); }
+
+	/// <summary>A finger at each point, all held for the frames, then lifted.</summary>
+	public static void Touch(int frames, params Vector2[] fingers)
 	{
-		var t = new UnityEngine.Touch { fingerId = 0, position = new Vector2(x, y), tapCount = 1 };
-		for (int i = 0; i < frames; ++i)
+		var touches = new UnityEngine.Touch[fingers.Length];
+		for (int i = 0; i <= frames; ++i)
 		{
-			t.phase = i == 0 ? TouchPhase.Began : TouchPhase.Stationary;
-			Input.SetTouches(t);
+			for (int f = 0; f < fingers.Length; ++f)
+				touches[f] = new UnityEngine.Touch { fingerId = f, position = fingers[f], tapCount = 1, phase = i == 0 ? TouchPhase.Began : i == frames ? TouchPhase.Ended : TouchPhase.Stationary };
+			Input.SetTouches(touches);
 			Engine.Frame();
 		}
-		t.phase = TouchPhase.Ended;
-		Input.SetTouches(t);
-		Engine.Frame();
 		Input.SetTouches();
 	}
 
@@ -84,11 +98,67 @@ public static class Program
 		Engine.RunStarts();
 		foreach (GameObject go in Engine.SceneObjects())
 		{
-			if (go.name != obj || !go.activeInHierarchy) continue;
+			if (go.name != obj || !go.activeInHierarchy || go.GetComponent<Selectable>() != null) continue;
 			foreach (MonoBehaviour c in go.GetComponents<MonoBehaviour>())
 				if (Engine.CallMessage(c, method, arg)) return true;
 		}
 		return false;
+	}
+
+	/// <summary>Works the UI control named name, the first active one of that name, as a hand does:
+	/// a button runs its onClick, a toggle flips, a slider or dropdown is set to the number and runs
+	/// its onValueChanged. An inactive or not interactable control refuses.</summary>
+	public static string Press(string name, float number = 0f)
+	{
+		Engine.RunStarts();
+		Selectable control = null;
+		foreach (GameObject go in Engine.SceneObjects())
+			if (go.name == name && go.GetComponent<Selectable>() != null && (control == null || (go.activeInHierarchy && !control.isActiveAndEnabled)))
+				control = go.GetComponent<Selectable>();
+		if (control == null) return "no control " + name;
+		if (!control.isActiveAndEnabled) return "refused: " + name + " is inactive";
+		if (!control.IsInteractable()) return "refused: " + name + " is not interactable";
+		if (control is Button) Engine.CallMessage(((Button)control).onClick, "Invoke", null);
+		else if (control is Toggle) Engine.CallMessage(control, "set_isOn", !((Toggle)control).isOn);
+		else if (control is Slider) Engine.CallMessage(control, "set_value", number);
+		else if (control is Dropdown) Engine.CallMessage(control, "set_value", (int)number);
+		return "clicked " + name;
+	}
+
+	/// <summary>What the screen shows: each active text with its object's name, the partly filled
+	/// images, the toggles, sliders and dropdowns with their values, the boss bar, and the labels
+	/// drawn by OnGUI. What a menu hides by its zero scale is left out.</summary>
+	public static string Screen()
+	{
+		var sb = new StringBuilder();
+		foreach (GameObject go in Engine.SceneObjects())
+		{
+			if (!go.activeInHierarchy || go.transform.lossyScale.x == 0f || go.transform.lossyScale.y == 0f) continue;
+			foreach (Component c in go.GetComponents<Component>())
+			{
+				string shown = Shown(c);
+				if (!string.IsNullOrEmpty(shown)) sb.AppendLine(go.name + ": " + shown);
+			}
+		}
+		foreach (string label in GUI.labels) sb.AppendLine("label: " + label);
+		return sb.ToString();
+	}
+
+	// A text box that a UI2Box fills is shown under the box's name; a graphic faded out shows nothing.
+	static string Shown(Component c)
+	{
+		if (c is Graphic && ((Graphic)c).color.a == 0f) return null;
+		if (c is UI2Box && ((UI2Box)c).m_text_box != null && ((UI2Box)c).m_text_box.color.a == 0f) return null;
+		if (c is UI2Box) return ((UI2Box)c).m_text_box != null ? ((UI2Box)c).m_text_box.text : ((UI2Box)c).m_text;
+		if (c is TMP_Text && (c.GetComponentInParent<UI2Box>() == null || c.GetComponentInParent<UI2Box>().m_text_box != c)) return ((TMP_Text)c).text;
+		if (c is Text) return ((Text)c).text;
+		if (c is Image && ((Image)c).fillAmount < 1f) return "fill " + ((Image)c).fillAmount.ToString("0.##");
+		if (c is Toggle) return "toggle " + (((Toggle)c).isOn ? "on" : "off");
+		if (c is Slider) return "slider " + ((Slider)c).value.ToString("0.##");
+		if (c is Dropdown) return "dropdown " + ((Dropdown)c).value + " of " + string.Join(" | ", ((Dropdown)c).options.ConvertAll(o => o.text));
+		UI2BossHealthBox boss = c as UI2BossHealthBox;
+		if (boss != null && boss.m_on_screen) return "boss health " + (boss.m_fast_fill_transform.sizeDelta.y / ((RectTransform)boss.transform).sizeDelta.y).ToString("0.##");
+		return null;
 	}
 
 	public static string Status()
@@ -100,7 +170,7 @@ public static class Program
 		if (g != null)
 		{
 			sb.AppendLine("level: " + (g.m_current_level != null ? g.m_current_level.m_id : "none") + (g.isPlaying ? " (playing)" : ""));
-			sb.AppendLine("score: " + g.level_score + " game score: " + g.game_score + " multiplier: " + g.multiplier);
+			sb.AppendLine("score: " + g.level_score + " game score: " + g.game_score + " combo multiplier: " + ComboMultiplier());
 			enemy[] enemies = UnityEngine.Object.FindObjectsOfType<enemy>();
 			sb.Append("enemies alive: " + enemies.Length);
 			foreach (enemy e in enemies)
@@ -123,7 +193,29 @@ public static class Program
 		}
 		if (ProfileManager.active_profile != null)
 			sb.AppendLine("profile: " + ProfileManager.active_profile.user_name);
+		sb.AppendLine("quality: " + QualitySettings.names[QualitySettings.GetQualityLevel()] + " large HUD: " + GameSettings.bLargeHud + " frame rate: " + Application.targetFrameRate);
+		foreach (AudioSource a in UnityEngine.Object.FindObjectsOfType<AudioSource>())
+			if (a.isPlaying)
+				sb.AppendLine("sound: " + a.clip.name + " on " + (a.outputAudioMixerGroup != null ? a.outputAudioMixerGroup.name : "no group"));
 		return sb.ToString();
+	}
+
+	// The multiplier that the largest running combo has reached, by the combo levels' counts.
+	static float ComboMultiplier()
+	{
+		ComboManager combo = UnityEngine.Object.FindObjectOfType<ComboManager>();
+		float best = 1f;
+		if (combo == null || combo.m_deaths == null) return best;
+		var islands = new List<ComboManager.Island>(combo.m_finishing_islands);
+		foreach (ComboManager.EnemyDeath death in combo.m_deaths) islands.Add(death.m_current_island);
+		foreach (ComboManager.Island island in islands)
+		{
+			float count = 0f;
+			foreach (ComboManager.EnemyDeath death in island.m_enemies ?? new List<ComboManager.EnemyDeath>()) count += death.m_multiplier;
+			foreach (ComboLevel level in game.GameConfig.combo.levels)
+				if (count >= level.enemy_count) best = Mathf.Max(best, level.multiplier);
+		}
+		return best;
 	}
 
 	static void StateTree(State s, int depth, StringBuilder sb)

@@ -97,6 +97,14 @@ public static partial class Scenes
 		node.m_level_number_box = Box("LevelNumberText", node.m_level_number_panel);
 		node.m_click_area = UIButton("ClickArea", prefab, node, "OnClick");
 		tree.m_prefab = prefab;
+
+		// The player's `click` finds a control by its name: each level's click area is named after
+		// its level ("Level_1_2").
+		Engine.beforeFrame += () =>
+		{
+			foreach (UIMapMenuLevelNode n in tree.GetComponentsInChildren<UIMapMenuLevelNode>())
+				if (n.m_level_node != null) n.m_click_area.name = "Level_" + ((LevelConfig)n.m_level_node.m_data).m_id;
+		};
 		return go;
 	}
 
@@ -127,7 +135,8 @@ public static partial class Scenes
 			if (s_ui_settings == null)
 			{
 				s_ui_settings = Config<UISettings>();
-				s_ui_settings.m_colour_palette = new[] { Color.clear, Color.white, Color.green, Color.red };
+				// Texts take the first colour; UI2Box draws no background of the first.
+				s_ui_settings.m_colour_palette = new[] { Color.white, Color.white, Color.green, Color.red };
 			}
 			return s_ui_settings;
 		}

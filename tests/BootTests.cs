@@ -18,7 +18,7 @@ public class BootTests
 
 		// The main menu's play button makes and saves a "default" profile; the next start selects it.
 		Assert.Null(ProfileManager.active_profile);
-		Assert.True(Program.Click("PlayButton", "createProfileIfNecessary"));
+		Assert.Equal("clicked PlayButton", Program.Press("PlayButton"));
 		World.Boot(10, data);
 		Assert.Equal("default", ProfileManager.active_profile.user_name);
 		Assert.Equal(0, Engine.exceptionCount);

@@ -13,14 +13,14 @@ public class DebugTests
 		Engine.Frame();
 		Assert.True(Program.Click("DebugUI", "OnToggle"));
 		Engine.Frame();
-		Assert.True(Program.Click("Open_Game", "OnClick"));
+		Assert.Equal("clicked Open_Game", Program.Press("Open_Game"));
 		Engine.Frame();
 	}
 
 	static void PlayFirstLevel(int frames)
 	{
 		World.Boot(30);
-		Assert.True(Program.Click("PlayButton", "createProfileIfNecessary"));
+		Assert.Equal("clicked PlayButton", Program.Press("PlayButton"));
 		Engine.Frames(30);
 		Assert.True(Program.Click("MapMenu", "OnPlayClicked"));
 		Engine.Frames(frames);
@@ -50,7 +50,7 @@ public class DebugTests
 	{
 		PlayFirstLevel(40);
 		OpenGamePanel();
-		Assert.True(Program.Click("Game/Finish_Level", "OnClick"));
+		Assert.Equal("clicked Game/Finish_Level", Program.Press("Game/Finish_Level"));
 		Assert.True(Program.Click("DebugUI", "OnToggle"));
 		Engine.Frames(70);
 		Assert.Equal("LevelCompleteMenu", World.Top(StateMachine.TopState).name);
@@ -62,7 +62,7 @@ public class DebugTests
 		PlayFirstLevel(150);
 		Assert.NotEmpty(UnityEngine.Object.FindObjectsOfType<enemy>());
 		OpenGamePanel();
-		Assert.True(Program.Click("Game/DeathWave", "OnClick"));
+		Assert.Equal("clicked Game/DeathWave", Program.Press("Game/DeathWave"));
 		Engine.Frames(60);
 		Assert.Empty(UnityEngine.Object.FindObjectsOfType<enemy>());
 	}

@@ -171,11 +171,11 @@ public class EffectsTests
 	public void UpgradesMenuShowsEachTreesCardsWhichExpandAndCollapse()
 	{
 		World.Boot(30);
-		Assert.True(Program.Click("UpgradesButton", "OnClick"));
+		Assert.Equal("clicked UpgradesButton", Program.Press("UpgradesButton"));
 		Engine.Frames(2);
 		UI2UpgradesMenu menu = Find<UI2UpgradesMenu>();
 		Assert.Equal(3, menu.m_buttons.Length);
-		Assert.True(Program.Click("UpgradeButton_1", "OnClick"));
+		Assert.Equal("clicked UpgradeButton_1", Program.Press("UpgradeButton_1"));
 		Engine.Frames(1);
 		Assert.Same(menu.m_upgrade_list.m_upgrade_trees[1].m_tree, menu.m_tech_tree_panel.m_tech_tree);
 		UI2UpgradeNode[] cards = menu.m_tech_tree_panel.m_objects.Select(o => o.m_object.GetComponent<UI2UpgradeNode>()).ToArray();

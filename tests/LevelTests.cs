@@ -16,7 +16,7 @@ public class LevelTests
 
 	internal static void Start(LevelConfig level, bool tutorials = false)
 	{
-		Program.Click("PlayButton", "createProfileIfNecessary");
+		Program.Press("PlayButton");
 		if (!tutorials) GameSettings.SetTutorialsEnabled(false);  // their pauses are TutorialTests'
 		game.Instance.m_requested_level = level;
 		StateMachine.TopState.SpawnSubState<GameSessionState>("GameSessionState");

@@ -23,7 +23,7 @@ public class MenuTests
 	public void MainMenuOpensMapWhichStartsLevelAndEscapeGoesBack()
 	{
 		string data = World.Boot(30);
-		Assert.True(Program.Click("PlayButton", "createProfileIfNecessary"));
+		Assert.Equal("clicked PlayButton", Program.Press("PlayButton"));
 		Engine.Frames(30);
 		GameObject main = GameObject.Find("MainMenu");
 		Assert.Equal("MainMenu", StateMachine.TopState.GetSubState().name);

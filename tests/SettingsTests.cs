@@ -9,7 +9,7 @@ public class SettingsTests
 {
 	static UI2OptionsManager OpenOptions()
 	{
-		Assert.True(Program.Click("OptionsButton", "OnClick"));
+		Assert.Equal("clicked OptionsButton", Program.Press("OptionsButton"));
 		Engine.Frames(5);
 		return Object.FindObjectOfType<UI2OptionsManager>();
 	}

@@ -1,7 +1,8 @@
 // Stand-in for the game's config server, which is not rebuilt: an HTTP listener on loopback that
 // answers /getplatformconfig with the entry for the requesting device from its own small JSON file
 // (platforms.json beside this file, copied to the output), or an empty entry, and records the
-// /finishedlevel telemetry. The start program and the tests point SERVER_URL at it.
+// /finishedlevel telemetry. It prints a line, the path and the body, for each request it answers or
+// records. The start program and the tests point SERVER_URL at it.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -55,6 +56,8 @@ public static class ConfigServer
 				answer = PlatformConfig(body);
 			else
 				ctx.Response.StatusCode = 404;
+			if (ctx.Response.StatusCode != 404)
+				Console.WriteLine("config server: " + ctx.Request.Url.AbsolutePath + " " + body);
 			byte[] bytes = Encoding.UTF8.GetBytes(answer);
 			ctx.Response.ContentType = "application/json";
 			ctx.Response.OutputStream.Write(bytes, 0, bytes.Length);

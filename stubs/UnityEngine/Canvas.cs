@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine's UI, text and immediate-mode GUI types in the UnityEngine namespace:
 // Canvas, CanvasGroup, CanvasRenderer, UIVertex, Font, the text generator, GUIStyle, GUI and GUILayout.
-// They keep their state and draw nothing; the text generator measures text with plain stand-in metrics.
+// They keep their state and draw nothing; a root canvas takes the screen's size; the text generator
+// measures text with plain stand-in metrics; the GUI keeps the labels of the frame's OnGUI.
 using System;
 using System.Text.RegularExpressions;
 
@@ -9,6 +10,14 @@ namespace UnityEngine
 	[RequireComponent(typeof(RectTransform))]
 	public sealed class Canvas : Behaviour
 	{
+		// A canvas with none above it covers the screen.
+		void Awake() { Update(); }
+
+		void Update()
+		{
+			if (transform.parent == null || transform.parent.GetComponentInParent<Canvas>() == null)
+				GetComponent<RectTransform>().sizeDelta = new Vector2(Screen.width, Screen.height);
+		}
 	}
 
 	public sealed class CanvasGroup : Behaviour
@@ -116,7 +125,7 @@ namespace UnityEngine
 		}
 	}
 
-	// ---- immediate-mode GUI: styles keep their settings, the drawing calls do nothing ----
+	// ---- immediate-mode GUI: styles keep their settings, labels are kept until the next OnGUI ----
 
 	public class GUIStyleState
 	{
@@ -132,7 +141,10 @@ namespace UnityEngine
 
 	public static class GUI
 	{
-		public static void Label(Rect position, string text, GUIStyle style) { }
+		/// <summary>The texts of the labels drawn by the last frame's OnGUI.</summary>
+		public static readonly System.Collections.Generic.List<string> labels = new System.Collections.Generic.List<string>();
+
+		public static void Label(Rect position, string text, GUIStyle style) { labels.Add(text); }
 	}
 
 	public static class GUILayout
@@ -141,6 +153,6 @@ namespace UnityEngine
 		public static void EndArea() { }
 		public static void BeginVertical() { }
 		public static void EndVertical() { }
-		public static void Label(string text, GUIStyle style) { }
+		public static void Label(string text, GUIStyle style) { GUI.labels.Add(text); }
 	}
 }

@@ -220,12 +220,14 @@ namespace UnityEngine
 		}
 
 		// The render, which draws nothing: the cameras' scripts get OnPreCull and OnPreRender, the
-		// renderers' scripts OnWillRenderObject.
+		// renderers' scripts OnWillRenderObject, then every script OnGUI.
 		static void Render()
 		{
 			Broadcast("OnPreCull", go => go.GetComponent<Camera>() != null && go.GetComponent<Camera>().enabled);
 			Broadcast("OnPreRender", go => go.GetComponent<Camera>() != null && go.GetComponent<Camera>().enabled);
 			Broadcast("OnWillRenderObject", go => go.GetComponent<Renderer>() != null && go.GetComponent<Renderer>().enabled);
+			GUI.labels.Clear();
+			Broadcast("OnGUI");
 		}
 
 		static void Broadcast(string message, Func<GameObject, bool> filter = null)
