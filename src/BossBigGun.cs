@@ -149,6 +149,20 @@ public class BossBigGun : MonoBehaviour {
 		StartCoroutine( UpdateAI() );
 	}
 
+	// Taken again from the pool, the boss starts over from its first stage as in Start. Its parts
+	// are built already and reset their health in their own OnEnable, so it does not Rebuild.
+	void OnEnable ()
+	{
+		if (m_body == null)
+			return;
+		m_stage = EStage.Invalid;
+		ChangeStage(EStage.Appear);
+		m_vfx_pre_phase1_fire_instance.SetActive(false);
+		m_vfx_pre_phase2_fire_instance.SetActive(false);
+		m_vfx_wait_for_ammo_instance.SetActive(false);
+		StartCoroutine( UpdateAI() );
+	}
+
 	// Update is called once per frame
 	void Update () {
 		if (Application.isPlaying == true) {

@@ -125,6 +125,23 @@ public class BossOrbiter : MonoBehaviour {
         m_current_inner_rotate_speed = 0.0f;
     }
 
+    // Taken again from the pool, the boss starts over from its first stage as in Start. Its parts
+    // are built already and reset their health in their own OnEnable, so it does not Rebuild.
+    void OnEnable()
+    {
+        if (m_body != null)
+        {
+            m_stage = EStage.Invalid;
+            m_time_moving = 0.0f;
+            m_body.rotation = 0.0f;
+            ChangeStage(EStage.Appear);
+
+            m_current_outer_rotate_speed = 0.0f;
+            m_current_spoke_rotate_speed = 0.0f;
+            m_current_inner_rotate_speed = 0.0f;
+        }
+    }
+
     // Update is called once per frame
     void Update()
     {

@@ -129,6 +129,19 @@ public class BossShooter : MonoBehaviour
 		}
 	}	
 	
+	// Taken again from the pool, the boss starts over from its first round as in Start, with fresh
+	// sides; its hit points reset themselves in their own OnEnable.
+	void OnEnable()
+	{
+		if (m_enemy_component == null)
+			return;
+		m_current_round = 0;
+		m_time_moving = 0.0f;
+		Rebuild();
+		m_stage = EStage.Invalid;
+		ChangeStage(EStage.Appear);
+	}
+	
 	// total health for the boss for each rounds 0..m_num_rounds-1
 	
 	private float CalcHealthPerRoundPhase1()

@@ -27,6 +27,7 @@ public class BossShooterHitPoint : MonoBehaviour
         m_owner  = GetComponentInParent <BossShooter>();
         // Health resets to the owner's value every time the component is enabled, not just once.
         m_health = m_owner.m_hit_point_health;
+        m_is_dead = false;
         m_collider = GetComponentInChildren<Collider2D>();
     }
     
