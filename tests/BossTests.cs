@@ -66,6 +66,24 @@ public class BossTests
 	}
 
 	[Fact]
+	public void RetriedAfterItsWinTheOrbiterComesBackFromThePoolAndFightsAgainFromItsFirstStage()
+	{
+		enemy boss = Play("BossOrbiter", "1_6");
+		BossOrbiter orbiter = boss.GetComponent<BossOrbiter>();
+		Func<DamageReceiver, WeaponType> weapon = r => r is BossOrbiterEyeDamageReceiver ? WeaponType.Beam : WeaponType.Blaster;
+		Fight(boss, weapon, () => { }, 60f);
+		LevelWon();
+		Assert.True(Program.Click("LevelCompleteMenu", "OnRetryClick"));
+		Engine.Frames(5);
+		Assert.True(Program.Click("LevelStartMenu", "OnStartClicked"));
+		Assert.True(LevelTests.Until(() => boss.isActiveAndEnabled, 2f));
+		var stages = new List<BossOrbiter.EStage>();
+		Fight(boss, weapon, () => { if (!stages.Contains(orbiter.m_stage)) stages.Add(orbiter.m_stage); }, 60f);
+		Assert.Equal(new[] { BossOrbiter.EStage.Appear, BossOrbiter.EStage.PhasePart1, BossOrbiter.EStage.PhasePart2, BossOrbiter.EStage.WaitToDie, BossOrbiter.EStage.Killed }, stages);
+		LevelWon();
+	}
+
+	[Fact]
 	public void TheBigGunFallsToBlasterOnItsWingsAndLightningOnItsSmallTargets()
 	{
 		enemy boss = Play("BossBigGun");
