@@ -56,9 +56,9 @@ public static class Program
 				Input.SetKey((KeyCode)Enum.Parse(typeof(KeyCode), w[1]), false);
 				break;
 			case "click":
-				float number;
+				float number = 0f;
 				if (w.Length < 3 || float.TryParse(w[2], out number))
-					Console.WriteLine(Press(w[1], w.Length > 2 ? float.Parse(w[2]) : 0f));
+					Console.WriteLine(Press(w[1], number));
 				else
 					Console.WriteLine(Click(w[1], w[2], w.Length > 3 ? (object)float.Parse(w[3]) : null) ? "clicked " + w[1] : "no active object " + w[1] + " with " + w[2] + " that is no control");
 				break;
