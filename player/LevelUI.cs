@@ -112,10 +112,9 @@ public static partial class Scenes
 
 	static UI2GridPopulator GoalsGrid(GameObject parent)
 	{
-		GameObject prefab = UIPrefab<UI2GoalPanel>("GoalPanel");
-		UI2GoalPanel goal = prefab.GetComponent<UI2GoalPanel>();
-		goal.m_goals = new string[0];
-		goal.m_ticked_goals = new bool[0];
+		GameObject prefab = Prefab("GoalPanel");
+		prefab.AddComponent<RectTransform>();
+		GoalPanel(prefab);
 		return LevelGrid("GoalsGrid", parent, prefab, 3);
 	}
 

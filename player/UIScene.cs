@@ -70,7 +70,7 @@ public static partial class Scenes
 		UIButton("Play", map.m_level_panel, map, "OnPlayClicked");
 		map.m_goal_panels = new UI2GoalPanel[3];
 		for (int i = 0; i < 3; ++i)
-			map.m_goal_panels[i] = Add<UI2GoalPanel>(UI("GoalPanel" + i, map.m_level_panel));
+			map.m_goal_panels[i] = GoalPanel(UI("GoalPanel" + i, map.m_level_panel));
 		GameObject stars = UI("StarCountPanel", go);
 		Add<UI2StarCountPanel>(stars);
 		Box("StarCount", stars);
@@ -106,6 +106,26 @@ public static partial class Scenes
 				if (n.m_level_node != null) n.m_click_area.name = "Level_" + ((LevelConfig)n.m_level_node.m_data).m_id;
 		};
 		return go;
+	}
+
+	// A goal panel: the goal's number, its text, pass or fail, and a hexagon per goal, ticked when
+	// the goal is met.
+	static UI2GoalPanel GoalPanel(GameObject go)
+	{
+		UI2GoalPanel goal = Add<UI2GoalPanel>(go);
+		goal.m_goals = new string[0];
+		goal.m_ticked_goals = new bool[0];
+		goal.m_goal_number_box = Box("GoalNumber", go);
+		goal.m_goal_box = Box("Goal", go);
+		goal.m_pass_fail_box = Box("PassFail", go);
+		GameObject hexagon = UIPrefab<UI2HexagonToggle>("Hexagon");
+		UI2HexagonToggle toggle = hexagon.GetComponent<UI2HexagonToggle>();
+		toggle.m_foreground = Add<Image>(hexagon);
+		toggle.m_on_colour = Color.green;
+		toggle.m_off_colour = new Color(0.5f, 0.5f, 0.5f, 1f);
+		goal.m_hexagon_grid = Add<UI2GridPopulator>(UI("Hexagons", go));
+		goal.m_hexagon_grid.m_prefab = hexagon;
+		return goal;
 	}
 
 	// The dialogue box DialogueManager shows, and the reset-game dialogue that asks before erasing
