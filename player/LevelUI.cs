@@ -52,6 +52,7 @@ public static partial class Scenes
 		LevelButton("ResumeButton", pause, pause_menu, "OnResumeClick");
 		LevelButton("RestartButton", pause, pause_menu, "OnRestartClick");
 		LevelButton("ExitButton", pause, pause_menu, "OnExitClick");
+		OpenButton("TipsButton", pause, "TipsMenu");
 		manager.m_menu_templates.Add(pause);
 
 		// The HUD is no menu: it stays up and follows the game (GameSettings.bLargeHud picks one of

@@ -24,6 +24,7 @@ public static partial class Scenes
 		UI2MenuComponent credits;
 		manager.m_menu_templates.Add(Menu("Credits", root, out credits));
 		credits.OnBackButtonClicked.AddPersistentListener(credits, "Leave");
+		manager.m_menu_templates.Add(TipsMenu(root));
 		BuildLevelMenus(root, manager);
 		BuildOptionsMenu(root, manager);
 		BuildUpgradesMenu(root, manager);
@@ -126,6 +127,45 @@ public static partial class Scenes
 		goal.m_hexagon_grid = Add<UI2GridPopulator>(UI("Hexagons", go));
 		goal.m_hexagon_grid.m_prefab = hexagon;
 		return goal;
+	}
+
+	// The tips: a panel per level, named after its number ("1.2"), which the pause menu's button
+	// shows, and one named after the main menu, which its button shows.
+	static GameObject TipsMenu(GameObject root)
+	{
+		UI2MenuComponent menu;
+		GameObject go = Menu("TipsMenu", root, out menu);
+		UI2TipsMenu tips = Add<UI2TipsMenu>(go);
+		menu.OnBackButtonClicked.AddPersistentListener(tips, "OnExitClicked");
+		UIButton("CloseTipsButton", go, tips, "OnExitClicked");
+		var panels = new List<GameObject> { TipsPanel("MainMenu", go, "Play opens the map: pick a level and clear it of its enemies. Each goal met gives a star; stars open the later levels.") };
+		foreach (SolarSystemConfig.Entry system in game.Instance.m_solarsystems.m_solar_systems)
+			foreach (TechTreeNode node in system.m_tree.m_nodes)
+			{
+				var enemies = new List<string>();
+				foreach (LevelConfig.Wave wave in ((LevelConfig)node.m_data).m_waves)
+					if (!enemies.Contains(wave.m_enemy.type)) enemies.Add(wave.m_enemy.type);
+				panels.Add(TipsPanel(((LevelConfig)node.m_data).m_title, go, "Enemies: " + string.Join(", ", enemies)));
+			}
+		tips.m_panels = panels.ToArray();
+		OpenButton("TipsButton", root.transform.Find("MainMenu").gameObject, "TipsMenu");
+		return go;
+	}
+
+	static GameObject TipsPanel(string name, GameObject parent, string text)
+	{
+		GameObject go = UI(name, parent);
+		Add<Text>(UI("Text", go)).text = text;
+		return go;
+	}
+
+	/// <summary>A button that opens the named menu over the one it is on.</summary>
+	static void OpenButton(string name, GameObject menu, string opens)
+	{
+		GameObject go = UI(name, menu);
+		UI2OpenSubMenuButton open = Add<UI2OpenSubMenuButton>(go);
+		open.m_menu_name = opens;
+		Add<Button>(go).onClick.AddPersistentListener(open, "OnClick");
 	}
 
 	// The dialogue box DialogueManager shows, and the reset-game dialogue that asks before erasing

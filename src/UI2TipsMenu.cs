@@ -15,7 +15,8 @@ public class UI2TipsMenu : MonoBehaviour
 	{
 		m_menu = this.GetComponent<UI2MenuComponent>();
 		
-		// The game is paused while tips are open; OnMenuClose sets the time scale back to 1.
+		// The game is paused while tips are open; OnMenuClose sets the time scale back to 1, or to 0
+		// under the pause menu.
 		Time.timeScale = 0;
 
 		m_panel_visible = null;
@@ -79,7 +80,7 @@ public class UI2TipsMenu : MonoBehaviour
 
 	public void OnMenuClose()
 	{
-		Time.timeScale = 1;
+		Time.timeScale = game.Instance.isPaused ? 0 : 1;
 	}
 
 	public void OnExitClicked()
