@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Events;
+using TMPro;
 
 public static partial class Scenes
 {
@@ -180,11 +181,15 @@ public static partial class Scenes
 		manager.leftButton = UIButton("DialogueLeftButton", manager.dialogPanel, manager, "OnLeftButtonClicked").AddComponent<UI2Box>();
 		manager.rightButton = UIButton("DialogueRightButton", manager.dialogPanel, manager, "OnRightButtonClicked").AddComponent<UI2Box>();
 		manager.leftButton.m_settings = manager.rightButton.m_settings = Style;
+		// The buttons are given terms, which their text boxes show translated.
+		manager.leftButton.m_text_box = Add<TextMeshProUGUI>(UI("Text", manager.leftButton.gameObject));
+		manager.rightButton.m_text_box = Add<TextMeshProUGUI>(UI("Text", manager.rightButton.gameObject));
 
 		DialogueResetGame reset = Add<DialogueResetGame>(UI("ResetGameDialogue", go));
 		reset.localisedMainBodyText = "UI_DIALOGUE_RESET_GAME";
 		reset.localisedLeftButtonText = "UI_NO";
 		reset.localisedRightButtonText = "UI_YES";
+		UIButton("ResetGameButton", root.transform.Find("OptionsMenu").gameObject, reset, "RequestResetGame");
 	}
 
 	static UISettings s_ui_settings;
