@@ -1,6 +1,7 @@
 // The debug menu under game.ui_objects.debugui: debugmanager with its toggle, freeze and back
-// buttons, the list's title and the contents panel it copies for each path, in a scroll view; the
-// node prefabs it copies for each entry; and the death wave its "Game/DeathWave" button sends.
+// buttons, the list's title and the contents panel it copies for each path, in a scroll view, and
+// the device report that a button swaps with the list; the node prefabs it copies for each entry;
+// and the death wave its "Game/DeathWave" button sends.
 using System;
 using System.Reflection;
 using UnityEngine;
@@ -24,6 +25,13 @@ public static partial class Scenes
 		GameObject view = UI("ScrollView", dm.mainlist);
 		Add<ScrollRect>(view);
 		dm.listcontents = UI("ListContents", view);
+		// The device report: its button swaps the list for the report's text and back.
+		debugAboutDevice about = Add<debugAboutDevice>(UI("AboutDeviceButton", dm.mainlist));
+		Add<Button>(about.gameObject).onClick.AddPersistentListener(about, "OnShowAboutClicked");
+		about.OptionsToHide = view;
+		about.AboutTextToShow = UI("AboutDevice", dm.mainlist);
+		about.AboutTextToShow.SetActive(false);
+		about.AboutText = Add<Text>(UI("AboutText", about.AboutTextToShow));
 
 		dm.togglenodeprefab = Prefab("DebugToggle");
 		debugtoggle toggle = Add<debugtoggle>(dm.togglenodeprefab);
