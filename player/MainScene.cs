@@ -77,6 +77,7 @@ public static partial class Scenes
 		Add<EventSystem>(events);
 		Add<StandaloneInputModule>(events);
 		Add<TouchInputModule>(events);
+		ScreenshotCamera(go);
 	}
 
 	// ---- configs ----
@@ -198,6 +199,7 @@ public static partial class Scenes
 		GameObject root = Body(Prefab("Gun"), "Gun", 1f, RigidbodyType2D.Kinematic);
 		root.tag = "Gun";
 		Add<PowerupCollector>(root);
+		WorldHud(root);
 		GameObject turret = Obj("BigTurret", root);
 		SdfSprite("Barrel", turret);
 		TurretAim aim = Add<TurretAim>(turret);

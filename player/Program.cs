@@ -126,8 +126,9 @@ public static class Program
 	}
 
 	/// <summary>What the screen shows: each active text with its object's name, the partly filled
-	/// images, the toggles, sliders and dropdowns with their values, the boss bar, and the labels
-	/// drawn by OnGUI. What a menu hides by its zero scale is left out.</summary>
+	/// images, the toggles, sliders and dropdowns with their values, the
+	/// world HUD's shield and health blocks lit, the boss bar, and the labels drawn by OnGUI. What a
+	/// menu hides by its zero scale is left out.</summary>
 	public static string Screen()
 	{
 		var sb = new StringBuilder();
@@ -156,6 +157,10 @@ public static class Program
 		if (c is Toggle) return "toggle " + (((Toggle)c).isOn ? "on" : "off");
 		if (c is Slider) return "slider " + ((Slider)c).value.ToString("0.##");
 		if (c is Dropdown) return "dropdown " + ((Dropdown)c).value + " of " + string.Join(" | ", ((Dropdown)c).options.ConvertAll(o => o.text));
+		// The world HUD's bars: how many of their blocks show the full colour.
+		Graphic[] blocks = c is ShieldBar ? c.GetComponentsInChildren<ArcSegmentBox>() : c is HealthBar ? (Graphic[])c.GetComponentsInChildren<Image>() : null;
+		Color full = c is ShieldBar ? ((ShieldBar)c).m_full_colour : c is HealthBar ? ((HealthBar)c).m_full_colour : Color.clear;
+		if (blocks != null) return (c is ShieldBar ? "shield " : "health ") + Array.FindAll(blocks, b => b.color.r == full.r && b.color.g == full.g && b.color.b == full.b).Length + " of " + blocks.Length + " blocks lit";
 		UI2BossHealthBox boss = c as UI2BossHealthBox;
 		if (boss != null && boss.m_on_screen) return "boss health " + (boss.m_fast_fill_transform.sizeDelta.y / ((RectTransform)boss.transform).sizeDelta.y).ToString("0.##");
 		return null;
