@@ -73,8 +73,6 @@ public static partial class Scenes
 		GameObject go = Menu("UpgradesMenu", root, out state);
 		state.OnBackButtonClicked.AddPersistentListener(state, "Leave");
 		manager.m_menu_templates.Add(go);
-		UI2UpgradesMenu menu = Add<UI2UpgradesMenu>(go);
-		menu.m_upgrade_list = UpgradeList();
 
 		GameObject tab = Prefab("UpgradeButton");
 		tab.AddComponent<RectTransform>();
@@ -82,8 +80,13 @@ public static partial class Scenes
 		UI2UpgradeButton button = Add<UI2UpgradeButton>(tab);
 		button.m_image = Add<Image>(UI("Icon", tab));
 		Add<Button>(tab).onClick.AddPersistentListener(button, "OnClick");
-		menu.m_button_grid = Add<UI2GridPopulator>(UI("Tabs", go));
-		menu.m_button_grid.m_prefab = tab;
+		UI2GridPopulator tabs = Add<UI2GridPopulator>(UI("Tabs", go));
+		tabs.m_prefab = tab;
+		// The menu's script is on a child after the tabs, so that their grid has started (and
+		// emptied itself) before the menu fills it and reads its buttons.
+		UI2UpgradesMenu menu = Add<UI2UpgradesMenu>(UI("Upgrades", go));
+		menu.m_upgrade_list = UpgradeList();
+		menu.m_button_grid = tabs;
 
 		GameObject card = Prefab("UpgradeNode");
 		card.AddComponent<RectTransform>();
@@ -143,7 +146,9 @@ public static partial class Scenes
 				next.m_editor_rect = new Rect(200, (i - 1.5f) * 100, 100, 50);
 				tree.LinkNodes(first, next);
 			}
-			list.m_upgrade_trees.Add(new UpgradeListConfig.Entry { m_name = weapon, m_tree = tree, m_icon = BlankSprite });
+			Sprite icon = Sprite.Create(BlankTexture, new Rect(0, 0, 4, 4), new Vector2(0.5f, 0.5f));
+			icon.name = weapon;
+			list.m_upgrade_trees.Add(new UpgradeListConfig.Entry { m_name = weapon, m_tree = tree, m_icon = icon });
 		}
 		return list;
 	}

@@ -126,7 +126,7 @@ public static class Program
 	}
 
 	/// <summary>What the screen shows: each active text with its object's name, the partly filled
-	/// images, the toggles, sliders and dropdowns with their values, the
+	/// images, the toggles, sliders and dropdowns with their values, the upgrade tabs' icons, the
 	/// world HUD's shield and health blocks lit, the boss bar, and the labels drawn by OnGUI. What a
 	/// menu hides by its zero scale is left out.</summary>
 	public static string Screen()
@@ -157,6 +157,7 @@ public static class Program
 		if (c is Toggle) return "toggle " + (((Toggle)c).isOn ? "on" : "off");
 		if (c is Slider) return "slider " + ((Slider)c).value.ToString("0.##");
 		if (c is Dropdown) return "dropdown " + ((Dropdown)c).value + " of " + string.Join(" | ", ((Dropdown)c).options.ConvertAll(o => o.text));
+		if (c is UI2UpgradeButton && ((UI2UpgradeButton)c).m_image.sprite != null) return "tab icon " + ((UI2UpgradeButton)c).m_image.sprite.name;
 		// The world HUD's bars: how many of their blocks show the full colour.
 		Graphic[] blocks = c is ShieldBar ? c.GetComponentsInChildren<ArcSegmentBox>() : c is HealthBar ? (Graphic[])c.GetComponentsInChildren<Image>() : null;
 		Color full = c is ShieldBar ? ((ShieldBar)c).m_full_colour : c is HealthBar ? ((HealthBar)c).m_full_colour : Color.clear;
