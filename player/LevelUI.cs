@@ -52,6 +52,7 @@ public static partial class Scenes
 		LevelButton("ResumeButton", pause, pause_menu, "OnResumeClick");
 		LevelButton("RestartButton", pause, pause_menu, "OnRestartClick");
 		LevelButton("ExitButton", pause, pause_menu, "OnExitClick");
+		OpenButton("TipsButton", pause, "TipsMenu");
 		manager.m_menu_templates.Add(pause);
 
 		// The HUD is no menu: it stays up and follows the game (GameSettings.bLargeHud picks one of
@@ -112,10 +113,9 @@ public static partial class Scenes
 
 	static UI2GridPopulator GoalsGrid(GameObject parent)
 	{
-		GameObject prefab = UIPrefab<UI2GoalPanel>("GoalPanel");
-		UI2GoalPanel goal = prefab.GetComponent<UI2GoalPanel>();
-		goal.m_goals = new string[0];
-		goal.m_ticked_goals = new bool[0];
+		GameObject prefab = Prefab("GoalPanel");
+		prefab.AddComponent<RectTransform>();
+		GoalPanel(prefab);
 		return LevelGrid("GoalsGrid", parent, prefab, 3);
 	}
 

@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Events;
+using TMPro;
 
 public static partial class Scenes
 {
@@ -24,6 +25,7 @@ public static partial class Scenes
 		UI2MenuComponent credits;
 		manager.m_menu_templates.Add(Menu("Credits", root, out credits));
 		credits.OnBackButtonClicked.AddPersistentListener(credits, "Leave");
+		manager.m_menu_templates.Add(TipsMenu(root));
 		BuildLevelMenus(root, manager);
 		BuildOptionsMenu(root, manager);
 		BuildUpgradesMenu(root, manager);
@@ -70,7 +72,7 @@ public static partial class Scenes
 		UIButton("Play", map.m_level_panel, map, "OnPlayClicked");
 		map.m_goal_panels = new UI2GoalPanel[3];
 		for (int i = 0; i < 3; ++i)
-			map.m_goal_panels[i] = Add<UI2GoalPanel>(UI("GoalPanel" + i, map.m_level_panel));
+			map.m_goal_panels[i] = GoalPanel(UI("GoalPanel" + i, map.m_level_panel));
 		GameObject stars = UI("StarCountPanel", go);
 		Add<UI2StarCountPanel>(stars);
 		Box("StarCount", stars);
@@ -108,6 +110,65 @@ public static partial class Scenes
 		return go;
 	}
 
+	// A goal panel: the goal's number, its text, pass or fail, and a hexagon per goal, ticked when
+	// the goal is met.
+	static UI2GoalPanel GoalPanel(GameObject go)
+	{
+		UI2GoalPanel goal = Add<UI2GoalPanel>(go);
+		goal.m_goals = new string[0];
+		goal.m_ticked_goals = new bool[0];
+		goal.m_goal_number_box = Box("GoalNumber", go);
+		goal.m_goal_box = Box("Goal", go);
+		goal.m_pass_fail_box = Box("PassFail", go);
+		GameObject hexagon = UIPrefab<UI2HexagonToggle>("Hexagon");
+		UI2HexagonToggle toggle = hexagon.GetComponent<UI2HexagonToggle>();
+		toggle.m_foreground = Add<Image>(hexagon);
+		toggle.m_on_colour = Color.green;
+		toggle.m_off_colour = new Color(0.5f, 0.5f, 0.5f, 1f);
+		goal.m_hexagon_grid = Add<UI2GridPopulator>(UI("Hexagons", go));
+		goal.m_hexagon_grid.m_prefab = hexagon;
+		return goal;
+	}
+
+	// The tips: a panel per level, named after its number ("1.2"), which the pause menu's button
+	// shows, and one named after the main menu, which its button shows.
+	static GameObject TipsMenu(GameObject root)
+	{
+		UI2MenuComponent menu;
+		GameObject go = Menu("TipsMenu", root, out menu);
+		UI2TipsMenu tips = Add<UI2TipsMenu>(go);
+		menu.OnBackButtonClicked.AddPersistentListener(tips, "OnExitClicked");
+		UIButton("CloseTipsButton", go, tips, "OnExitClicked");
+		var panels = new List<GameObject> { TipsPanel("MainMenu", go, "Play opens the map: pick a level and clear it of its enemies. Each goal met gives a star; stars open the later levels.") };
+		foreach (SolarSystemConfig.Entry system in game.Instance.m_solarsystems.m_solar_systems)
+			foreach (TechTreeNode node in system.m_tree.m_nodes)
+			{
+				var enemies = new List<string>();
+				foreach (LevelConfig.Wave wave in ((LevelConfig)node.m_data).m_waves)
+					if (!enemies.Contains(wave.m_enemy.type)) enemies.Add(wave.m_enemy.type);
+				panels.Add(TipsPanel(((LevelConfig)node.m_data).m_title, go, "Enemies: " + string.Join(", ", enemies)));
+			}
+		tips.m_panels = panels.ToArray();
+		OpenButton("TipsButton", root.transform.Find("MainMenu").gameObject, "TipsMenu");
+		return go;
+	}
+
+	static GameObject TipsPanel(string name, GameObject parent, string text)
+	{
+		GameObject go = UI(name, parent);
+		Add<Text>(UI("Text", go)).text = text;
+		return go;
+	}
+
+	/// <summary>A button that opens the named menu over the one it is on.</summary>
+	static void OpenButton(string name, GameObject menu, string opens)
+	{
+		GameObject go = UI(name, menu);
+		UI2OpenSubMenuButton open = Add<UI2OpenSubMenuButton>(go);
+		open.m_menu_name = opens;
+		Add<Button>(go).onClick.AddPersistentListener(open, "OnClick");
+	}
+
 	// The dialogue box DialogueManager shows, and the reset-game dialogue that asks before erasing
 	// the profiles.
 	static void BuildDialogues(GameObject root)
@@ -120,11 +181,15 @@ public static partial class Scenes
 		manager.leftButton = UIButton("DialogueLeftButton", manager.dialogPanel, manager, "OnLeftButtonClicked").AddComponent<UI2Box>();
 		manager.rightButton = UIButton("DialogueRightButton", manager.dialogPanel, manager, "OnRightButtonClicked").AddComponent<UI2Box>();
 		manager.leftButton.m_settings = manager.rightButton.m_settings = Style;
+		// The buttons are given terms, which their text boxes show translated.
+		manager.leftButton.m_text_box = Add<TextMeshProUGUI>(UI("Text", manager.leftButton.gameObject));
+		manager.rightButton.m_text_box = Add<TextMeshProUGUI>(UI("Text", manager.rightButton.gameObject));
 
 		DialogueResetGame reset = Add<DialogueResetGame>(UI("ResetGameDialogue", go));
 		reset.localisedMainBodyText = "UI_DIALOGUE_RESET_GAME";
 		reset.localisedLeftButtonText = "UI_NO";
 		reset.localisedRightButtonText = "UI_YES";
+		UIButton("ResetGameButton", root.transform.Find("OptionsMenu").gameObject, reset, "RequestResetGame");
 	}
 
 	static UISettings s_ui_settings;
