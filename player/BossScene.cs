@@ -1,6 +1,7 @@
 // The bosses: each a rig of parts (BossBigGun, BossOrbiter, BossShooter) with only the children and
-// fields its Rebuild and stages read, blank art; the boss level that ends the first solar system;
-// and the HUD's boss health bar.
+// fields its Rebuild and stages read, blank art; the boss levels that end the solar systems (the
+// orbiter's the first, the big gun's the second, the shooter's the third); and the HUD's boss
+// health bar.
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
@@ -74,13 +75,6 @@ public static partial class Scenes
 
 	// A path that stays on screen above the gun.
 	const float PathY = 6.5f, Mid0X = 4f, Mid0Y = 1.5f, EdgeX = 9f, Mid1X = 4f, Mid1Y = -1.5f;
-
-	static LevelConfig BuildBosses(game g, Enemies e)
-	{
-		BuildBigGun(g, e);
-		BuildShooter(g, e);
-		return BossLevel("1_6", BuildOrbiter(g, e));
-	}
 
 	// ---- BossOrbiter: ring targets (blaster), then the eye that opens (beam); bombs meanwhile ----
 

@@ -45,15 +45,19 @@ public static partial class Scenes
 		g.enemy_spawn_rect_height = 9f;
 		g.start_game_sound = BlankClip;
 		g.game_over_sound = BlankClip;
+		s_explosion = EffectPrefab("Explosion");
 		g.gun_prefab = GunPrefab();
+		// The hits on the gun and on its shield shake the camera.
 		foreach (string e in new[] { "shield_hit", "shield_hit_impact_direction", "shield_hit_surface_direction", "cursor_click", "enemy_powerup_glow", "gun_hit", "gun_death" })
-			typeof(game.Effects).GetField(e).SetValue(g.effects, EffectPrefab(e));
+			typeof(game.Effects).GetField(e).SetValue(g.effects, EffectPrefab(e, e == "gun_death" ? 1f : e == "gun_hit" || e == "shield_hit_impact_direction" ? 0.4f : 0f));
 		g.ui_objects.combomanager = ComboManagerObject(go);
 		g.m_solarsystems = BuildSolarSystems(g);
 
-		// Enemies pass through one another; the player's shots pass through the player's gun.
+		// Enemies pass through one another and their shields (the shooter boss's bullets start inside
+		// its own); the player's shots pass through the player's gun.
 		int enemy = LayerMask.NameToLayer("Enemy"), bullet = LayerMask.NameToLayer("Bullet");
 		Physics2D.IgnoreLayerCollision(enemy, enemy);
+		Physics2D.IgnoreLayerCollision(enemy, LayerMask.NameToLayer("EnemyShield"));
 		Physics2D.IgnoreLayerCollision(enemy, LayerMask.NameToLayer("EnemyBullet"));
 		Physics2D.IgnoreLayerCollision(bullet, bullet);
 		Physics2D.IgnoreLayerCollision(bullet, LayerMask.NameToLayer("Gun"));
@@ -63,7 +67,9 @@ public static partial class Scenes
 		Add<ProfileManager>(managers);
 		GameSettings settings = Add<GameSettings>(managers);
 		settings.audioMix = new AudioMixer("AudioMixer");
-		Add<GameSettingsAutoSelector>(managers).PackagedSettings = Resources.Load<TextAsset>("PackagedSettings");
+		GameSettingsAutoSelector auto = Add<GameSettingsAutoSelector>(managers);
+		auto.PackagedSettings = Resources.Load<TextAsset>("PackagedSettings");
+		auto.PackageVersion = 1;   // PackagedSettings.json's version
 		Add<AchievementsManager>(managers);
 		SFX sfx = Add<SFX>(managers);
 		sfx.menuGroup = settings.audioMix.FindMatchingGroups("Menu")[0];
@@ -176,10 +182,24 @@ public static partial class Scenes
 		return r;
 	}
 
-	static GameObject EffectPrefab(string name)
+	static GameObject s_explosion;
+
+	/// <summary>A one-shot effect: half a second of particles and a blank sound, panned by its x;
+	/// a shake of the camera for the given seconds.</summary>
+	static GameObject EffectPrefab(string name, float shake = 0f)
 	{
 		GameObject p = Prefab(name);
-		Add<Effect>(p);
+		ParticleSystem particles = Add<ParticleSystem>(p);
+		ParticleSystem.MainModule main = particles.main;
+		main.loop = false;
+		main.duration = particles.startLifetime = 0.5f;
+		Effect effect = Add<Effect>(p);
+		effect.m_audio_clips = new[] { BlankClip };
+		if (shake > 0f)
+		{
+			effect.m_camera_shake = Config<CameraShakeConfig>();
+			effect.m_camera_shake.m_length = shake;
+		}
 		return p;
 	}
 
@@ -232,7 +252,8 @@ public static partial class Scenes
 	static GameObject BulletPrefab(string name)
 	{
 		GameObject p = Body(Prefab(name), "Bullet", 0.25f);
-		Add<bullet>(p);
+		bullet b = Add<bullet>(p);
+		b.detonateEffect = b.weakDetonateEffect = s_explosion;
 		SdfSprite("bodysprite", p);
 		return p;
 	}
@@ -275,7 +296,7 @@ public static partial class Scenes
 		GameObject p = Body(Prefab(type), "Enemy", radius);
 		SdfSprite("bodysprite", p);
 		Add<SDFSetter>(p);
-		Add<enemy>(p);
+		Add<enemy>(p).death_effect = s_explosion;
 		Add<DamageReceiver>(p);
 		foreach (Type t in behaviours) p.AddComponent(t);
 		g.enemy_prefabs.Add(new game.EnemyTypePrefab { type_name = type, prefab = p });
@@ -326,7 +347,19 @@ public static partial class Scenes
 
 	class Enemies
 	{
-		public EnemyConfig asteroid, exploder, zipper, evader, orbiter, bomber, carrier, doll, snake, biggun, shield_boost;
+		public EnemyConfig asteroid, exploder, zipper, evader, orbiter, bomber, carrier, doll, snake, biggun, shield_boost, infinite_ammo, super_weapons, diamond, human;
+	}
+
+	// A shield that soaks hits before the health, on a collider round the body, and the weapon
+	// that does the enemy full damage (the others do less).
+	static void Shielded(game g, EnemyConfig c, float shield, WeaponType weapon)
+	{
+		c.max_shield = shield;
+		c.vulnerable_weapon = weapon;
+		GameObject p = EnemyPrefab(g, c), s = Obj("Shield", p);
+		s.layer = LayerMask.NameToLayer("EnemyShield");
+		Add<CircleCollider2D>(s).radius = p.GetComponent<CircleCollider2D>().radius + 0.3f;
+		p.GetComponent<enemy>().shield = s;
 	}
 
 	// A power-up: a pick-up on the PowerUp layer that homes on the gun and passes through (a
@@ -359,8 +392,9 @@ public static partial class Scenes
 		e.evader = EnemyType(g, "Evader", 1f, 1.5f, 20, 0.5f, typeof(Evader));
 		e.evader.evade_speed = 4f;
 
-		// Launched sideways, so the orbit runs round the gun.
-		e.orbiter = EnemyType(g, "Orbiter", 1f, 2f, 20, 0.5f, typeof(Orbiter));
+		// Launched sideways, and fast enough for the orbit to run most of the way round the gun as
+		// it closes in.
+		e.orbiter = EnemyType(g, "Orbiter", 1f, 10f, 20, 0.5f, typeof(Orbiter));
 		e.orbiter.spawn_angle_variance = new Vector2(90f, 90f);
 
 		EnemyConfig bomb = EnemyType(g, "Bomb", 1f, 1f, 5, 0.4f, typeof(Bomb));
@@ -373,6 +407,7 @@ public static partial class Scenes
 		e.bomber.path_max_y_range = new Vector2(6f, 8f);
 		e.bomber.path_speed = new Vector2(0.3f, 0.4f);
 		e.bomber.child = bomb;
+		Shielded(g, e.bomber, 1f, WeaponType.Lightning);
 
 		EnemyConfig swarmer = EnemyType(g, "Swarmer", 1f, 2f, 5, 0.3f, typeof(Swarmer));
 		swarmer.swarm_speed = 3f;
@@ -408,10 +443,13 @@ public static partial class Scenes
 		e.biggun.launch_phase_interval = e.biggun.launch_phase_interval_hard = 3f;
 		e.biggun.child = shell;
 		Obj("Barrel", EnemyPrefab(g, e.biggun));
+		Shielded(g, e.biggun, 2f, WeaponType.Beam);
 
 		e.shield_boost = PowerUpType(g, "PUShieldBoost");
-		foreach (string type in new[] { "PUInfiniteAmmo", "PUSuperWeapons", "PUDiamond", "PUHuman" })
-			PowerUpType(g, type);
+		e.infinite_ammo = PowerUpType(g, "PUInfiniteAmmo");
+		e.super_weapons = PowerUpType(g, "PUSuperWeapons");
+		e.diamond = PowerUpType(g, "PUDiamond");
+		e.human = PowerUpType(g, "PUHuman");
 		return e;
 	}
 
@@ -432,7 +470,8 @@ public static partial class Scenes
 	}
 
 	/// <summary>A level with its waves; its goals are a score of half the points on offer, at most
-	/// three hits and every enemy of the waves killed.</summary>
+	/// three hits and every enemy of the waves killed; or, for the last, every human rescued, or
+	/// every enemy of a wave killed by the weapon it is vulnerable to.</summary>
 	static LevelConfig Level(string id, params LevelConfig.Wave[] waves)
 	{
 		LevelConfig l = Config<LevelConfig>();
@@ -441,14 +480,31 @@ public static partial class Scenes
 		l.m_title = id.Replace('_', '.');
 		l.m_waves = new List<LevelConfig.Wave>(waves);
 		int count = 0, score = 0;
+		LevelConfig.Objective last = null;
 		foreach (LevelConfig.Wave w in waves)
 		{
 			int n = w.m_length == 0f ? (int)w.m_frequency : (int)Mathf.Ceil(w.m_frequency * w.m_length);
 			count += n;
 			score += n * w.m_enemy.score;
+			if (w.m_enemy.vulnerable_weapon != WeaponType.Invalid)
+			{
+				last = Goal(LevelConfig.ObjectiveType.TotalKills, n);
+				last.m_weapon_filter = w.m_enemy.vulnerable_weapon;
+			}
 		}
-		l.m_objectives = new[] { Goal(LevelConfig.ObjectiveType.Score, score / 2), Goal(LevelConfig.ObjectiveType.MaxHits, 3), Goal(LevelConfig.ObjectiveType.TotalKills, count) };
+		if (l.CountHumans() > 0) last = Goal(LevelConfig.ObjectiveType.MinRescues, l.CountHumans());
+		l.m_objectives = new[] { Goal(LevelConfig.ObjectiveType.Score, score / 2), Goal(LevelConfig.ObjectiveType.MaxHits, 3), last ?? Goal(LevelConfig.ObjectiveType.TotalKills, count) };
 		return l;
+	}
+
+	// A level of two waves of three, the second three seconds in, laid out by patterns picked by
+	// its number; the first enemy drops the power-up, if one is given.
+	static LevelConfig Mix(string id, EnemyConfig a, EnemyConfig b, EnemyConfig drops = null)
+	{
+		int n = int.Parse(id.Replace("_", ""));
+		var patterns = new[] { LevelConfig.SpawnPattern.Random, LevelConfig.SpawnPattern.LowToHigh, LevelConfig.SpawnPattern.HighToLow, LevelConfig.SpawnPattern.Circle,
+			LevelConfig.SpawnPattern.Circle2, LevelConfig.SpawnPattern.Spiral, LevelConfig.SpawnPattern.Spiral2, LevelConfig.SpawnPattern.Top };
+		return Level(id, Wave(a, patterns[n % 8], 0f, 3f, 1f, n, 3f, drops), Wave(b, patterns[(n + 3) % 8], 3f, 3f, 1f, n + 1, 3f));
 	}
 
 	static SolarSystemConfig.Entry SolarSystem(string name, params LevelConfig[] levels)
@@ -467,7 +523,10 @@ public static partial class Scenes
 		return new SolarSystemConfig.Entry { m_name = name, m_tree = tree };
 	}
 
-	// Two systems, each level a line after the last; the first ends in a boss level (BossScene.cs).
+	// Three systems of ten levels, each level a line after the last and each system ending in its
+	// boss level (BossScene.cs). The weapons come in with their tutorials: lightning at 1_4, the
+	// beam at 1_8, the shield's repel at 2_3, where the big gun's first shot starts its tutorial;
+	// from 1_6 on, a level needs a star for each level before it.
 	static SolarSystemConfig BuildSolarSystems(game g)
 	{
 		Enemies e = BuildEnemies(g);
@@ -483,13 +542,45 @@ public static partial class Scenes
 				Level("1_3", Wave(e.zipper, P.Low, 0f, 2f, 1.5f, 14), Wave(e.evader, P.High, 2f, 3f, 1f, 15, drops: e.shield_boost)),
 				Level("1_4", Wave(e.doll, P.Circle, 0f, 0f, 4f, 16, 3f), Wave(e.asteroid, P.Circle2, 4f, 0f, 6f, 17, 3f)),
 				Level("1_5", Wave(e.orbiter, P.Spiral, 0f, 4f, 2f, 18, 4f), Wave(e.bomber, P.Top, 4f, 2f, 1f, 19, 10f)),
-				BuildBosses(g, e)),
+				Mix("1_6", e.zipper, e.asteroid, e.infinite_ammo),
+				Mix("1_7", e.evader, e.doll),
+				Mix("1_8", e.exploder, e.carrier),
+				Mix("1_9", e.bomber, e.zipper, e.super_weapons),
+				BossLevel("1_10", BuildOrbiter(g, e))),
 			SolarSystem("SOLAR_SYSTEM_2",
-				Level("2_1", Wave(e.carrier, P.Top, 0f, 0f, 1f, 21), Wave(e.asteroid, P.Random, 3f, 5f, 1f, 22)),
-				Level("2_2", Wave(e.snake, P.Low, 0f, 4f, 0.5f, 23), Wave(e.evader, P.Random, 4f, 3f, 1f, 24)),
+				Level("2_1", Wave(e.carrier, P.Top, 0f, 0f, 1f, 21), Wave(e.asteroid, P.Random, 3f, 5f, 1f, 22), Wave(e.human, P.Top, 2f, 0f, 1f, 20)),
+				Level("2_2", Wave(e.snake, P.Top, 0f, 4f, 0.5f, 23), Wave(e.evader, P.Random, 4f, 3f, 1f, 24)),
 				Level("2_3", Wave(e.biggun, P.High, 0f, 2f, 1f, 25), Wave(e.exploder, P.Spiral2, 3f, 3f, 2f, 26, 4f)),
-				Level("2_4", Wave(e.doll, P.Top, 0f, 2f, 1f, 27, 10f), Wave(e.zipper, P.Circle, 2f, 0f, 3f, 28, 3f), Wave(e.orbiter, P.Random, 4f, 3f, 1f, 29))),
+				Level("2_4", Wave(e.doll, P.Top, 0f, 2f, 1f, 27, 10f), Wave(e.zipper, P.Circle, 2f, 0f, 3f, 28, 3f), Wave(e.orbiter, P.Random, 4f, 3f, 1f, 29)),
+				Mix("2_5", e.carrier, e.asteroid, e.diamond),
+				Mix("2_6", e.orbiter, e.bomber),
+				Mix("2_7", e.doll, e.evader, e.human),
+				Mix("2_8", e.snake, e.zipper),
+				Mix("2_9", e.biggun, e.asteroid),
+				BossLevel("2_10", BuildBigGun(g, e))),
+			SolarSystem("SOLAR_SYSTEM_3",
+				Mix("3_1", e.exploder, e.orbiter),
+				Mix("3_2", e.zipper, e.bomber, e.infinite_ammo),
+				Mix("3_3", e.carrier, e.doll),
+				Mix("3_4", e.evader, e.snake, e.human),
+				Mix("3_5", e.biggun, e.exploder, e.super_weapons),
+				Mix("3_6", e.doll, e.orbiter),
+				Mix("3_7", e.bomber, e.carrier, e.diamond),
+				Mix("3_8", e.snake, e.biggun, e.shield_boost),
+				Mix("3_9", e.asteroid, e.evader, e.human),
+				BossLevel("3_10", BuildShooter(g, e))),
 		};
+		int i = 0;
+		foreach (SolarSystemConfig.Entry system in s.m_solar_systems)
+			foreach (TechTreeNode node in system.m_tree.m_nodes)
+			{
+				LevelConfig l = (LevelConfig)node.m_data;
+				l.m_enable_lightning = i >= 3;
+				l.m_enable_beam = i >= 7;
+				l.m_enable_shield_repel = i >= 12;
+				l.m_required_stars = i >= 5 ? i : 0;
+				++i;
+			}
 		return s;
 	}
 

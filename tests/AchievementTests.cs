@@ -7,7 +7,7 @@ using Xunit;
 
 public class AchievementTests
 {
-	static bool Achieved(AchievementsManager.EAchievement a)
+	internal static bool Achieved(AchievementsManager.EAchievement a)
 	{
 		bool done;
 		SteamUserStats.GetAchievement(a.ToString(), out done);
@@ -58,7 +58,7 @@ public class AchievementTests
 	[Fact]
 	public void WinningWithLightningOnlyAndNoHitSetsTheirAchievementsAndCountsTheLevelsGoals()
 	{
-		LevelTests.Play("1_1");
+		LevelTests.Play("1_6");
 		Input.SetKey(KeyCode.Alpha2, true);
 		Engine.Frame();
 		Input.SetKey(KeyCode.Alpha2, false);

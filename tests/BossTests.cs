@@ -53,7 +53,7 @@ public class BossTests
 	[Fact]
 	public void TheOrbiterOfTheFirstSystemsBossLevelFallsToBlasterOnItsRingsAndBeamOnItsEye()
 	{
-		enemy boss = Play("BossOrbiter", "1_6");
+		enemy boss = Play("BossOrbiter", "1_10");
 		Assert.True(game.CurrentLevel.m_is_boss);
 		BossOrbiter orbiter = boss.GetComponent<BossOrbiter>();
 		BarShows(boss);
@@ -63,6 +63,7 @@ public class BossTests
 		Assert.Equal(new[] { BossOrbiter.EStage.Appear, BossOrbiter.EStage.PhasePart1, BossOrbiter.EStage.PhasePart2, BossOrbiter.EStage.WaitToDie, BossOrbiter.EStage.Killed }, stages);
 		Assert.False(boss.isActiveAndEnabled);
 		LevelWon();
+		Assert.True(AchievementTests.Achieved(AchievementsManager.EAchievement.ACH_COMPLETE_SYSTEM_1));
 	}
 
 	[Fact]

@@ -187,7 +187,7 @@ public class LevelTests
 		Assert.True(Vector2.Dot(exploder.velocity.normalized, ToGun(exploder)) > 0.99f);  // an exploder homes on the gun,
 		Assert.Equal(new Vector2(0f, 8f), zipper.position);                              // a zipper waits,
 		Assert.True(Vector2.Dot(evader.velocity.normalized, ToGun(evader)) > 0.99f);      // an evader with no shot near comes on,
-		Assert.InRange(orbiter.velocity.magnitude, 1.99f, 2.01f);                        // an orbiter keeps its speed
+		Assert.InRange(orbiter.velocity.magnitude, 9.99f, 10.01f);                       // an orbiter keeps its speed
 		Assert.InRange(orbiter.position.magnitude, 1f, 8.4f);                            // and spirals in,
 		Seconds(2.5f);
 		Assert.True(Vector2.Dot(swarmer.velocity, ToGun(swarmer)) > 0f);                 // then the swarmer turns to the gun

@@ -56,8 +56,8 @@ public class MenuTests
 		World.Boot(5);
 		game g = game.Instance;
 		Assert.Equal("1_3", g.GetNextLevel(g.GetLevel("1_2")).m_id);
-		Assert.Equal("2_1", g.GetNextLevel(g.GetLevel("1_6")).m_id);
-		Assert.Null(g.GetNextLevel(g.GetLevel("2_4")));
+		Assert.Equal("2_1", g.GetNextLevel(g.GetLevel("1_10")).m_id);
+		Assert.Null(g.GetNextLevel(g.GetLevel("3_10")));
 		g.GetLevel("1_3").m_required_stars = 1;
 
 		Click("PlayButton");
@@ -79,12 +79,13 @@ public class MenuTests
 
 		Click("DebugOnUnlockAllClick");
 		Click("SolarSystemUpButton");
-		Assert.Equal(1, map.m_solarsystem_idx);
-		Assert.Equal("SOLAR_SYSTEM_2", map.m_solarsystem_title_box.m_text);
+		Click("SolarSystemUpButton");
+		Assert.Equal(2, map.m_solarsystem_idx);
+		Assert.Equal("SOLAR_SYSTEM_3", map.m_solarsystem_title_box.m_text);
 		Assert.True(map.m_solarsystem_down_button.activeSelf);
 		Assert.False(map.m_solarsystem_up_button.activeSelf);
 		ProfileManager.Reload();
-		Assert.Equal(1, ProfileManager.active_profile.GetOrAddLevel("2_4").completions);
+		Assert.Equal(1, ProfileManager.active_profile.GetOrAddLevel("3_10").completions);
 		Assert.Equal(0, Engine.exceptionCount);
 	}
 

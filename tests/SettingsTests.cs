@@ -52,7 +52,11 @@ public class SettingsTests
 		{
 			data = World.Boot(1);
 			Assert.Equal(5, QualitySettings.GetQualityLevel());
-			File.WriteAllText(Path.Combine(data, "auto_setup_parameters.json"), "{\"qualitySettingIndex\":3,\"frameRate\":50}");
+			// A saved file older than the packaged settings' version is passed over.
+			File.WriteAllText(Path.Combine(data, "auto_setup_parameters.json"), "{\"version\":0,\"qualitySettingIndex\":3,\"frameRate\":50}");
+			World.Boot(1, data);
+			Assert.Equal(5, QualitySettings.GetQualityLevel());
+			File.WriteAllText(Path.Combine(data, "auto_setup_parameters.json"), "{\"version\":1,\"qualitySettingIndex\":3,\"frameRate\":50}");
 			World.Boot(1, data);
 			Assert.Equal(3, QualitySettings.GetQualityLevel());
 			Assert.Equal(50, Application.targetFrameRate);

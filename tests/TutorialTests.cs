@@ -63,11 +63,11 @@ public class TutorialTests
 	[Fact]
 	public void HudWeaponBoxSelectsItsWeaponAndFillsWithItsAmmo()
 	{
-		Play("1_2");
+		Play("1_5");
 		Engine.Frames(30);
 		UI2HudController hud = Hud;
 		Assert.True(hud.m_on_screen);
-		Assert.Equal("1.2", hud.m_level_name_text_box.text);
+		Assert.Equal("1.5", hud.m_level_name_text_box.text);
 		Assert.Equal(3, hud.m_objective_grid.m_objects.Length);
 		UI2WeaponBoxController box = hud.m_weapons_grid.m_objects[1].GetComponent<UI2WeaponBoxController>();
 		Press(box.gameObject);
