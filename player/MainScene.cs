@@ -184,8 +184,8 @@ public static partial class Scenes
 
 	static GameObject s_explosion;
 
-	/// <summary>A one-shot effect: half a second of particles and a blank sound, panned by its x;
-	/// a shake of the camera for the given seconds.</summary>
+	/// <summary>A one-shot effect: half a second of particles and of a blank sound of its name, panned
+	/// by its x; a shake of the camera for the given seconds.</summary>
 	static GameObject EffectPrefab(string name, float shake = 0f)
 	{
 		GameObject p = Prefab(name);
@@ -194,7 +194,7 @@ public static partial class Scenes
 		main.loop = false;
 		main.duration = particles.startLifetime = 0.5f;
 		Effect effect = Add<Effect>(p);
-		effect.m_audio_clips = new[] { BlankClip };
+		effect.m_audio_clips = new[] { AudioClip.Create(name, SoundSamples, 1, 44100, false) };
 		if (shake > 0f)
 		{
 			effect.m_camera_shake = Config<CameraShakeConfig>();

@@ -69,7 +69,7 @@ public class BossTests
 	[Fact]
 	public void TheBigGunFallsToBlasterOnItsWingsAndLightningOnItsSmallTargets()
 	{
-		enemy boss = Play("BossBigGun");
+		enemy boss = Play("BossBigGun", "2_10");
 		BossBigGun big = boss.GetComponent<BossBigGun>();
 		BarShows(boss);
 		var stages = new List<BossBigGun.EStage>();
@@ -90,7 +90,7 @@ public class BossTests
 	[Fact]
 	public void TheShooterFallsToBlasterOnItsHitPointsAndItsOwnBulletsOnItsShield()
 	{
-		enemy boss = Play("BossShooter");
+		enemy boss = Play("BossShooter", "3_10");
 		BossShooter shooter = boss.GetComponent<BossShooter>();
 		DamageReceiver shield = boss.shield.GetComponent<DamageReceiver>();
 		BarShows(boss);

@@ -149,7 +149,7 @@ public class MenuTests
 	}
 
 	[Fact]
-	public void ContinueAfterLevel1_4MarksItsTutorialThenOpensTheNextLevel()
+	public void ContinueAfterLevel1_4MarksItsTutorialThenOpensTheNextLevelButAfter1_5TheMapFor1_6NeedsMoreStars()
 	{
 		World.Boot(5);
 		ProfileManager.Create();
@@ -163,6 +163,20 @@ public class MenuTests
 		Assert.True(ProfileManager.active_profile.GetPlayedTutorial("LowAmmo"));
 		Assert.Equal("1_5", game.CurrentLevel.m_id);
 		Assert.Equal("LevelStartMenu", World.Top(StateMachine.TopState).name);
+
+		// Each finished with only its hits goal met: two stars of the five 1_6 needs.
+		Assert.True(Program.Click("LevelStartMenu", "OnStartClicked"));
+		Engine.Frames(2);
+		game.Instance.request_finish_level = true;
+		Engine.Frames(90);
+		UI2LevelCompleteMenu complete = Object.FindObjectOfType<UI2LevelCompleteMenu>();
+		Assert.Equal("3 more stars required", complete.m_more_stars_required_box.m_text);
+		Assert.Equal("Exit", complete.m_continue_box.m_text);
+		Click("ContinueButton");
+		Engine.Frames(30);
+		Assert.Equal("MapMenu", World.Top(StateMachine.TopState).name);
+		Assert.Equal(UIMapMenuLevelNode.EState.Locked, Node(5).m_state);
+		Assert.Equal("2 / 5", Node(5).m_required_star_box.m_text);
 		Assert.Equal(0, Engine.exceptionCount);
 	}
 

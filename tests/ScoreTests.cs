@@ -124,28 +124,30 @@ public class ScoreTests
 	}
 
 	[Fact]
-	public void AnEffectComesFromThePoolShakesTheCameraAndGoesBackWhenItsParticlesStop()
+	public void AnEnemyBurstsIntoAnEffectFromThePoolThatGoesBackWhenItsParticlesStopAndAHitShakesTheCamera()
 	{
 		LevelTests.PlayIdle();
-		GameObject prefab = Engine.CreatePrefab("Blast");
-		Effect effect = prefab.AddComponent<Effect>();
-		effect.m_camera_shake = ScriptableObject.CreateInstance<CameraShakeConfig>();
-		effect.m_camera_shake.m_length = 1f;
-		ParticleSystem particles = prefab.AddComponent<ParticleSystem>();
-		var main = particles.main;
-		main.loop = false;
-		main.duration = 0.5f;
-		particles.startLifetime = 0.5f;
 		Vector3 rest = Camera.main.transform.position;
-		GameObject first = Explosion.Create(prefab, new Vector2(2f, 3f));
-		Assert.Equal(new Vector3(2f, 3f, 0f), first.transform.position);
+		// Two rocks killed at once burst where they die, each burst's sound panned by its x.
+		Kill(Rock(6f, 4f));
+		Kill(Rock(-6f, 4f));
+		Effect[] bursts = Object.FindObjectsOfType<Effect>();
+		Assert.Equal(new[] { new Vector3(6f, 4f, 0f), new Vector3(-6f, 4f, 0f) }, bursts.Select(b => b.transform.position).OrderByDescending(p => p.x));
+		IEnumerable<AudioSource> sounds = Object.FindObjectOfType<SFX>().GetComponents<AudioSource>().Where(s => s.isPlaying && s.clip == bursts[0].m_audio_clips[0]);
+		Assert.Equal(new[] { 6f * SoundEffectConfig.s_pan_width_multipler, -6f * SoundEffectConfig.s_pan_width_multipler }, sounds.Select(s => s.panStereo).OrderByDescending(p => p));
 		Engine.Frames(5);
-		Assert.NotEqual(rest, Camera.main.transform.position);
-		Assert.True(first.activeSelf);
-		LevelTests.Seconds(2f);
-		Assert.False(first.activeSelf);
 		Assert.Equal(rest, Camera.main.transform.position);
-		Assert.Same(first, Explosion.Create(prefab, new Vector2(-2f, 3f)));
+		LevelTests.Seconds(1.5f);
+		Assert.All(bursts, b => Assert.False(b.gameObject.activeSelf));
+		Kill(Rock(2f, 3f));
+		Assert.Contains(Object.FindObjectOfType<Effect>(), bursts);
+
+		// A rock crashing into the shield shakes the camera until the shake has run out.
+		LevelTests.Spawn("Asteroid", 0f, 4f, 0f, -6f);
+		LevelTests.Seconds(0.3f);
+		Assert.NotEqual(rest, Camera.main.transform.position);
+		LevelTests.Seconds(1f);
+		Assert.Equal(rest, Camera.main.transform.position);
 		Assert.Equal(0, Engine.exceptionCount);
 	}
 
