@@ -154,7 +154,7 @@ public static partial class Scenes
 		b.m_wing_target_deactivate_time = 1f;
 		b.m_wing_target_health = 1f;
 		b.m_wing_reactivates = 2;
-		b.m_small_target_deactivate_time = 1f;
+		b.m_small_target_deactivate_time = 0f;   // lightning wears them down without a pause
 		b.m_small_target_health = 6f;
 		b.m_appear_time = 2f;
 		b.m_phases = new[] { new BossBigGun.Phase { m_spawn_interval = 3f, m_bullet_spawn_count = 1, m_enemy_spawn_count = 1, m_orb_spawn_interval = 1f, m_orb_count = 2, m_orb_fire_interval = 0.5f } };

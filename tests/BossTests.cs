@@ -74,7 +74,7 @@ public class BossTests
 		BarShows(boss);
 		var stages = new List<BossBigGun.EStage>();
 		bool orbs = false, collected = false;
-		Fight(boss, r => r is BossBigGunSmallTargetDamageReceiver ? WeaponType.Lightning : WeaponType.Blaster,
+		Fight(boss, r => r is BossBigGunSmallTargetDamageReceiver && collected ? WeaponType.Lightning : WeaponType.Blaster,
 			() =>
 			{
 				if (!stages.Contains(big.m_stage)) stages.Add(big.m_stage);
