@@ -223,6 +223,7 @@ public static partial class Scenes
 		b.m_hit_point_deactivate_time = 1f;
 		b.m_num_rounds = 2;
 		b.m_shield_hits = 3;
+		b.m_phase2_post_fire_pause = 5f;   // still while its bullets fly to the gun and back
 		b.m_appear_time = 2f;
 		b.m_phase1_spawn_count = 2;
 		b.m_phase1_spawn_interval = 1f;
