@@ -210,6 +210,8 @@ public class UI2MapMenu : MonoBehaviour
             if (m_tree_populator.m_objects[i].m_node.m_data == m_selected_level)
             {
                 m_tree_populator.m_objects[i].m_object.GetComponent<UIMapMenuLevelNode>().m_is_selected = true;
+                // As SelectLevel does; the first level not completed may be locked by its stars.
+                m_level_panel.SetActive(m_tree_populator.m_objects[i].m_object.GetComponent<UIMapMenuLevelNode>().m_state == UIMapMenuLevelNode.EState.Unlocked);
             }
             else
             {

@@ -153,6 +153,7 @@ public class MenuTests
 	{
 		World.Boot(5);
 		ProfileManager.Create();
+		foreach (string id in new[] { "1_1", "1_2", "1_3" }) ProfileManager.active_profile.GetOrAddLevel(id).completions = 1;
 		GameSettings.SetTutorialsEnabled(false);
 		game.Instance.m_requested_level = game.Instance.GetLevel("1_4");
 		StateMachine.TopState.SpawnSubState<GameSessionState>("GameSessionState");
@@ -177,6 +178,7 @@ public class MenuTests
 		Assert.Equal("MapMenu", World.Top(StateMachine.TopState).name);
 		Assert.Equal(UIMapMenuLevelNode.EState.Locked, Node(5).m_state);
 		Assert.Equal("2 / 5", Node(5).m_required_star_box.m_text);
+		Assert.False(Object.FindObjectOfType<UI2MapMenu>().m_level_panel.activeSelf);   // no Play for it
 		Assert.Equal(0, Engine.exceptionCount);
 	}
 
