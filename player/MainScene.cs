@@ -443,7 +443,7 @@ public static partial class Scenes
 		e.biggun.launch_phase_interval = e.biggun.launch_phase_interval_hard = 3f;
 		e.biggun.child = shell;
 		Obj("Barrel", EnemyPrefab(g, e.biggun));
-		Shielded(g, e.biggun, 2f, WeaponType.Beam);
+		Shielded(g, e.biggun, 1f, WeaponType.Beam);
 
 		e.shield_boost = PowerUpType(g, "PUShieldBoost");
 		e.infinite_ammo = PowerUpType(g, "PUInfiniteAmmo");
@@ -554,7 +554,7 @@ public static partial class Scenes
 				Level("2_4", Wave(e.doll, P.Top, 0f, 2f, 1f, 27, 10f), Wave(e.zipper, P.Circle, 2f, 0f, 3f, 28, 3f), Wave(e.orbiter, P.Random, 4f, 3f, 1f, 29)),
 				Mix("2_5", e.carrier, e.asteroid, e.diamond),
 				Mix("2_6", e.orbiter, e.bomber),
-				Mix("2_7", e.doll, e.evader, e.human),
+				Mix("2_7", e.evader, e.doll, e.human),
 				Mix("2_8", e.snake, e.zipper),
 				Mix("2_9", e.biggun, e.asteroid),
 				BossLevel("2_10", BuildBigGun(g, e))),
