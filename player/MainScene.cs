@@ -368,7 +368,7 @@ public static partial class Scenes
 	{
 		EnemyConfig c = EnemyType(g, type, 1f, 1f, 0, 0.5f, typeof(russiandollsmall), typeof(PowerUp));
 		c.homing_speed = 2f;
-		c.homing_interpolator = 0.5f;
+		c.homing_interpolator = 2f;   // turned to the gun in half a second, before a fast bearer's speed takes it off screen
 		EnemyPrefab(g, c).layer = LayerMask.NameToLayer("PowerUp");
 		EnemyPrefab(g, c).GetComponent<CircleCollider2D>().isTrigger = true;
 		return c;
@@ -545,7 +545,7 @@ public static partial class Scenes
 				Mix("1_6", e.zipper, e.asteroid, e.infinite_ammo),
 				Mix("1_7", e.evader, e.doll),
 				Mix("1_8", e.exploder, e.carrier),
-				Mix("1_9", e.bomber, e.zipper, e.super_weapons),
+				Mix("1_9", e.asteroid, e.bomber, e.super_weapons),
 				BossLevel("1_10", BuildOrbiter(g, e))),
 			SolarSystem("SOLAR_SYSTEM_2",
 				Level("2_1", Wave(e.carrier, P.Top, 0f, 0f, 1f, 21), Wave(e.asteroid, P.Random, 3f, 5f, 1f, 22), Wave(e.human, P.Top, 2f, 0f, 1f, 20)),
