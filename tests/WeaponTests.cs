@@ -197,23 +197,23 @@ public class WeaponTests
 	public void AShieldedEnemySoaksHitsAndTheWrongWeaponDoesHalfDamage()
 	{
 		LevelTests.PlayIdle();
-		// A bomber: a shield of 1, then a health of 2, and lightning its weapon. Two blaster bursts
-		// at half damage take the shield down, the third reaches the health.
-		enemy bomber = LevelTests.Spawn("Bomber", 4f, 6f);
+		// A big gun where it stands off: a shield of 1, then a health of 3, and the beam its
+		// weapon. Two blaster bursts at half damage take the shield down, the third reaches the health.
+		enemy biggun = LevelTests.Spawn("BigGun", 0f, 8f);
 		Engine.Frame();
-		float[] shield = { 0.5f, 0f, 0f }, health = { 2f, 2f, 1.5f };
+		float[] shield = { 0.5f, 0f, 0f }, health = { 3f, 3f, 2.5f };
 		for (int i = 0; i < 3; ++i)
 		{
-			Hold(1, bomber.position);
+			Hold(1, biggun.position);
 			Engine.Frames(15);
-			Assert.Equal(shield[i], bomber.shield_level, 3);
-			Assert.Equal(health[i], bomber.health, 3);
+			Assert.Equal(shield[i], biggun.shield_level, 3);
+			Assert.Equal(health[i], biggun.health, 3);
 		}
-		Assert.False(bomber.shield.GetComponent<Collider2D>().enabled);
-		// A quarter second of lightning does close to its full 1 (half would leave over 1).
-		Key(KeyCode.Alpha2);
-		Hold(15, bomber.position);
-		Assert.InRange(bomber.health, 0.4f, 0.75f);
+		Assert.False(biggun.shield.GetComponent<Collider2D>().enabled);
+		// Half a charge of the beam does its full 1.5.
+		Key(KeyCode.Alpha3);
+		Hold(30, biggun.position);
+		Assert.Equal(1f, biggun.health, 1);
 		Assert.Equal(0, Engine.exceptionCount);
 	}
 
