@@ -1,6 +1,7 @@
 // The bosses: each a rig of parts (BossBigGun, BossOrbiter, BossShooter) with only the children and
-// fields its Rebuild and stages read, blank art; the boss level that ends the first solar system;
-// and the HUD's boss health bar.
+// fields its Rebuild and stages read, blank art; the boss levels that end the solar systems (the
+// orbiter's the first, the big gun's the second, the shooter's the third); and the HUD's boss
+// health bar.
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
@@ -74,13 +75,6 @@ public static partial class Scenes
 
 	// A path that stays on screen above the gun.
 	const float PathY = 6.5f, Mid0X = 4f, Mid0Y = 1.5f, EdgeX = 9f, Mid1X = 4f, Mid1Y = -1.5f;
-
-	static LevelConfig BuildBosses(game g, Enemies e)
-	{
-		BuildBigGun(g, e);
-		BuildShooter(g, e);
-		return BossLevel("1_6", BuildOrbiter(g, e));
-	}
 
 	// ---- BossOrbiter: ring targets (blaster), then the eye that opens (beam); bombs meanwhile ----
 
@@ -160,7 +154,7 @@ public static partial class Scenes
 		b.m_wing_target_deactivate_time = 1f;
 		b.m_wing_target_health = 1f;
 		b.m_wing_reactivates = 2;
-		b.m_small_target_deactivate_time = 1f;
+		b.m_small_target_deactivate_time = 0f;   // lightning wears them down without a pause
 		b.m_small_target_health = 6f;
 		b.m_appear_time = 2f;
 		b.m_phases = new[] { new BossBigGun.Phase { m_spawn_interval = 3f, m_bullet_spawn_count = 1, m_enemy_spawn_count = 1, m_orb_spawn_interval = 1f, m_orb_count = 2, m_orb_fire_interval = 0.5f } };
@@ -229,6 +223,7 @@ public static partial class Scenes
 		b.m_hit_point_deactivate_time = 1f;
 		b.m_num_rounds = 2;
 		b.m_shield_hits = 3;
+		b.m_phase2_post_fire_pause = 5f;   // still while its bullets fly to the gun and back
 		b.m_appear_time = 2f;
 		b.m_phase1_spawn_count = 2;
 		b.m_phase1_spawn_interval = 1f;

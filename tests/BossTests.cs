@@ -53,7 +53,7 @@ public class BossTests
 	[Fact]
 	public void TheOrbiterOfTheFirstSystemsBossLevelFallsToBlasterOnItsRingsAndBeamOnItsEye()
 	{
-		enemy boss = Play("BossOrbiter", "1_6");
+		enemy boss = Play("BossOrbiter", "1_10");
 		Assert.True(game.CurrentLevel.m_is_boss);
 		BossOrbiter orbiter = boss.GetComponent<BossOrbiter>();
 		BarShows(boss);
@@ -63,12 +63,13 @@ public class BossTests
 		Assert.Equal(new[] { BossOrbiter.EStage.Appear, BossOrbiter.EStage.PhasePart1, BossOrbiter.EStage.PhasePart2, BossOrbiter.EStage.WaitToDie, BossOrbiter.EStage.Killed }, stages);
 		Assert.False(boss.isActiveAndEnabled);
 		LevelWon();
+		Assert.True(AchievementTests.Achieved(AchievementsManager.EAchievement.ACH_COMPLETE_SYSTEM_1));
 	}
 
 	[Fact]
 	public void RetriedAfterItsWinTheOrbiterComesBackFromThePoolAndFightsAgainFromItsFirstStage()
 	{
-		enemy boss = Play("BossOrbiter", "1_6");
+		enemy boss = Play("BossOrbiter", "1_10");
 		BossOrbiter orbiter = boss.GetComponent<BossOrbiter>();
 		Func<DamageReceiver, WeaponType> weapon = r => r is BossOrbiterEyeDamageReceiver ? WeaponType.Beam : WeaponType.Blaster;
 		Fight(boss, weapon, () => { }, 60f);
@@ -86,12 +87,12 @@ public class BossTests
 	[Fact]
 	public void TheBigGunFallsToBlasterOnItsWingsAndLightningOnItsSmallTargets()
 	{
-		enemy boss = Play("BossBigGun");
+		enemy boss = Play("BossBigGun", "2_10");
 		BossBigGun big = boss.GetComponent<BossBigGun>();
 		BarShows(boss);
 		var stages = new List<BossBigGun.EStage>();
 		bool orbs = false, collected = false;
-		Fight(boss, r => r is BossBigGunSmallTargetDamageReceiver ? WeaponType.Lightning : WeaponType.Blaster,
+		Fight(boss, r => r is BossBigGunSmallTargetDamageReceiver && collected ? WeaponType.Lightning : WeaponType.Blaster,
 			() =>
 			{
 				if (!stages.Contains(big.m_stage)) stages.Add(big.m_stage);
@@ -107,7 +108,7 @@ public class BossTests
 	[Fact]
 	public void TheShooterFallsToBlasterOnItsHitPointsAndItsOwnBulletsOnItsShield()
 	{
-		enemy boss = Play("BossShooter");
+		enemy boss = Play("BossShooter", "3_10");
 		BossShooter shooter = boss.GetComponent<BossShooter>();
 		DamageReceiver shield = boss.shield.GetComponent<DamageReceiver>();
 		BarShows(boss);

@@ -56,8 +56,8 @@ public class MenuTests
 		World.Boot(5);
 		game g = game.Instance;
 		Assert.Equal("1_3", g.GetNextLevel(g.GetLevel("1_2")).m_id);
-		Assert.Equal("2_1", g.GetNextLevel(g.GetLevel("1_6")).m_id);
-		Assert.Null(g.GetNextLevel(g.GetLevel("2_4")));
+		Assert.Equal("2_1", g.GetNextLevel(g.GetLevel("1_10")).m_id);
+		Assert.Null(g.GetNextLevel(g.GetLevel("3_10")));
 		g.GetLevel("1_3").m_required_stars = 1;
 
 		Click("PlayButton");
@@ -79,12 +79,13 @@ public class MenuTests
 
 		Click("DebugOnUnlockAllClick");
 		Click("SolarSystemUpButton");
-		Assert.Equal(1, map.m_solarsystem_idx);
-		Assert.Equal("SOLAR_SYSTEM_2", map.m_solarsystem_title_box.m_text);
+		Click("SolarSystemUpButton");
+		Assert.Equal(2, map.m_solarsystem_idx);
+		Assert.Equal("SOLAR_SYSTEM_3", map.m_solarsystem_title_box.m_text);
 		Assert.True(map.m_solarsystem_down_button.activeSelf);
 		Assert.False(map.m_solarsystem_up_button.activeSelf);
 		ProfileManager.Reload();
-		Assert.Equal(1, ProfileManager.active_profile.GetOrAddLevel("2_4").completions);
+		Assert.Equal(1, ProfileManager.active_profile.GetOrAddLevel("3_10").completions);
 		Assert.Equal(0, Engine.exceptionCount);
 	}
 
@@ -148,10 +149,11 @@ public class MenuTests
 	}
 
 	[Fact]
-	public void ContinueAfterLevel1_4MarksItsTutorialThenOpensTheNextLevel()
+	public void ContinueAfterLevel1_4MarksItsTutorialThenOpensTheNextLevelButAfter1_5TheMapFor1_6NeedsMoreStars()
 	{
 		World.Boot(5);
 		ProfileManager.Create();
+		foreach (string id in new[] { "1_1", "1_2", "1_3" }) ProfileManager.active_profile.GetOrAddLevel(id).completions = 1;
 		GameSettings.SetTutorialsEnabled(false);
 		game.Instance.m_requested_level = game.Instance.GetLevel("1_4");
 		StateMachine.TopState.SpawnSubState<GameSessionState>("GameSessionState");
@@ -162,6 +164,21 @@ public class MenuTests
 		Assert.True(ProfileManager.active_profile.GetPlayedTutorial("LowAmmo"));
 		Assert.Equal("1_5", game.CurrentLevel.m_id);
 		Assert.Equal("LevelStartMenu", World.Top(StateMachine.TopState).name);
+
+		// Each finished with only its hits goal met: two stars of the five 1_6 needs.
+		Assert.True(Program.Click("LevelStartMenu", "OnStartClicked"));
+		Engine.Frames(2);
+		game.Instance.request_finish_level = true;
+		Engine.Frames(90);
+		UI2LevelCompleteMenu complete = Object.FindObjectOfType<UI2LevelCompleteMenu>();
+		Assert.Equal("3 more stars required", complete.m_more_stars_required_box.m_text);
+		Assert.Equal("Exit", complete.m_continue_box.m_text);
+		Click("ContinueButton");
+		Engine.Frames(30);
+		Assert.Equal("MapMenu", World.Top(StateMachine.TopState).name);
+		Assert.Equal(UIMapMenuLevelNode.EState.Locked, Node(5).m_state);
+		Assert.Equal("2 / 5", Node(5).m_required_star_box.m_text);
+		Assert.False(Object.FindObjectOfType<UI2MapMenu>().m_level_panel.activeSelf);   // no Play for it
 		Assert.Equal(0, Engine.exceptionCount);
 	}
 
