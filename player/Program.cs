@@ -7,7 +7,8 @@
 //                       a toggle flipped, a slider or dropdown set to NUMBER
 //   click OBJECT METHOD [NUMBER]  call METHOD on the active object named OBJECT that is no control
 //   screen              what the screen shows: texts, fills, controls' values and OnGUI labels
-//   status              the state tree, level, score, enemies (with their screen pixels) and gun
+//   status              the state tree, level, score, enemies (with their screen pixels, health
+//                       and shield) and gun
 //   quit                (the end of input quits too)
 using System;
 using System.Collections.Generic;
@@ -182,7 +183,7 @@ public static class Program
 			foreach (enemy e in enemies)
 			{
 				Vector3 p = Camera.main.WorldToScreenPoint(e.transform.position);
-				sb.Append(" " + e.settings.type + "@" + Mathf.RoundToInt(p.x) + "," + Mathf.RoundToInt(p.y));
+				sb.Append(" " + e.settings.type + "@" + Mathf.RoundToInt(p.x) + "," + Mathf.RoundToInt(p.y) + "[health " + e.health.ToString("0.##") + (e.settings.max_shield > 0f ? ", shield " + e.shield_level.ToString("0.##") : "") + "]");
 			}
 			sb.AppendLine();
 		}

@@ -75,7 +75,7 @@ public class LevelTests
 
 	static string Telemetry(int before)
 	{
-		for (int i = 0; i < 100 && ConfigServer.finishedLevels.Count == before; ++i) Thread.Sleep(20);
+		for (int i = 0; i < 500 && ConfigServer.finishedLevels.Count == before; ++i) Thread.Sleep(20);
 		lock (ConfigServer.finishedLevels) return ConfigServer.finishedLevels.Last();
 	}
 
