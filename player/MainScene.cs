@@ -471,8 +471,8 @@ public static partial class Scenes
 		return new LevelConfig.Objective { m_type = type, m_count = count, m_name = type.ToString() };
 	}
 
-	/// <summary>A level with its waves; its goals are a score of half the points on offer, at most
-	/// three hits and every enemy of the waves killed; or, for the last, every human rescued, or
+	/// <summary>A level with its waves; its goals are a score of half the points on offer, fewer
+	/// than three hits and every enemy of the waves killed; or, for the last, every human rescued, or
 	/// every enemy of a wave killed by the weapon it is vulnerable to.</summary>
 	static LevelConfig Level(string id, params LevelConfig.Wave[] waves)
 	{

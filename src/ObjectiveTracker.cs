@@ -101,7 +101,7 @@ public class ObjectiveTracker : MonoBehaviour
 		for (int i=0; i<m_counters.Length; i++)
 		{
 			// Resolves still-open objectives with the same table as GetEndOfLevelObjectiveStates;
-			// win is not read, so a lost level resolves the same way.
+			// a level not won fails the ones that would pass.
 			if (m_counters[i].m_state == State.Normal)
 			{
 				switch (m_counters[i].m_objective.m_type)
@@ -118,7 +118,7 @@ public class ObjectiveTracker : MonoBehaviour
 					// If we are incomplete and it's one of these objectives, we pass this objective at the end
 					case LevelConfig.ObjectiveType.MaxHits:
 					case LevelConfig.ObjectiveType.RestrictWeapon:
-						m_counters[i].m_state = State.Success;
+						m_counters[i].m_state = win ? State.Success : State.Fail;
 						break;
 
 					default:

@@ -579,8 +579,7 @@ public class SFX : MonoBehaviour
 
 	/// <summary>
 	/// Plays a raw clip on the first idle source in the list, adding a new source when all are
-	/// busy. Pan and volume are set only when a source is created, so reused sources keep the pan
-	/// they were first given.
+	/// busy. Volume is set when a source is created, the pan on every play.
 	/// </summary>
 	private void PlayInternal(AudioClip clip, List<AudioSource> sources, AudioMixerGroup group, float pan)
 	{
@@ -602,10 +601,10 @@ public class SFX : MonoBehaviour
 			audioSource = base.gameObject.AddComponent<AudioSource>();
 			audioSource.outputAudioMixerGroup = group;
 			audioSource.playOnAwake = false;
-			audioSource.panStereo = pan;
 			audioSource.volume = 0.5f;
 			sources.Add(audioSource);
 		}
+		audioSource.panStereo = pan;
 		audioSource.clip = clip;
 		audioSource.Play();
 	}

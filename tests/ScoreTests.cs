@@ -69,6 +69,19 @@ public class ScoreTests
 	}
 
 	[Fact]
+	public void LeavingALevelThroughThePauseMenuMeetsNoGoal()
+	{
+		LevelTests.Play("1_1");
+		Engine.Frames(20);
+		Program.Run(new[] { "key", "Escape" });
+		Engine.Frames(20);
+		Assert.Equal("clicked ExitButton", Program.Press("ExitButton"));
+		Assert.Equal(new[] { false, false, false }, new[] { 0, 1, 2 }.Select(i => ProfileManager.active_profile.GetOrAddLevel("1_1").IsObjectiveComplete(i)));
+		Assert.Equal(0, game.ObjectiveTracker.stars_awarded);
+		Assert.Equal(0, Engine.exceptionCount);
+	}
+
+	[Fact]
 	public void ShieldsAbsorbAndRechargeAndTheWrongWeaponDoesLess()
 	{
 		LevelTests.PlayIdle();
@@ -141,6 +154,8 @@ public class ScoreTests
 		Assert.All(bursts, b => Assert.False(b.gameObject.activeSelf));
 		Kill(Rock(2f, 3f));
 		Assert.Contains(Object.FindObjectOfType<Effect>(), bursts);
+		// The idle source taken again sounds panned by this burst's x, not by its first.
+		Assert.Equal(2f * SoundEffectConfig.s_pan_width_multipler, sounds.Single().panStereo);
 
 		// A rock crashing into the shield shakes the camera until the shake has run out.
 		LevelTests.Spawn("Asteroid", 0f, 4f, 0f, -6f);
