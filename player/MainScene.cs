@@ -438,7 +438,7 @@ public static partial class Scenes
 		shot.is_enemy_projectile = true;
 		e.snake = SnakeType(g, shot);
 
-		EnemyConfig shell = EnemyType(g, "BigGunBullet", 1f, 6f, 5, 0.3f, typeof(BigGunBullet));
+		EnemyConfig shell = EnemyType(g, "BigGunBullet", 1f, 6f, 5, 0.3f);
 		shell.is_enemy_projectile = true;
 		e.biggun = EnemyType(g, "BigGun", 3f, 3f, 40, 0.8f, typeof(BigGun));
 		e.biggun.launch_distance = 8f;

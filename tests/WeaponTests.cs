@@ -141,7 +141,7 @@ public class WeaponTests
 	{
 		LevelTests.PlayIdle();
 		game.Instance.invincible = false;
-		Rock(0f, 4f, 0f, -6f);
+		LevelTests.Spawn("BigGunBullet", 0f, 4f, 0f, -6f);                      // a big gun's shell is one hit
 		LevelTests.Seconds(0.3f);
 		Assert.Equal(10f, gun.instance.shield);
 		LevelTests.Seconds(1.5f);
@@ -156,7 +156,7 @@ public class WeaponTests
 		enemy near = Rock(3.2f, 0f);
 		LevelTests.Seconds(0.3f);
 		Assert.Equal(0f, gun.instance.shield);
-		Rock(0f, 4f, 0f, -6f);
+		LevelTests.Spawn("BigGunBullet", 0f, 4f, 0f, -6f);
 		LevelTests.Seconds(0.5f);
 		Assert.Equal(1f, gun.instance.health);
 		Assert.False(near.isActiveAndEnabled);
