@@ -1,5 +1,5 @@
-// The debug menu under game.ui_objects.debugui: debugmanager with its toggle, freeze and back
-// buttons, the list's title and the contents panel it copies for each path, in a scroll view, and
+// The debug menu under game.ui_objects.debugui: debugmanager with its toggle, freeze, back and
+// close buttons, the list's title and the contents panel it copies for each path, in a scroll view, and
 // the device report that a button swaps with the list; the node prefabs it copies for each entry;
 // and the death wave its "Game/DeathWave" button sends.
 using System;
@@ -20,6 +20,7 @@ public static partial class Scenes
 		dm.freezebutton = DebugButton("FreezeButton", ui, dm, "OnFreeze");
 		dm.mainlist = UI("MainList", ui);
 		dm.backbutton = DebugButton("BackButton", dm.mainlist, dm, "OnBack");
+		DebugButton("CloseButton", dm.mainlist, dm, "OnToggle");
 		dm.listtitle = UI("ListTitle", dm.mainlist);
 		Add<Text>(dm.listtitle);
 		GameObject view = UI("ScrollView", dm.mainlist);
@@ -55,12 +56,12 @@ public static partial class Scenes
 
 		// The player's `click` finds an object by its name: each entry, and a toggle entry's toggle,
 		// is named after its path (a space as '_'), each panel's button "Open_" and the panel's path.
-		Engine.beforeFrame += () =>
+		Naming(() =>
 		{
 			foreach (debugnode n in ui.GetComponentsInChildren<debugnode>(true)) n.gameObject.name = n.variable.path.Replace(' ', '_');
 			foreach (debugtoggle t in ui.GetComponentsInChildren<debugtoggle>(true)) t.toggle.name = t.gameObject.name;
 			foreach (debugpanelbutton b in ui.GetComponentsInChildren<debugpanelbutton>(true)) b.gameObject.name = b.target_panel.name.Replace("Panel_", "Open_");
-		};
+		});
 	}
 
 	static GameObject DebugButton(string name, GameObject parent, debugmanager dm, string method)

@@ -112,11 +112,11 @@ public static partial class Scenes
 		menu.m_tech_tree_panel = tree;
 		// The player's `click` finds a control by its name: each card is named after its upgrade
 		// (a space as '_').
-		Engine.beforeFrame += () =>
+		Naming(() =>
 		{
 			foreach (UI2UpgradeNode n in tree.GetComponentsInChildren<UI2UpgradeNode>())
 				if (n.m_node != null) n.name = n.m_node.m_name.Replace(' ', '_');
-		};
+		});
 
 		GameObject main = manager.m_menu_templates.Find(t => t.name == "MainMenu");
 		GameObject open = UI("UpgradesButton", main);

@@ -130,7 +130,17 @@ public static partial class Scenes
 		hud.m_side_bar_right = right;
 		hud.m_curve_left = UI("CurveLeft", go).GetComponent<RectTransform>();
 		hud.m_curve_right = UI("CurveRight", go).GetComponent<RectTransform>();
-		hud.m_human_grid = LevelGrid("HumanGrid", left.gameObject, UIPrefab<UI2HumanBox>("HumanBox"), 0);
+		// A human box: its base white while the human is incoming, red once killed; its green overlay
+		// shows once saved.
+		UI2HumanBox human = UIPrefab<UI2HumanBox>("HumanBox").GetComponent<UI2HumanBox>();
+		human.m_base = Add<Image>(UI("Base", human.gameObject));
+		human.m_overlay = Add<Image>(UI("Overlay", human.gameObject));
+		human.m_overlay.color = Color.clear;
+		human.m_incoming_base_colour = Color.white;
+		human.m_killed_base_colour = Color.red;
+		human.m_collected_overlay_colour = Color.green;
+		human.m_fade_time = 4f;
+		hud.m_human_grid = LevelGrid("HumanGrid", left.gameObject, human.gameObject, 0);
 		hud.m_objective_grid = LevelGrid("ObjectiveGrid", left.gameObject, UIPrefab<UI2ObjectiveBox>("ObjectiveBox"), 0);
 		GameObject weapon_box = UIPrefab<UI2WeaponBoxController>("WeaponBox");
 		weapon_box.GetComponent<UI2WeaponBoxController>().m_weapon_fill_image = Add<Image>(UI("Fill", weapon_box));

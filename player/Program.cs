@@ -6,9 +6,10 @@
 //   click NAME [NUMBER] work the active UI control named NAME as a hand does: a button is clicked,
 //                       a toggle flipped, a slider or dropdown set to NUMBER
 //   click OBJECT METHOD [NUMBER]  call METHOD on the active object named OBJECT that is no control
-//   screen              what the screen shows: texts, fills, controls' values and OnGUI labels
+//   screen              what the screen shows: texts, fills, controls' values, warnings, humans
+//                       and OnGUI labels
 //   status              the state tree, level, score, enemies (with their screen pixels, health
-//                       and shield) and gun
+//                       and shield), gun and sounds (with their pan)
 //   quit                (the end of input quits too)
 using System;
 using System.Collections.Generic;
@@ -38,8 +39,19 @@ public static class Program
 		return 0;
 	}
 
-	// Runs one command; false to quit.
+	// Runs one command; false to quit. A command whose words are missing or not numbers, or a
+	// key that is no KeyCode, is answered with a line and does nothing.
 	public static bool Run(string[] w)
+	{
+		try { return RunCommand(w); }
+		catch (Exception e) when (e is IndexOutOfRangeException || e is FormatException || e is OverflowException || e is ArgumentException)
+		{
+			Console.WriteLine("ill-formed command: " + string.Join(" ", w) + " (" + (e is IndexOutOfRangeException ? "a word is missing" : e.Message) + ")");
+			return true;
+		}
+	}
+
+	static bool RunCommand(string[] w)
 	{
 		switch (w[0])
 		{
@@ -97,6 +109,7 @@ public static class Program
 	public static bool Click(string obj, string method, object arg = null)
 	{
 		Engine.RunStarts();
+		Scenes.Rename();
 		foreach (GameObject go in Engine.SceneObjects())
 		{
 			if (go.name != obj || !go.activeInHierarchy || go.GetComponent<Selectable>() != null) continue;
@@ -108,16 +121,18 @@ public static class Program
 
 	/// <summary>Works the UI control named name, the first active one of that name, as a hand does:
 	/// a button runs its onClick, a toggle flips, a slider or dropdown is set to the number and runs
-	/// its onValueChanged. An inactive or not interactable control refuses.</summary>
+	/// its onValueChanged. An inactive, hidden or not interactable control refuses.</summary>
 	public static string Press(string name, float number = 0f)
 	{
 		Engine.RunStarts();
+		Scenes.Rename();
 		Selectable control = null;
 		foreach (GameObject go in Engine.SceneObjects())
-			if (go.name == name && go.GetComponent<Selectable>() != null && (control == null || (go.activeInHierarchy && !control.isActiveAndEnabled)))
+			if (go.name == name && go.GetComponent<Selectable>() != null && (control == null || (go.activeInHierarchy && !Hidden(go) && (!control.isActiveAndEnabled || Hidden(control.gameObject)))))
 				control = go.GetComponent<Selectable>();
 		if (control == null) return "no control " + name;
 		if (!control.isActiveAndEnabled) return "refused: " + name + " is inactive";
+		if (Hidden(control.gameObject)) return "refused: " + name + " is hidden";
 		if (!control.IsInteractable()) return "refused: " + name + " is not interactable";
 		if (control is Button) Engine.CallMessage(((Button)control).onClick, "Invoke", null);
 		else if (control is Toggle) Engine.CallMessage(control, "set_isOn", !((Toggle)control).isOn);
@@ -128,14 +143,15 @@ public static class Program
 
 	/// <summary>What the screen shows: each active text with its object's name, the partly filled
 	/// images, the toggles, sliders and dropdowns with their values, the upgrade tabs' icons, the
-	/// world HUD's shield and health blocks lit, the boss bar, and the labels drawn by OnGUI. What a
-	/// menu hides by its zero scale is left out.</summary>
+	/// world HUD's shield and health blocks lit, the boss bar, the low-ammo warning while it is lit,
+	/// the humans' states on the HUD and the gun, and the labels drawn by OnGUI. What a menu hides
+	/// by its zero scale is left out.</summary>
 	public static string Screen()
 	{
 		var sb = new StringBuilder();
 		foreach (GameObject go in Engine.SceneObjects())
 		{
-			if (!go.activeInHierarchy || go.transform.lossyScale.x == 0f || go.transform.lossyScale.y == 0f) continue;
+			if (!go.activeInHierarchy || Hidden(go)) continue;
 			foreach (Component c in go.GetComponents<Component>())
 			{
 				string shown = Shown(c);
@@ -145,6 +161,9 @@ public static class Program
 		foreach (string label in GUI.labels) sb.AppendLine("label: " + label);
 		return sb.ToString();
 	}
+
+	// What a menu hides by its zero scale: the screen leaves it out and a hand can't reach it.
+	static bool Hidden(GameObject go) { return go.transform.lossyScale.x == 0f || go.transform.lossyScale.y == 0f; }
 
 	// A text box that a UI2Box fills is shown under the box's name; a graphic faded out shows nothing.
 	static string Shown(Component c)
@@ -165,8 +184,16 @@ public static class Program
 		if (blocks != null) return (c is ShieldBar ? "shield " : "health ") + Array.FindAll(blocks, b => b.color.r == full.r && b.color.g == full.g && b.color.b == full.b).Length + " of " + blocks.Length + " blocks lit";
 		UI2BossHealthBox boss = c as UI2BossHealthBox;
 		if (boss != null && boss.m_on_screen) return "boss health " + (boss.m_fast_fill_transform.sizeDelta.y / ((RectTransform)boss.transform).sizeDelta.y).ToString("0.##");
+		if (c is UI2LowAmmoIndicator && ((UI2LowAmmoIndicator)c).m_base_image.color.a > 0f) return "low ammo warning";
+		// A HUD box shows a saved human by its overlay, an incoming or killed one by its base's colour;
+		// the gun's display by each icon's sprite.
+		UI2HumanBox human = c as UI2HumanBox;
+		if (human != null) return "human " + (human.m_overlay.color.a > human.m_collected_overlay_colour.a / 2f ? "saved" : Far(human.m_base.color, human.m_killed_base_colour) < Far(human.m_base.color, human.m_incoming_base_colour) ? "killed" : "incoming");
+		if (c is Image && ((Image)c).sprite != null && c.GetComponentInParent<HumanDisplay>() != null) return "human " + ((Image)c).sprite.name;
 		return null;
 	}
+
+	static float Far(Color a, Color b) { return Mathf.Abs(a.r - b.r) + Mathf.Abs(a.g - b.g) + Mathf.Abs(a.b - b.b) + Mathf.Abs(a.a - b.a); }
 
 	public static string Status()
 	{
@@ -203,7 +230,7 @@ public static class Program
 		sb.AppendLine("quality: " + QualitySettings.names[QualitySettings.GetQualityLevel()] + " large HUD: " + GameSettings.bLargeHud + " frame rate: " + Application.targetFrameRate);
 		foreach (AudioSource a in UnityEngine.Object.FindObjectsOfType<AudioSource>())
 			if (a.isPlaying)
-				sb.AppendLine("sound: " + a.clip.name + " on " + (a.outputAudioMixerGroup != null ? a.outputAudioMixerGroup.name : "no group"));
+				sb.AppendLine("sound: " + a.clip.name + " on " + (a.outputAudioMixerGroup != null ? a.outputAudioMixerGroup.name : "no group") + " pan " + a.panStereo.ToString("0.###"));
 		return sb.ToString();
 	}
 

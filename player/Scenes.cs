@@ -12,6 +12,8 @@ using UnityEngine.SceneManagement;
 public static partial class Scenes
 {
 	static readonly List<GameObject> s_roots = new List<GameObject>();
+	// What names the controls that the player's `click` finds, run before each frame and each click.
+	static Action s_naming;
 
 	/// <summary>Sets up the stand-in, builds MainScene and runs its first frame.</summary>
 	public static void Boot(string data_path)
@@ -24,6 +26,7 @@ public static partial class Scenes
 	public static void Setup(string data_path)
 	{
 		Engine.Reset();
+		s_naming = null;
 		Directory.CreateDirectory(data_path);
 		Application.persistentDataPath = data_path;
 		Resources.folder = FindResources();
@@ -43,6 +46,15 @@ public static partial class Scenes
 		ConfigServer.Stop();
 		StopLiveUpdate();
 	}
+
+	static void Naming(Action naming)
+	{
+		s_naming += naming;
+		Engine.beforeFrame += naming;
+	}
+
+	/// <summary>Names the controls by what they hold now, as before a frame.</summary>
+	public static void Rename() { if (s_naming != null) s_naming(); }
 
 	static string FindResources()
 	{

@@ -102,11 +102,11 @@ public static partial class Scenes
 
 		// The player's `click` finds a control by its name: each level's click area is named after
 		// its level ("Level_1_2").
-		Engine.beforeFrame += () =>
+		Naming(() =>
 		{
 			foreach (UIMapMenuLevelNode n in tree.GetComponentsInChildren<UIMapMenuLevelNode>())
 				if (n.m_level_node != null) n.m_click_area.name = "Level_" + ((LevelConfig)n.m_level_node.m_data).m_id;
-		};
+		});
 		return go;
 	}
 

@@ -51,10 +51,20 @@ public static partial class Scenes
 		}
 
 		HumanDisplay humans = Add<HumanDisplay>(UI("HumanDisplay", canvas));
-		humans.m_incoming_man_sprite = humans.m_collected_man_sprite = humans.m_killed_man_sprite = BlankSprite;
+		humans.m_incoming_man_sprite = ManSprite("incoming");
+		humans.m_collected_man_sprite = ManSprite("saved");
+		humans.m_killed_man_sprite = ManSprite("killed");
 		GameObject list = UI("Humans", UI("Container", humans.gameObject));
 		Add<GridLayoutGroup>(list);
 		Add<Image>(UI("Human", list));
+	}
+
+	// A blank placeholder told apart by its name.
+	static Sprite ManSprite(string name)
+	{
+		Sprite sprite = Sprite.Create(BlankTexture, new Rect(0, 0, 4, 4), new Vector2(0.5f, 0.5f));
+		sprite.name = name;
+		return sprite;
 	}
 
 	static void ScreenshotCamera(GameObject parent)

@@ -11,7 +11,7 @@ public class DebugTests
 	{
 		Program.Touch(1270, 10, 1);
 		Engine.Frame();
-		Assert.True(Program.Click("DebugUI", "OnToggle"));
+		Assert.Equal("clicked ToggleButton", Program.Press("ToggleButton"));
 		Engine.Frame();
 		Assert.Equal("clicked Open_Game", Program.Press("Open_Game"));
 		Engine.Frame();
@@ -39,7 +39,7 @@ public class DebugTests
 		node.toggle.GetComponent<Toggle>().isOn = false;
 		Assert.False(game.Instance.invincible);
 
-		Assert.True(Program.Click("DebugUI", "OnToggle"));
+		Assert.Equal("clicked CloseButton", Program.Press("CloseButton"));
 		Engine.Frame();
 		Assert.Equal(1f, Time.timeScale);
 		Assert.Equal(0, Engine.exceptionCount);

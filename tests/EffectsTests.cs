@@ -30,6 +30,7 @@ public class EffectsTests
 		Assert.Same(sfx.menuGroup, source.outputAudioMixerGroup);
 		Assert.Same(effect.clips[0].sound, source.clip);
 		Assert.Equal(0.5f, source.panStereo);
+		Assert.Contains("sound: " + source.clip.name + " on Menu pan 0.5", Program.Status());
 		Assert.Null(SFX.Play(ESound.UI_MENU_SMALL_POSITIVE));
 
 		// A delayed game sound starts on the game group after its delay; the finished menu sound

@@ -45,6 +45,26 @@ public class MenuTests
 		Assert.Equal(0, Engine.exceptionCount);
 	}
 
+	[Fact]
+	public void ThePlayerAnswersIllFormedCommandsAndRefusesHiddenControlsAndFindsRenamedOnes()
+	{
+		World.Boot(30);
+		Assert.True(Program.Run(new[] { "click" }));
+		Assert.True(Program.Run(new[] { "frames", "x" }));
+		Assert.True(Program.Run(new[] { "key", "Foo" }));
+		Program.Press("OptionsButton");
+		Engine.Frames(5);
+		Assert.Equal("refused: PlayButton is hidden", Program.Press("PlayButton"));
+		Press(KeyCode.Escape);
+		Program.Press("PlayButton");
+		Engine.Frames(5);
+		Program.Press("DebugOnUnlockAllClick");
+		Assert.Equal("clicked Level_1_10", Program.Press("Level_1_10"));
+		Engine.Frames(2);
+		Assert.Equal("1.10", Object.FindObjectOfType<UI2MapMenu>().m_level_title_box.m_text);
+		Assert.Equal(0, Engine.exceptionCount);
+	}
+
 	static UIMapMenuLevelNode Node(int i)
 	{
 		return Object.FindObjectOfType<UI2TechTreePanelPopulator>().m_objects[i].m_object.GetComponent<UIMapMenuLevelNode>();

@@ -54,6 +54,24 @@ public class ScreenTests
 	}
 
 	[Fact]
+	public void TheHudAndTheGunShowEachHumansState()
+	{
+		// Three waves that spawn nothing, each counted for the human it would drop.
+		World.Boot(20);
+		LevelConfig level = LevelTests.Idle("idle");
+		level.m_waves[0].m_drops_powerup = LevelTests.Enemy("PUHuman");
+		level.m_waves.Add(level.m_waves[0]);
+		level.m_waves.Add(level.m_waves[0]);
+		LevelTests.Start(level);
+		game.Spawner.OnHumanKilled();
+		game.Spawner.OnHumanSaved();
+		LevelTests.Seconds(0.5f);
+		string[] shown = Program.Screen().Split('\n').Where(l => l.Contains(": human ")).Select(l => l.Substring(l.IndexOf(": ") + 2).Trim()).ToArray();
+		Assert.Equal(new[] { "human killed", "human saved", "human incoming", "human killed", "human saved", "human incoming" }, shown);
+		Assert.Equal(0, Engine.exceptionCount);
+	}
+
+	[Fact]
 	public void TheWorldHudsBarsFallWithTheGunsShieldAndHealthAndGoWithIt()
 	{
 		LevelTests.PlayIdle();

@@ -95,9 +95,11 @@ public class TutorialTests
 		Engine.Frames(90);
 		var lightning = Assert.IsType<TutorialLightning>(Active);
 		Assert.False(lightning.m_ok_button.gameObject.activeSelf);
+		Assert.Contains("SelectText: Select the lightning", Program.Screen());
 		Press(Hud.m_weapons_grid.m_objects[1]);   // selected from the HUD while paused
 		Engine.Frames(2);
 		Assert.True(lightning.m_ok_button.gameObject.activeSelf);
+		Assert.Contains("FireText: Fire the lightning\nOKButton: OK\n", Program.Screen().Replace("\r", ""));
 		Assert.Equal(0f, Time.timeScale);
 		Ok(lightning);
 		Assert.Equal(1f, Time.timeScale);
@@ -179,6 +181,7 @@ public class TutorialTests
 			Engine.Frames(6);
 		}
 		Assert.Null(Active);
+		Assert.Contains("LowAmmoIndicator: low ammo warning", Program.Screen());
 		LevelTests.Seconds(0.3f);
 		Program.Touch(640f, 600f, 1);
 		var low = Assert.IsType<TutorialLowAmmo>(Active);
