@@ -50,6 +50,7 @@ public class bullet : MonoBehaviour
         m_frames_since_die = 0;
         m_velocity = Vector2.zero;
         m_homing = false;
+        m_homing_target = null;
         m_initial_homing_velocity = Vector2.zero;
 
         Transform bodysprite = transform.Find("bodysprite");
@@ -124,6 +125,7 @@ public class bullet : MonoBehaviour
         if (!m_body_spriterenderer.isVisible)
         {
             Pools.Free(gameObject);
+            return;
         }
 
         if (m_weapon_config is BlasterConfig)
@@ -163,7 +165,7 @@ public class bullet : MonoBehaviour
     {
         if (m_homing_target != null)
         {
-            m_homing_target.GetComponent<enemy>().homing_locks--;
+            m_homing_target.GetComponentInParent<enemy>().homing_locks--;
         }
     }
 
@@ -374,14 +376,16 @@ public class bullet : MonoBehaviour
                 GameObject new_obj;
                 // Clones this launcher object, so the missiles carry the same components and
                 // effects.
-                new_obj = Pools.Alloc(gameObject, Pools.AllocFlags.ACTIVATE);
+                new_obj = Pools.Alloc(gameObject);
                 bullet new_bullet = new_obj.GetComponent<bullet>();
 
-                new_obj.GetComponent<Rigidbody2D>().position = GetComponent<Rigidbody2D>().position;
-
+                // Set before SetActive, so OnEnable picks the missile's damage.
                 new_bullet.m_sub_bullet = true;
                 new_bullet.m_weapon_config = m_weapon_config;
                 new_bullet.m_life_time = config.missile_lifetime;
+                new_obj.SetActive(true);
+
+                new_obj.GetComponent<Rigidbody2D>().position = GetComponent<Rigidbody2D>().position;
 
                 float x = Mathf.Cos(angle);
                 float y = Mathf.Sin(angle);
@@ -390,8 +394,6 @@ public class bullet : MonoBehaviour
                 new_obj.GetComponent<Rigidbody2D>().velocity = vel;
                 // The sprite points up, so this rotation aligns its nose with the launch velocity.
                 new_obj.transform.rotation = Quaternion.FromToRotation(Vector3.up, new Vector3(vel.x, vel.y));
-
-                new_obj.SetActive(true);
 
                 angle += angle_diff;
             }
@@ -441,7 +443,7 @@ public class bullet : MonoBehaviour
                 Collider2D[] colliders = Physics2D.OverlapCircleAll(centre, search_radius, enemy_layer_mask);
 
                 DamageReceiver[] enemies = colliders.Select(a => Utils.FindParentWithComponent<DamageReceiver>(
-                    a.gameObject)).Distinct().ToArray();
+                    a.gameObject)).Distinct().Where(a => a != null && a.enemy_component != null).ToArray();
 
                 if (enemies.Length > 0)
                 {
@@ -505,7 +507,7 @@ public class bullet : MonoBehaviour
                     if (m_homing_target != null)
                     {
                         // This lock is released in OnDisable.
-                        m_homing_target.GetComponent<enemy>().homing_locks++;
+                        picked_enemy.enemy_component.homing_locks++;
                     }
 
                     m_start_homing_time = Time.time;

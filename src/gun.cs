@@ -885,11 +885,9 @@ public class gun : MonoBehaviour {
 
         Vector3 spawn_pos = turret_aim.transform.TransformPoint(turret_aim.localOrigin + (bullet_spawn_offset + turret_aim.localDistance) * barrel_direction);
 
-        GameObject missile = Pools.Alloc(prefab, Pools.AllocFlags.ACTIVATE);
+        GameObject missile = Pools.Alloc(prefab);
         missile.transform.position = spawn_pos;
         missile.transform.rotation = rotation;
-
-        missile.GetComponent<Rigidbody2D>().velocity = new Vector2(barrel_direction.x, barrel_direction.y) * speed;
 
         bullet bullet_component = missile.GetComponent<bullet>();
         bullet_component.m_life_time = missile_config.missile_lifetime;
@@ -900,6 +898,7 @@ public class gun : MonoBehaviour {
         bullet_component.m_strength = 1;
         bullet_component.m_weapon_type = m_missile_salvo_weapon_type;
         missile.SetActive(true);
+        missile.GetComponent<Rigidbody2D>().velocity = new Vector2(barrel_direction.x, barrel_direction.y) * speed;
 
         if (bullet_component.spawnEffect != null) {
             Pools.Alloc(bullet_component.spawnEffect, spawn_pos, rotation, Pools.AllocFlags.ACTIVATE);

@@ -54,6 +54,64 @@ public class WeaponTests
 		Engine.Frames(20);
 		Assert.False(rock.isActiveAndEnabled);
 		Assert.Equal(9f, Ammo(WeaponType.Blaster), 2);
+
+		// A shot off the screen is freed there, even as its life ends, and does not burst.
+		enemy far = Rock(19f, 4f);
+		Shot(gun.instance.blaster_prefab, game.GameConfig.gun.blaster, new Vector2(19f, 4.5f), false, 0f);
+		Engine.Frames(3);
+		Assert.True(far.isActiveAndEnabled);
+		Assert.Equal(0, Engine.exceptionCount);
+	}
+
+	// A gun's shot of the config at the point, set up before it is activated as the gun does.
+	static bullet Shot(GameObject prefab, WeaponConfig config, Vector2 at, bool sub, float life)
+	{
+		GameObject go = Pools.Alloc(prefab);
+		go.transform.position = at;
+		bullet b = go.GetComponent<bullet>();
+		b.m_weapon_config = config;
+		b.m_sub_bullet = sub;
+		b.m_life_time = life;
+		b.m_strength = 1;
+		go.SetActive(true);
+		return b;
+	}
+
+	[Fact]
+	public void ALauncherBurstsIntoMissilesThatHomeOnEnemiesEachLockingOne()
+	{
+		LevelTests.PlayIdle();
+		MissileLauncherConfig config = game.GameConfig.gun.missiles;
+		GameObject prefab = gun.instance.blaster_missile_prefab;
+		// A launcher that passes through (no hit damage) bursts into missiles that hit.
+		config.launcher_damage.hit_damage = 0f;
+		config.num_missiles = 2;
+		Shot(prefab, config, new Vector2(-4f, 2f), false, 0.5f);
+		Assert.True(LevelTests.Until(() => Object.FindObjectsOfType<bullet>().Any(b => b.m_sub_bullet), 1f));
+		bullet[] missiles = Object.FindObjectsOfType<bullet>().Where(b => b.m_sub_bullet).ToArray();
+		Assert.Equal(2, missiles.Length);
+		Assert.All(missiles, m => Assert.False(m.GetComponent<Collider2D>().isTrigger));
+		foreach (bullet m in missiles) Pools.Free(m.gameObject);
+
+		// With only receivers that are no enemy about, a missile finds nothing to home on.
+		var post = new GameObject("Post");
+		post.layer = LayerMask.NameToLayer("Enemy");
+		post.transform.position = new Vector3(-4f, -2f, 0f);
+		post.AddComponent<CircleCollider2D>().radius = 0.3f;
+		post.AddComponent<DamageReceiver>();
+		bullet missile = Shot(prefab, config, new Vector2(0f, 2f), true, 5f);
+		LevelTests.Seconds(0.5f);
+		Assert.Equal(0, Engine.exceptionCount);
+
+		// Then it locks the enemy that comes, and gives the lock back when freed; taken again
+		// from the pool, it has no lock to give back.
+		enemy rock = Rock(4f, 4f);
+		Assert.True(LevelTests.Until(() => rock.homing_locks == 1, 0.5f));
+		Pools.Free(missile.gameObject);
+		Assert.Equal(0, rock.homing_locks);
+		Assert.Same(missile, Shot(prefab, config, new Vector2(0f, 2f), true, 5f));
+		Pools.Free(missile.gameObject);
+		Assert.Equal(0, rock.homing_locks);
 		Assert.Equal(0, Engine.exceptionCount);
 	}
 
