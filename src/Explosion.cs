@@ -34,7 +34,7 @@ public class Explosion : MonoBehaviour
     /// Pulls an instance from the pool and configures it before activating it; returns null when no
     /// prefab is given.
     /// </summary>
-    public static GameObject Create(GameObject explosion_prefab, Vector2 position, Quaternion rotation, Vector2 velocity = default(Vector2), float radius = 0.0f, int strength = 0)
+    public static GameObject Create(GameObject explosion_prefab, Vector2 position, Quaternion rotation, Vector2 velocity = default(Vector2), float radius = 0.0f, int strength = 1)
 	{		
 		if (explosion_prefab == null)
 			return null;
@@ -75,7 +75,7 @@ public class Explosion : MonoBehaviour
         return explosion;
     }
 
-	public static GameObject Create(GameObject explosion_prefab, Vector2 position, Vector2 velocity = default(Vector2), float radius = 0.0f, int strength = 0)
+	public static GameObject Create(GameObject explosion_prefab, Vector2 position, Vector2 velocity = default(Vector2), float radius = 0.0f, int strength = 1)
 	{
 		return Create(explosion_prefab, position, Quaternion.identity, velocity, radius, strength);
 	}

@@ -43,6 +43,19 @@ public class EffectsTests
 		Assert.Equal(0, Engine.exceptionCount);
 	}
 
+	[Fact]
+	public void AnExplosionGivenNoStrengthSoundsItsLevelOneBlast()
+	{
+		World.Boot();
+		GameObject blast = Engine.CreatePrefab("Blast");
+		ExplosionAudioTrigger trigger = blast.AddComponent<ExplosionAudioTrigger>();
+		trigger.m_lvl1_blast_id = "WEAPON_BLASTER_1";
+		trigger.m_tail_probability = -1f;
+		Explosion.Create(blast, Vector2.zero);
+		Assert.Equal("WEAPON_BLASTER_1", Assert.Single(Playing()).clip.name);
+		Assert.Equal(0, Engine.exceptionCount);
+	}
+
 	class Bolts : LightningTextureGen
 	{
 		public List<Line> Bolt(System.Random random) { return CreateBolt(random); }
