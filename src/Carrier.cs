@@ -69,8 +69,10 @@ public class Carrier : MonoBehaviour
 				if (GetStageTime() > 2.0f)
 				{
 					last_launch_time = Time.time;
+					// Swarmers still out from an earlier cycle stay counted, so their deaths do not
+					// make up this cycle's.
+					killed -= launched;
 					launched = 0;
-					killed = 0;
 					StartStage(2);
 				}
 				break;

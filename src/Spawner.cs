@@ -87,12 +87,16 @@ public class Spawner
 				wave_states.Add( wave_state );
 			}
 		}
+		else
+		{
+			wave_states = new List<WaveState>();
+		}
 
 		m_last_time = Mathf.Max( 0.0f, start_time );
 		// Fixed seed, so immediate spawns draw the same sequence every level.
 		m_rand = new SpawnerRand( 0x82736101 );
 
-		m_humans = new EHumanState[ level_config.CountHumans() ];
+		m_humans = new EHumanState[ level_config != null ? level_config.CountHumans() : 0 ];
 		for( int i = 0; i < m_humans.Length; i++ )
 		{
 			m_humans[i] = EHumanState.Incoming;

@@ -172,6 +172,12 @@ public class LevelTests
 		// Each heads for the gun at the enemy's speed.
 		var wave = new LevelConfig.Wave { m_enemy = Enemy("Asteroid"), m_pattern = LevelConfig.SpawnPattern.LowToHigh, m_frequency = 4f, m_arc = new Vector2(0f, 90f) };
 		Assert.All(game.Spawner.CalcAllEnemySpawnSettingsForWave(wave), w => Assert.True((w.velocity + w.position.normalized * 1.5f).magnitude < 0.01f));
+
+		// With no level, there are no waves to spawn and no humans to come.
+		game.Instance.m_current_level = null;
+		game.Spawner.OnBeginLevel();
+		Assert.Empty(game.Spawner.m_humans);
+		Assert.True(game.Spawner.UpdateSpawning(1f));
 	}
 
 	[Fact]
@@ -213,6 +219,22 @@ public class LevelTests
 		Assert.True(Until(() => Count("BigGunBullet") > 0, 6f));                          // a big gun fires
 		Assert.InRange(biggun.position.magnitude, 7f, 9f);                               // from where it stands off.
 		Assert.Contains(Object.FindObjectsOfType<enemy>(), e => e.settings.type == "BigGunBullet" && e.gameObject.layer == LayerMask.NameToLayer("EnemyBullet"));
+		Assert.Equal(0, Engine.exceptionCount);
+	}
+
+	[Fact]
+	public void ACarrierPushedWhileItsSwarmersAreOutLaunchesAgainOnceAllAreGone()
+	{
+		PlayIdle();
+		Enemy("Swarmer").swarm_speed = 0f;  // they drift to a stop, short of the gun
+		enemy carrier = Spawn("Carrier", 0f, 9f);
+		Assert.True(Until(() => Count("Swarmer") == 4, 6f));
+		// Pushed while they are out, it starts its cycle again and launches four more.
+		carrier.Pushed();
+		Assert.True(Until(() => Count("Swarmer") == 8, 10f));
+		foreach (enemy e in Object.FindObjectsOfType<enemy>().Where(e => e.settings.type == "Swarmer").ToArray()) Pools.Free(e.gameObject);
+		// With all eight gone it retreats, comes back and launches again.
+		Assert.True(Until(() => Count("Swarmer") > 0, 20f));
 		Assert.Equal(0, Engine.exceptionCount);
 	}
 
