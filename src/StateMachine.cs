@@ -304,6 +304,12 @@ public class State : MonoBehaviour
             for (var i = 0; i < m_substates.Length; ++i)
             {
                 var substate = m_substates[i];
+                // A queued next state is never promoted while leaving, so release it now
+                if (substate.m_next_state != null)
+                {
+                    ExitState(substate.m_next_state);
+                    substate.m_next_state = null;
+                }
                 if (substate.m_state != null)
                 {                    
                     substate.m_state.Leave();

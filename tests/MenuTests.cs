@@ -309,6 +309,30 @@ public class MenuTests
 		Assert.Equal(0, Engine.exceptionCount);
 	}
 
+	// A state whose leave takes the given number of updates.
+	class SlowLeave : State
+	{
+		public int updates;
+		public override State.Result OnLeave() { return --updates > 0 ? Result.Continue : Result.Finished; }
+	}
+
+	[Fact]
+	public void AStateQueuedInTheSlotOfAParentThatLeavesIsReleasedWithIt()
+	{
+		World.Boot(5);
+		State parent = StateMachine.TopState.SpawnSubState<State>("Parent", 1);
+		Engine.Frames(2);
+		parent.SpawnSubState<SlowLeave>("Child").updates = 10;
+		Engine.Frames(2);
+		State next = parent.SpawnSubState<State>("Next");
+		next.m_exit_action = State.ExitAction.Disable;
+		parent.Leave();
+		Engine.Frames(20);
+		Assert.Null(StateMachine.TopState.GetSubState(1));
+		Assert.False(next.gameObject.activeSelf);
+		Assert.Equal(0, Engine.exceptionCount);
+	}
+
 	static SpriteRenderer Sprite(string name) { return new GameObject(name).AddComponent<SpriteRenderer>(); }
 
 	static MeshRenderer Mesh(string name)
