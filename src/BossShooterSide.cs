@@ -56,12 +56,13 @@ public class BossShooterSide : MonoBehaviour
     
     public void OnEnable()
     {
-        // Pivots are cached before m_body is reassigned, so m_body must already be set in the
-        // inspector on first enable.
-        RefreshPivots();
-
         // The body is our parent
         m_body = transform.parent.gameObject;
+
+        // Pivots are cached only while editing, so a side enabled again in play keeps its
+        // initial gun attach point.
+        if (m_is_editing)
+            RefreshPivots();
         m_gun_sprite = m_gun.transform.Find("Sprite");
     }
 

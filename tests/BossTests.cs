@@ -189,6 +189,27 @@ public class BossTests
 	}
 
 	[Fact]
+	public void AShootersSideTakesItsParentForBodyAndKeepsItsGunsRestPointWhenEnabledAgain()
+	{
+		BossOrbiter orbiter; BossBigGun big; BossShooter shooter;
+		PlayIdle(out orbiter, out big, out shooter);
+		// A side enabled again with its gun folded keeps the unfolded attach point it folds from.
+		BossShooterSide side = shooter.m_sides[0];
+		Vector3 rest = side.m_bodyspace_initial_gun_attach_pos;
+		side.m_gun_fold_interpolator = 1f;
+		Engine.Frames(2);
+		side.gameObject.SetActive(false);
+		side.gameObject.SetActive(true);
+		Assert.Equal(rest, side.m_bodyspace_initial_gun_attach_pos);
+		// A side with no body set takes its parent.
+		GameObject copy = (GameObject)UnityEngine.Object.Instantiate(shooter.m_side_template, shooter.transform, false);
+		copy.GetComponent<BossShooterSide>().m_body = null;
+		copy.SetActive(true);
+		Assert.Same(shooter.gameObject, copy.GetComponent<BossShooterSide>().m_body);
+		Assert.Equal(0, Engine.exceptionCount);
+	}
+
+	[Fact]
 	public void ShieldsSoakHitsRechargeByTheSecondAndTheShootersBreaksOnlyToItsOwnBullets()
 	{
 		BossOrbiter orbiter; BossBigGun big; BossShooter shooter;
