@@ -824,8 +824,8 @@ public class BossBigGun : MonoBehaviour {
 		if (m_stage >= EStage.WaitToDie)
 			return 0;
 		
-		// Calculate health for all of the following stages
-		int phases_remaining = m_phases.Length - m_current_phase - 1;
+		// Calculate health for all of the following stages, and the current one while appearing
+		int phases_remaining = m_phases.Length - m_current_phase - (m_stage == EStage.Appear ? 0 : 1);
 		float health = CalcHealthPerRound() * phases_remaining;
 
 		if (m_stage == EStage.PhasePart1)

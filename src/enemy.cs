@@ -64,7 +64,7 @@ public class enemy : MonoBehaviour {
 	}
 
 	public bool is_spawning {
-		get { return m_stunned > 0.0f; }
+		get { return m_spawn_time > 0.0f; }
 	}
 
 	public bool been_visible {
