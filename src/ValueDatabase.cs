@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Text;
+using System.Globalization;
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -83,11 +84,11 @@ public class ValueDatabase
 		{
 			switch ( type )
 			{
-			case ValueType.kNumber: return String.Format("{0} : {1}", name, AsDouble());
+			case ValueType.kNumber: return String.Format(CultureInfo.InvariantCulture, "{0} : {1}", name, AsDouble());
 			case ValueType.kString: return String.Format("{0} : \"{1}\"", name, AsString());
-			case ValueType.kV2:		return String.Format("{0} : ({1},{2})", name, AsV2().x, AsV2().y);
-			case ValueType.kV3:		return String.Format("{0} : ({1},{2},{3})", name, AsV3().x, AsV3().y, AsV3().z);
-			case ValueType.kV4:		return String.Format("{0} : ({1},{2},{3},{4})", name, AsV4().x, AsV4().y, AsV4().z, AsV4().w);
+			case ValueType.kV2:		return String.Format(CultureInfo.InvariantCulture, "{0} : ({1},{2})", name, AsV2().x, AsV2().y);
+			case ValueType.kV3:		return String.Format(CultureInfo.InvariantCulture, "{0} : ({1},{2},{3})", name, AsV3().x, AsV3().y, AsV3().z);
+			case ValueType.kV4:		return String.Format(CultureInfo.InvariantCulture, "{0} : ({1},{2},{3},{4})", name, AsV4().x, AsV4().y, AsV4().z, AsV4().w);
 			case ValueType.kObject:	return String.Format("{0} : Object", name);
 			default:				return String.Format("{0} : ERROR", name);
 			}
@@ -254,11 +255,14 @@ public class ValueDatabase
 		public Dictionary<string, SourceFile> sources = new Dictionary<string,SourceFile>();
 
 		private List<Node> stack = new List<Node>();
+		private Node last;
 		private StringBuilder full_text = new StringBuilder();
 
 		public InputStream() {}
 
-		public Node top			{ get { return stack[ stack.Count-1 ]; } }
+		// Once the stack is empty, top is the last file popped, so a token or error at the end of
+		// the input still has a line and a source.
+		public Node top			{ get { return stack.Count > 0 ? stack[ stack.Count-1 ] : last; } }
 		public int line			{ get { return top.line; } }
 		public int position		{ get { return full_text.Length;} }
 		public SourceFile source{ get { return top.source; } }
@@ -293,6 +297,7 @@ public class ValueDatabase
 		{
 			while ( !IsFinished() && top.position == top.source.text.Length )
 			{
+				last = top;
 				stack.RemoveAt( stack.Count-1 );
 			}
 		}
@@ -593,14 +598,19 @@ public class ValueDatabase
 
 		// finalize
 		ValueFile file = (target_file == null) ? new ValueFile() : target_file;
-		// The watch is added before processing. A later parse error still leaves the file watched,
-		// so it is retried once its source changes.
+		// The watch is added before processing, on a file that already has its root and sources. A
+		// later parse error still leaves the file watched, so Update retries it while it is out of
+		// date.
 		if ( on_change != null )
+		{
+			file.root = root; file.sources = stream.sources;
 			AddFileWatch( file, on_change );
+		}
 
-		// An empty input returns the file with root and sources unset.
-		if ( tokens.Count == 0 )
-			return file;
+		// The end of the input ends a statement as a line break does, so a last line without one
+		// reads like any other and an empty input gives an empty root.
+		if ( tokens.Count == 0 || tokens[tokens.Count-1].type != TokenType.kEndOfStatement )
+			tokens.Add( new Token( TokenType.kEndOfStatement, stream ) );
 
 		String src_text = stream.GetFullText();
 
@@ -899,7 +909,7 @@ public class ValueDatabase
 	{
 		try 
 		{
-			return Convert.ToDouble( token.GetText(txt) );
+			return Convert.ToDouble( token.GetText(txt), CultureInfo.InvariantCulture );
 		}
 		catch ( Exception ex )
 		{
@@ -911,7 +921,7 @@ public class ValueDatabase
 	{
 		try 
 		{
-			return Convert.ToSingle( token.GetText(txt) );
+			return Convert.ToSingle( token.GetText(txt), CultureInfo.InvariantCulture );
 		}
 		catch ( Exception ex )
 		{
@@ -947,16 +957,16 @@ public class ValueDatabase
 				PopScope(tokens[name_idx]);
 
 				// ReadScope leaves idx just past End, so it must still point at a token. This
-				// fails when End is the last token, or when the file ends without End.
+				// fails when the file ends without End.
 				if ( idx < 0 || idx >= tokens.Count )
 					throw ProcessorException( tokens[name_idx], "End of file found before reaching end of scope " + scope.name );
 
 				Value val = new Value();
-				val.line	= tokens[idx].line;
+				val.line	= tokens[name_idx].line;
 				val.name	= tokens[name_idx].GetText(src_text);
 				val.data	= scope.data;
 				val.type	= ValueType.kObject;
-				val.source	= tokens[idx].source;
+				val.source	= tokens[name_idx].source;
 				// The popped scope's list becomes the object's data. It is added to the scope that
 				// is now on top, which is the parent.
 				GetScope( tokens[idx] ).data.Add( val );

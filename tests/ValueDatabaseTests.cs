@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -51,6 +52,15 @@ public class ValueDatabaseTests
 	}
 
 	[Fact]
+	public void AFileEndingWithoutALineBreakLoads()
+	{
+		UseFolder("unended", "speed: 2\nGun:\n\trate: 4\nEnd");
+		ValueDatabase.Value root = ValueDatabase.Load("unended").root;
+		Assert.Equal(2, Get(root, "speed").AsInt());
+		Assert.Equal(4, Get(Get(root, "gun"), "rate").AsInt());
+	}
+
+	[Fact]
 	public void WatchedFileReloadsWhenItsSourceReportsAChange()
 	{
 		string dir = World.NewDataFolder();
@@ -71,6 +81,14 @@ public class ValueDatabaseTests
 	}
 
 	[Fact]
+	public void AWatchedFileWhoseFirstLoadFailsLeavesUpdateRunning()
+	{
+		UseFolder("broken", "speed 1\n");
+		Assert.Throws<ApplicationException>(() => ValueDatabase.Load("broken", f => { }));
+		ValueDatabase.Update();
+	}
+
+	[Fact]
 	public void IncludeIsReadInPlaceRelativeToTheIncludingFile()
 	{
 		UseFolder("levels/main", "a: 1\n>Shared.txt\nb: $LIMIT\n", "levels/shared", "Constants:\n\tLimit: 5\nEnd\nc: 2\n");
@@ -83,24 +101,31 @@ public class ValueDatabaseTests
 	[Fact]
 	public void SaveToDeviceDumpsWatchedFilesThatLoadFromDeviceReadsBackAndClearDeviceDeletes()
 	{
-		string dir = UseFolder("saved", "speed: 1.5\nname: \"ship\"\nsize: (1,2,3)\nGun:\n\trate: 4\nEnd\n");
-		Application.persistentDataPath = World.NewDataFolder();
-		int changes = 0;
-		ValueDatabase.ValueFile file = ValueDatabase.Load("saved", f => changes++);
-		ValueDatabase.SaveToDevice();
-		File.WriteAllText(Path.Combine(dir, "saved"), "speed: 0\n");
-		ValueDatabase.Reload(file);
-		Assert.Single(file.root.AsObject());
+		// Numbers are written and read with a dot under a culture whose decimal separator is a comma.
+		CultureInfo culture = CultureInfo.CurrentCulture;
+		CultureInfo.CurrentCulture = new CultureInfo("fr-FR");
+		try
+		{
+			string dir = UseFolder("saved", "speed: 1.5\nname: \"ship\"\nsize: (1.5,2,3)\nGun:\n\trate: 4\nEnd\n");
+			Application.persistentDataPath = World.NewDataFolder();
+			int changes = 0;
+			ValueDatabase.ValueFile file = ValueDatabase.Load("saved", f => changes++);
+			ValueDatabase.SaveToDevice();
+			File.WriteAllText(Path.Combine(dir, "saved"), "speed: 0\n");
+			ValueDatabase.Reload(file);
+			Assert.Single(file.root.AsObject());
 
-		ValueDatabase.LoadFromDevice();
-		Assert.Equal(1, changes);
-		Assert.Equal(1.5, Get(file.root, "speed").AsDouble());
-		Assert.Equal("ship", Get(file.root, "name").AsString());
-		Assert.Equal(new Vector3(1, 2, 3), Get(file.root, "size").AsV3());
-		Assert.Equal(4, Get(Get(file.root, "gun"), "rate").AsInt());
+			ValueDatabase.LoadFromDevice();
+			Assert.Equal(1, changes);
+			Assert.Equal(1.5, Get(file.root, "speed").AsDouble());
+			Assert.Equal("ship", Get(file.root, "name").AsString());
+			Assert.Equal(new Vector3(1.5f, 2, 3), Get(file.root, "size").AsV3());
+			Assert.Equal(4, Get(Get(file.root, "gun"), "rate").AsInt());
 
-		ValueDatabase.ClearDevice();
-		Assert.Empty(Directory.GetFiles(Application.persistentDataPath));
+			ValueDatabase.ClearDevice();
+			Assert.Empty(Directory.GetFiles(Application.persistentDataPath));
+		}
+		finally { CultureInfo.CurrentCulture = culture; }
 	}
 
 	[Fact]
