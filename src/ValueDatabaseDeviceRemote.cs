@@ -63,7 +63,7 @@ public class ValueDatabaseDeviceRemote : ValueDatabase.SourceDevice
       try
       {
         IPEndPoint ep = new IPEndPoint(IPAddress.Any, VDB_BROADCAST_PORT);
-        UdpClient listener = new UdpClient(ep);
+        using UdpClient listener = new UdpClient(ep);
 
         while (!stop_broadcast_listen_thread && owner.IsAlive)
         {
@@ -146,6 +146,12 @@ public class ValueDatabaseDeviceRemote : ValueDatabase.SourceDevice
       {
         ThreadLog("Failed with exception " + ex.Message);
       }
+      finally
+      {
+        cs.socket.Close();
+        lock (clients)
+          clients.Remove(cs);
+      }
     }
 
     bool CheckStop()
@@ -194,7 +200,7 @@ public class ValueDatabaseDeviceRemote : ValueDatabase.SourceDevice
           msg.Append(";");
           msg.Append(file.text);
 
-          Byte[] buff = System.Text.Encoding.ASCII.GetBytes(msg.ToString());
+          Byte[] buff = System.Text.Encoding.UTF8.GetBytes(msg.ToString());
           MessageSend(temp[i].socket, VDB_MESSAGE_RESOURCE, buff.Length, buff);
         }
         catch (Exception ex)
@@ -329,6 +335,10 @@ public class ValueDatabaseDeviceRemote : ValueDatabase.SourceDevice
         current_connection = device_ip_address;
         connection_ended = false;
         stop_data_thread = false;
+        // requests sent on an earlier connection get no reply on this one, so they are sent again
+        lock (source_cache)
+          foreach (var c in source_cache)
+            c.Value.pending = false;
         data_thread = new Thread(DataThread);
         data_thread.Name = "VDB Data";
 
@@ -363,7 +373,7 @@ public class ValueDatabaseDeviceRemote : ValueDatabase.SourceDevice
 
       try
       {
-        UdpClient udpClient = new UdpClient();
+        using UdpClient udpClient = new UdpClient();
         udpClient.EnableBroadcast = true;
 
         Byte[] query_msg = System.Text.Encoding.ASCII.GetBytes("VALUEDATABASEDEVICE");
@@ -449,9 +459,8 @@ public class ValueDatabaseDeviceRemote : ValueDatabase.SourceDevice
 
       try
       {
-        Socket socket = null;
         IPAddress ip = IPAddress.Parse(args.ip);
-        socket = new Socket(ip.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
+        using Socket socket = new Socket(ip.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
         socket.SendTimeout = 1000;
         socket.ReceiveTimeout = 1000;
         socket.Connect(ip, args.port);
@@ -495,7 +504,7 @@ public class ValueDatabaseDeviceRemote : ValueDatabase.SourceDevice
       if (msg == VDB_MESSAGE_RESOURCE)
       {
         // resource response
-        string resource = System.Text.Encoding.ASCII.GetString(buff, 0, sz);
+        string resource = System.Text.Encoding.UTF8.GetString(buff, 0, sz);
 
         int seperator_index = resource.IndexOf(';');
         string name = resource.Substring(0, seperator_index);

@@ -170,6 +170,17 @@ public class ValueDatabaseTests
 			Until(() => { remote.UpdateListener(); ValueDatabase.Update(); return changes > 0; });
 			Assert.Equal(2, Get(file.root, "speed").AsInt());
 
+			// A request whose reply is lost with its connection is sent again on the next one.
+			File.WriteAllText(Path.Combine(dir, "dropped.txt"), "speed: 3\n");
+			Assert.Throws<ApplicationException>(() => ValueDatabase.Load("dropped"));
+			string log = ""; ulong stamp = 0;
+			Until(() => { ValueDatabase.GetLog(ref stamp, ref log); return log.Contains("Request sent for dropped"); });
+			remote.Disconnect();
+			remote.Connect(service);
+			file = null;
+			Until(() => { remote.UpdateListener(); try { file = ValueDatabase.Load("dropped"); } catch (ApplicationException) { } return file != null; });
+			Assert.Equal(3, Get(file.root, "speed").AsInt());
+
 			// A message id past the last type ends the connection: header { version 1, id 4, size 0 }.
 			using (var raw = new System.Net.Sockets.TcpClient("127.0.0.1", 11723))
 			{
