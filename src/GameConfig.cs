@@ -97,18 +97,18 @@ public class GameConfig : ScriptableObject
                 float fvalue = (float)info.GetValue(dest);
                 if (value[0] >= '0' && value[0] <= '9')
                 {
-                    fvalue = Convert.ToSingle(value);
+                    fvalue = Convert.ToSingle(value, System.Globalization.CultureInfo.InvariantCulture);
                 }
                 else if (value[0] == '+' || value[0] == '-')
                 {
                     if (value[value.Length - 1] == '%')
                     {
                         float orig = (float)info.GetValue(src);
-                        fvalue += orig * Convert.ToSingle(value.Substring(0, value.Length - 1)) / 100;
+                        fvalue += orig * Convert.ToSingle(value.Substring(0, value.Length - 1), System.Globalization.CultureInfo.InvariantCulture) / 100;
                     }
                     else
                     {
-                        fvalue += Convert.ToSingle(value);
+                        fvalue += Convert.ToSingle(value, System.Globalization.CultureInfo.InvariantCulture);
                     }
                 }
                 else

@@ -99,6 +99,7 @@ public class GameSettingsAutoSelector : MonoBehaviour
                 Debug.LogFormat("Error downloading auto config parameters: {0}", req.error);
             }
 
+            req.Dispose();
             yield break;
         }
     }
@@ -222,9 +223,9 @@ public class GameSettingsAutoSelector : MonoBehaviour
         // When the dpi is unknown (0), the HUD stays normal size.
         if ((int)Screen.dpi > 0)
         {
-            // Integer division gives whole inches of screen width. For example, 1080 pixels at 400
-            // dpi gives 2, which means a large HUD.
-            int iPhonePhysicalScreenHeight = Screen.width / (int)Screen.dpi;
+            // The screen width in inches. For example, 1080 pixels at 400 dpi gives 2.7, which means
+            // a large HUD.
+            float iPhonePhysicalScreenHeight = Screen.width / Screen.dpi;
             Parameters.useLargeHud = iPhonePhysicalScreenHeight < 7.5f;
         }
         Parameters.frameRate = 60;

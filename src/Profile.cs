@@ -217,7 +217,7 @@ public class Profile : ScriptableObject {
             foreach (TechTreeNode node in star.m_tree.m_nodes) {
                 LevelConfig levelConfig = node.m_data as LevelConfig;
                 if (levelConfig != null && levelConfig.m_objectives != null && levelConfig.m_objectives.Length == 3) {
-                    Profile.PerLevel pl = ProfileManager.active_profile.GetOrAddLevel(levelConfig.m_id);
+                    Profile.PerLevel pl = this.GetOrAddLevel(levelConfig.m_id);
                     if (pl.completions > 0) {
                         for (int k = 0; k < 3; k++) {
                             if (pl.IsObjectiveComplete(k)) {

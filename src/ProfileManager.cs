@@ -157,9 +157,15 @@ public class ProfileManager : MonoBehaviour {
         string full_path = Application.persistentDataPath + "/" + "shared.prf";
         if (File.Exists(full_path)) {
             BinaryFormatter binaryFormatter = new BinaryFormatter();
-            FileStream fs = File.Open(full_path, FileMode.Open);
-            this.m_shared = ((SharedProfile)binaryFormatter.Deserialize(fs));
-            fs.Close();
+            using (FileStream fs = File.Open(full_path, FileMode.Open)) {
+                try {
+                    this.m_shared = ((SharedProfile)binaryFormatter.Deserialize(fs));
+                }
+                catch (Exception e) {
+                    Debug.Log("Failed to load shared profile: " + e.Message);
+                    this.m_shared = new SharedProfile();
+                }
+            }
         }
         else {
             this.m_shared = new SharedProfile();
@@ -192,9 +198,9 @@ public class ProfileManager : MonoBehaviour {
                     p.dirty = false;
                     string full_path = Application.persistentDataPath + "/" + p.file_name;
                     BinaryFormatter binaryFormatter = new BinaryFormatter();
-                    FileStream fs = File.Open(full_path, FileMode.Open);
-                    p.data = ((Profile.ProfileData)binaryFormatter.Deserialize(fs));
-                    fs.Close();
+                    using (FileStream fs = File.Open(full_path, FileMode.Open)) {
+                        p.data = ((Profile.ProfileData)binaryFormatter.Deserialize(fs));
+                    }
                     this.m_profiles.Add(p);
                     if (p.id >= this.m_next_id) {
                         this.m_next_id = p.id + 1;

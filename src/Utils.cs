@@ -164,9 +164,10 @@ static public class Utils
 		// Constructor
 		public EncryptedInt64()
 		{
-			// Keys start from a hash of the current time, so the stored bits differ between runs.
+			// Keys start from a hash of the current time, so the stored bits differ between runs. The
+			// value stored is the key's mask, so it reads as zero.
 			ulong key = WangHash( (ulong)System.DateTime.Now.ToBinary() );
-			Store( key, key );
+			Store( key, WangHash( key ) );
 		}
 		public EncryptedInt64( long initial_value )
 		{

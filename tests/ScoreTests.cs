@@ -47,6 +47,12 @@ public class ScoreTests
 	}
 
 	[Fact]
+	public void AnEncryptedValueNeverWrittenReadsZero()
+	{
+		Assert.Equal(0L, new Utils.EncryptedInt64().Read());
+	}
+
+	[Fact]
 	public void WinningALevelWithItsKillGoalMetSavesTheStar()
 	{
 		string data = LevelTests.Play("1_1");

@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.IO;
 using System.Threading;
 using I2.Loc;
@@ -39,6 +40,21 @@ public class SettingsTests
 		Assert.Contains("\"musicVolume\":-20", File.ReadAllText(Path.Combine(data, "settings.nss")));
 		Assert.Equal(0, Engine.exceptionCount);
 		LocalizationManager.CurrentLanguage = "English";
+	}
+
+	[Fact]
+	public void ConfigDecimalsApplyWithADotUnderACommaCulture()
+	{
+		CultureInfo culture = CultureInfo.CurrentCulture;
+		CultureInfo.CurrentCulture = new CultureInfo("fr-FR");
+		try
+		{
+			GameConfig config = ScriptableObject.CreateInstance<GameConfig>();
+			Assert.True(config.ApplyValue(config, "spawn_time", "2.5"));
+			Assert.True(config.ApplyValue(config, "spawn_time", "+0.25"));
+			Assert.Equal(2.75f, config.spawn_time);
+		}
+		finally { CultureInfo.CurrentCulture = culture; }
 	}
 
 	// Quality levels: the guess is MobileMedium (1), the packaged list says 5 for this device, the
