@@ -9,7 +9,7 @@ using UnityEngine.UI;
 public class GainHeartAnimation : MonoBehaviour {
     public string text;
 
-	void Start () {
+	void OnEnable () {
         // Starts invisible so the first frame does not flash at full size.
         transform.localScale = Vector3.zero;
         transform.Find("CountBox").GetComponent<Text>().text = text;
@@ -60,7 +60,7 @@ public class GainHeartAnimation : MonoBehaviour {
             }
         }
 
-        // Returned to the pool rather than destroyed, so Start runs again when it is reused.
+        // Returned to the pool rather than destroyed, so OnEnable runs again when it is reused.
         Pools.Free(gameObject);
     }
 }

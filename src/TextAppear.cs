@@ -7,6 +7,7 @@ public class TextAppear : MonoBehaviour {
 	string text;
 	Text uitext;	
 	bool running;
+	SFX.Handle loop_sound;
 	
 	public AudioClip character_sound;
 
@@ -28,8 +29,16 @@ public class TextAppear : MonoBehaviour {
 	
 	public void Reset()
 	{
+		StopCoroutine("RunUI");
+		SFX.Stop(loop_sound);
 		uitext.text = string.Empty;
 		running = false;
+	}
+	
+	// Disabling stops the coroutine before its end, so its looping sound is stopped here.
+	void OnDisable()
+	{
+		SFX.Stop(loop_sound);
 	}
 	
 	public void SetText(string txt)
@@ -46,7 +55,7 @@ public class TextAppear : MonoBehaviour {
 		int num_chars = text.Length;
 		int idx = 0;
 		
-		SFX.Handle loop_sound = SFX.Play(ESound.UI_TEXT_APPEAR_LOOP, transform.position.x * SoundEffectConfig.s_pan_width_multipler, SFX.EPlayFlags.LOOP);
+		loop_sound = SFX.Play(ESound.UI_TEXT_APPEAR_LOOP, transform.position.x * SoundEffectConfig.s_pan_width_multipler, SFX.EPlayFlags.LOOP);
 
 		
 		// The loop uses <= so the last pass shows the whole string; each character takes 0.05 s,
@@ -62,8 +71,7 @@ public class TextAppear : MonoBehaviour {
 			idx++;
 		}
 		
-		// The looping sound is stopped only when the loop ends, so stopping the coroutine early
-		// leaves it playing.
+		// Stopping the coroutine early leaves the looping sound to Reset and OnDisable.
 		SFX.Stop(loop_sound);
 		running = false;
 	}

@@ -285,7 +285,7 @@ public class UI2HudController : MonoBehaviour
 	void Refresh()
 	{
 		// Fill out the states from the game state
-		if (m_read_from_game && Application.isPlaying && game.CurrentLevel != null) {
+		if (m_read_from_game && Application.isPlaying && game.CurrentLevel != null && gun.instance != null) {
 			LevelConfig level = game.CurrentLevel;
 
 			// Fill out the weapon datas
@@ -436,7 +436,7 @@ public class UI2HudController : MonoBehaviour
 			m_side_bar_left.anchoredPosition = targ_pos;
 			m_curve_left.anchoredPosition = new Vector2(curve_x, m_curve_left.anchoredPosition.y);
 		}
-		else {
+		else if (m_side_bar_left != null) {
 			// Set the positions
 			m_curve_left.anchoredPosition = new Vector2(m_curve_padding + m_side_bar_left.sizeDelta.x, m_curve_left.anchoredPosition.y);
 		}
@@ -458,14 +458,14 @@ public class UI2HudController : MonoBehaviour
 			m_side_bar_right.anchoredPosition = targ_pos;
 			m_curve_right.anchoredPosition = new Vector2(curve_x, m_curve_right.anchoredPosition.y);
 		}
-		else {
+		else if (m_side_bar_right != null) {
 			// Set the positions
-			m_curve_right.anchoredPosition = new Vector2(-m_curve_padding - m_side_bar_left.sizeDelta.x, m_curve_right.anchoredPosition.y);
+			m_curve_right.anchoredPosition = new Vector2(-m_curve_padding - m_side_bar_right.sizeDelta.x, m_curve_right.anchoredPosition.y);
 		}
 
 		// Fade the main HUD elements
 		float target_alpha = m_on_screen ? 1 : 0;
-		{
+		if (m_score_text_box != null) {
 			Color next_text_alpha = m_score_text_box.color;
 			// The step is not scaled by frame time, so m_score_box_fade_speed is an alpha change
 			// per frame.

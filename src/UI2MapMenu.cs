@@ -172,6 +172,7 @@ public class UI2MapMenu : MonoBehaviour
 
 			// Boss levels hide every goal panel.
 			m_goal_panels[i].gameObject.SetActive(!level_config.m_is_boss);
+			if (level_config.m_is_boss) continue;
 			m_goal_panels[i].m_goal_number = i + 1;
 			// Needs at least as many objectives as there are non-null panels, or indexing goes out
 			// of range.

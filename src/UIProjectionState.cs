@@ -34,6 +34,8 @@ public class UIProjectionState : State {
 	
 		m_weapon_panel = null;
 		m_prev_weapon_panel = null;
+		// Start can follow the first OnMain, so the current weapon is taken up again.
+		m_weapon = WeaponType.Invalid;
 
 		m_colour = m_base_colour;
 		Color c = m_colour;
@@ -57,11 +59,17 @@ public class UIProjectionState : State {
 	// Update is called once per frame
 	public void Update () {
 	
-		// This runs every frame and clears the shader colors and ammo; nothing shown here ever
-		// sets them again.
-		m_point.material.SetColor("_Color", Color.clear);
-		m_ammo_bar.material.SetColor("_Color", Color.clear);
-		m_ammo_bar.material.SetFloat("_Ammo", 0.0f);
+		// Applies the colour, fade and ammo that OnMain computes, and fades the new weapon panel in.
+		Color c = m_colour;
+		c.a *= m_fade;
+		m_point.material.SetColor("_Color", c);
+		m_ammo_bar.material.SetColor("_Color", c);
+		m_ammo_bar.material.SetFloat("_Ammo", m_ammo);
+
+		if (m_weapon_panel != null) {
+			c.a *= m_weapon_fade;
+			m_weapon_panel.color = c;
+		}
 	}
 
 	public override Result OnMain()

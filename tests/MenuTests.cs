@@ -79,6 +79,7 @@ public class MenuTests
 		Assert.Equal("2_1", g.GetNextLevel(g.GetLevel("1_10")).m_id);
 		Assert.Null(g.GetNextLevel(g.GetLevel("3_10")));
 		g.GetLevel("1_3").m_required_stars = 1;
+		g.GetLevel("1_10").m_objectives = null;
 
 		Click("PlayButton");
 		Assert.True(Node(0).m_is_selected);
@@ -98,6 +99,10 @@ public class MenuTests
 		Assert.Equal(1, Node(2).m_current_star_count);
 
 		Click("DebugOnUnlockAllClick");
+		// The boss level, with no goals, hides the goal panels.
+		Node(9).OnClick();
+		Assert.Equal("1.10", map.m_level_title_box.m_text);
+		Assert.All(map.m_goal_panels, p => Assert.False(p.gameObject.activeSelf));
 		Click("SolarSystemUpButton");
 		Click("SolarSystemUpButton");
 		Assert.Equal(2, map.m_solarsystem_idx);
@@ -331,6 +336,7 @@ public class MenuTests
 		go.SetActive(false);
 		UIProjectionState projection = go.AddComponent<UIProjectionState>();
 		projection.m_exit_action = State.ExitAction.Disable;
+		projection.m_base_colour = Color.white;
 		projection.m_weapon_panels = new[] { Sprite("WeaponA"), Sprite("WeaponB") };
 		projection.m_low_ammo_panel = Sprite("LowAmmo");
 		projection.m_ammo_bar = Mesh("AmmoBar");
@@ -339,6 +345,10 @@ public class MenuTests
 		Engine.Frames(10);
 		Assert.Equal(gun.instance.current_weapon, projection.m_weapon);
 		Assert.Equal(1f, projection.m_ammo, 3);
+		// The bar, the point and the new weapon's panel show the computed colour, fade and ammo.
+		Assert.Equal(1f, projection.m_ammo_bar.material.GetFloat("_Ammo"), 3);
+		Assert.Equal(projection.m_fade, projection.m_point.material.GetColor("_Color").a, 3);
+		Assert.True(projection.m_weapon_panel.color.a > 0f);
 		projection.Leave();
 		Engine.Frames(20);
 		Assert.False(go.activeSelf);

@@ -1,5 +1,6 @@
 using System.Linq;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 public class ScreenTests
@@ -54,6 +55,16 @@ public class ScreenTests
 	}
 
 	[Fact]
+	public void TheHudWaitsOffScreenWhileALoadedLevelHasNoGun()
+	{
+		World.Boot(20);
+		game.CurrentLevel = game.Instance.GetLevel("1_1");
+		Engine.Frames(2);
+		Assert.False(Object.FindObjectOfType<UI2HudController>().m_on_screen);
+		Assert.Equal(0, Engine.exceptionCount);
+	}
+
+	[Fact]
 	public void TheHudAndTheGunShowEachHumansState()
 	{
 		// Three waves that spawn nothing, each counted for the human it would drop.
@@ -68,6 +79,46 @@ public class ScreenTests
 		LevelTests.Seconds(0.5f);
 		string[] shown = Program.Screen().Split('\n').Where(l => l.Contains(": human ")).Select(l => l.Substring(l.IndexOf(": ") + 2).Trim()).ToArray();
 		Assert.Equal(new[] { "human killed", "human saved", "human incoming", "human killed", "human saved", "human incoming" }, shown);
+		Assert.Equal(0, Engine.exceptionCount);
+	}
+
+	// A heart popup taken again from its pool shows its new text and animates again; a text's
+	// looping sound stops when the text is hidden before it has all appeared.
+	[Fact]
+	public void AReusedHeartPopupAnimatesAgainAndAHiddenTextStopsItsLoopSound()
+	{
+		World.Boot(5);
+		game.Instance.ui_settings = ScriptableObject.CreateInstance<UISettings>();
+		GameObject hud = new GameObject("Hud");
+		hud.AddComponent<RectTransform>();
+		GameObject prefab = Scenes.Prefab("Heart");
+		prefab.AddComponent<RectTransform>();
+		prefab.AddComponent<GainHeartAnimation>();
+		Scenes.UI("CountBox", prefab).AddComponent<Text>();
+		GameObject heart = null;
+		foreach (string text in new[] { "+1", "+2" })
+		{
+			GameObject popup = Pools.Alloc(prefab, hud.transform, Pools.AllocFlags.NONE);
+			Assert.True(heart == null || heart == popup);
+			heart = popup;
+			heart.GetComponent<GainHeartAnimation>().text = text;
+			heart.SetActive(true);
+			Engine.Frames(3);
+			Assert.Equal(text, heart.transform.Find("CountBox").GetComponent<Text>().text);
+			Assert.InRange(heart.transform.localScale.x, 0.001f, 1f);
+			LevelTests.Seconds(2.2f);
+			Assert.False(heart.activeSelf);
+		}
+
+		Text story = new GameObject("Story").AddComponent<Text>();
+		story.text = "A long story";
+		TextAppear appear = story.gameObject.AddComponent<TextAppear>();
+		appear.Open();
+		Engine.Frames(5);
+		Assert.Contains("sound: UI_TEXT_APPEAR_LOOP", Program.Status());
+		story.gameObject.SetActive(false);
+		Engine.Frame();
+		Assert.DoesNotContain("UI_TEXT_APPEAR_LOOP", Program.Status());
 		Assert.Equal(0, Engine.exceptionCount);
 	}
 
