@@ -208,8 +208,15 @@ public class debugmanager : MonoBehaviour
 
    public static string PanelNameToPath(string panel_name)
    {
-      // Strips the 6-character "Panel_" prefix. Path segments containing "_" do not survive the
-      // round trip.
+      // The path the panel was made for, as a path segment's own "_" does not survive the name;
+      // otherwise strips the 6-character "Panel_" prefix.
+      foreach (var p in contentpanels)
+      {
+         if (p.Value != null && p.Value.name == panel_name)
+         {
+            return p.Key;
+         }
+      }
       return panel_name.Substring (6).Replace("_", "/");
    }
 
@@ -338,7 +345,7 @@ public class debugmanager : MonoBehaviour
 
       if (!contentpanels.TryGetValue (path, out obj))
       {
-         obj = Pools.Alloc (listcontents, Pools.AllocFlags.ACTIVATE);
+         obj = Pools.Alloc (listcontents, Pools.AllocFlags.NONE);
          obj.transform.SetParent (listcontents.transform.parent, false);
          obj.name = PathToPanelName (path);
 
