@@ -42,7 +42,7 @@ public class TreePanelNode : MonoBehaviour {
 
 		// Pooled or reparented widgets can carry the scale of their previous parent, so scale is
 		// reset to one.
-		transform.GetComponent<RectTransform>().localScale = Vector2.one;
+		transform.GetComponent<RectTransform>().localScale = Vector3.one;
 	}
 	
 	// Update is called once per frame

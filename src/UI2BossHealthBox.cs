@@ -100,6 +100,7 @@ public class UI2BossHealthBox : MonoBehaviour
 					child.SetActive(m_on_screen);
 				}
 			}
+			m_previous_on_screen = m_on_screen;
 		}
 
 

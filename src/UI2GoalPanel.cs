@@ -53,15 +53,17 @@ public class UI2GoalPanel : MonoBehaviour
 	
 
 		string my_txt = string.Empty;
-		I2.Loc.LocalizationManager.TryGetTermTranslation("UI_GOAL_NUMX", out my_txt);
+		if(!I2.Loc.LocalizationManager.TryGetTermTranslation("UI_GOAL_NUMX", out my_txt))
+			my_txt = "UI_GOAL_NUMX";
 		// The translated UI_GOAL_NUMX is a format string taking the goal number as {0}.
 		m_goal_number_box.m_text = string.Format(my_txt, m_goal_number);
 		m_goal_number_box.RefreshVisuals();
 
 		if(m_pass_fail_box != null)
 		{
-			string res;
-			I2.Loc.LocalizationManager.TryGetTermTranslation(m_passed ? "UI_PASS" : "UI_FAIL", out res);
+			string res, term = m_passed ? "UI_PASS" : "UI_FAIL";
+			if(!I2.Loc.LocalizationManager.TryGetTermTranslation(term, out res))
+				res = term;
 			m_pass_fail_box.m_text = res.ToUpper();
 
 			// Palette index 2 for pass, 3 for fail.

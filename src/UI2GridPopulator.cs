@@ -10,7 +10,9 @@ public class UI2GridPopulator : MonoBehaviour
 
 	public void Start()
 	{
-		Repopulate();
+		// Objects already built for the entry count, and whatever their owner set on them, are kept.
+		if(m_objects == null || m_objects.Length != m_num_entries)
+			Repopulate();
 	}
 
 	/// <summary>

@@ -157,17 +157,20 @@ public class UI2OptionsManager : MonoBehaviour {
 
         foreach (LanguageData langData in source.mLanguages)
         {
-            // The source needs a term with the language name - and that term MUST have a translation in this language
+            // The source should have a term with the language name, with a translation in this language
             int langIndex = source.GetLanguageIndex(langData.Name);
-            // A language appears only if its name exists as a term with a translation in that
-            // language. Skipped languages shift later dropdown indices away from the source's
-            // language indices.
+            // A language whose name is no term is listed by its name, so the dropdown indices stay
+            // the source's language indices.
             if (langIndex >= 0)
             {
                 TermData langNameData = source.GetTermData(langData.Name);
                 if (langNameData != null)
                 {
                     wordList.Add(langNameData.GetTranslation(langIndex));
+                }
+                else
+                {
+                    wordList.Add(langData.Name);
                 }
             }
         }

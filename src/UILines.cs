@@ -175,9 +175,10 @@ public class UILines : MaskableGraphic {
 			Vector2 [] p;
 			Vector2 [] vel;
 
-			// Nearly level lines are drawn as a single curve; all others get two extra points at
-			// the mid x, making a horizontal, vertical, then horizontal route.
-			if (Mathf.Abs(start.y - end.y) < 0.001f && m_midpoint_lines)
+			// Nearly level lines, or every line with m_midpoint_lines off, are drawn as a single curve;
+			// all others get two extra points at the mid x, making a horizontal, vertical, then
+			// horizontal route.
+			if (Mathf.Abs(start.y - end.y) < 0.001f || !m_midpoint_lines)
 			{
 				p = new Vector2[2];
 				vel = new Vector2[2];
