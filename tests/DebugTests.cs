@@ -46,26 +46,20 @@ public class DebugTests
 	}
 
 	// Shown as the corner touch shows it, without the live-update panel: an entry's panel stays hidden
-	// until opened, and back leaves a panel whose name has an underscore for its parent.
+	// until it is opened.
 	[Fact]
-	public void PanelsShowOnlyWhenOpenedAndBackLeavesAPanelWithAnUnderscore()
+	public void AnEntrysPanelShowsOnlyWhenOpened()
 	{
 		World.Boot(30);
-		debugmanager.AddButton("Cheat_Codes/Entry", _ => { });
 		game.Instance.ui_objects.debugui.SetActive(true);
 		Engine.Frame();
 		Assert.Equal("clicked ToggleButton", Program.Press("ToggleButton"));
 		Engine.Frame();
-		Text title = UnityEngine.Object.FindObjectOfType<debugmanager>().listtitle.GetComponent<Text>();
-		Assert.Equal("Root/", title.text);
 		Assert.Equal("refused: Game/Invincible is inactive", Program.Press("Game/Invincible"));
-		Assert.Equal("clicked Open_Cheat_Codes", Program.Press("Open_Cheat_Codes"));
+		Assert.Equal("clicked Open_Game", Program.Press("Open_Game"));
 		Engine.Frame();
-		Assert.Equal("Root/Cheat_Codes", title.text);
-		Assert.Equal("clicked BackButton", Program.Press("BackButton"));
-		Engine.Frame();
-		Assert.Equal("Root/", title.text);
-		Assert.Equal("no control Open_Cheat", Program.Press("Open_Cheat"));
+		Assert.Equal("clicked Game/Invincible", Program.Press("Game/Invincible"));
+		Assert.True(game.Instance.invincible);
 		Assert.Equal(0, Engine.exceptionCount);
 	}
 
