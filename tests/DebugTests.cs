@@ -45,6 +45,24 @@ public class DebugTests
 		Assert.Equal(0, Engine.exceptionCount);
 	}
 
+	// Shown as the corner touch shows it, without the live-update panel: an entry's panel stays hidden
+	// until it is opened.
+	[Fact]
+	public void AnEntrysPanelShowsOnlyWhenOpened()
+	{
+		World.Boot(30);
+		game.Instance.ui_objects.debugui.SetActive(true);
+		Engine.Frame();
+		Assert.Equal("clicked ToggleButton", Program.Press("ToggleButton"));
+		Engine.Frame();
+		Assert.Equal("refused: Game/Invincible is inactive", Program.Press("Game/Invincible"));
+		Assert.Equal("clicked Open_Game", Program.Press("Open_Game"));
+		Engine.Frame();
+		Assert.Equal("clicked Game/Invincible", Program.Press("Game/Invincible"));
+		Assert.True(game.Instance.invincible);
+		Assert.Equal(0, Engine.exceptionCount);
+	}
+
 	[Fact]
 	public void FinishLevelEndsTheRunningLevel()
 	{
