@@ -93,7 +93,8 @@ public class BGTest : MonoBehaviour {
 			m_regenerate_noise_count = 0 ;
 			m_low_quality_quad_container.SetActive( true ) ;
 			m_high_quality_quad_container.SetActive( false ) ;
-			m_curves.enabled = false;
+			if( m_curves != null )
+				m_curves.enabled = false;
 		}
 		else
 		{
@@ -101,7 +102,8 @@ public class BGTest : MonoBehaviour {
 			m_regenerate_noise_count = 3 ;
 			m_low_quality_quad_container.SetActive( false ) ;
 			m_high_quality_quad_container.SetActive( true ) ;
-			m_curves.enabled = true;
+			if( m_curves != null )
+				m_curves.enabled = true;
 		}
 	}
 

@@ -28,8 +28,8 @@ public class Beam : MonoBehaviour
  /// Discharge curves are sampled from 0 to 1 over the discharge time and multiply the peak captured
  /// at discharge start.
  /// </summary>
- public AnimationCurve m_discharge_thickness_curve = AnimationCurve.EaseInOut(1, 1.0f, 0, 0);
- public AnimationCurve m_discharge_brightness_curve = AnimationCurve.EaseInOut(1, 1.0f, 0, 0);
+ public AnimationCurve m_discharge_thickness_curve = AnimationCurve.EaseInOut(0, 1.0f, 1, 0);
+ public AnimationCurve m_discharge_brightness_curve = AnimationCurve.EaseInOut(0, 1.0f, 1, 0);
  public Vector2 m_start;
  public Vector2 m_end;
  public float m_charge;

@@ -193,13 +193,13 @@ public static class Hermite {
 			// counter-clockwise, so -up is the right side and +up is the left side.
 			Vector2 up=new Vector2(-u.y,u.x);
 			// Each row of six indices joins the two vertices about to be added with the two added
-			// next, as triangles (a,a+1,a+2) and (a+1,a+2,a+3); the last pair adds no indices, so
-			// the strip closes with no dangling references.
+			// next, as triangles (a,a+1,a+2) and (a+2,a+1,a+3), both wound one way; the last pair
+			// adds no indices, so the strip closes with no dangling references.
 			indices.Add(vertices.Count);
 			indices.Add(vertices.Count+1);
 			indices.Add(vertices.Count+2);
-			indices.Add(vertices.Count+1);
 			indices.Add(vertices.Count+2);
+			indices.Add(vertices.Count+1);
 			indices.Add(vertices.Count+3);
 			vertices.Add((Vector3)(polyLine[0]-up*radius)+Vector3.forward*z);
 			vertices.Add((Vector3)(polyLine[0]+up*radius)+Vector3.forward*z);
@@ -221,8 +221,8 @@ public static class Hermite {
 				indices.Add(vertices.Count);
 				indices.Add(vertices.Count+1);
 				indices.Add(vertices.Count+2);
-				indices.Add(vertices.Count+1);
 				indices.Add(vertices.Count+2);
+				indices.Add(vertices.Count+1);
 				indices.Add(vertices.Count+3);
 				vertices.Add((Vector3)(polyLine[i]-v*radius)+Vector3.forward*z);
 				vertices.Add((Vector3)(polyLine[i]+v*radius)+Vector3.forward*z);
@@ -279,11 +279,12 @@ public static class Hermite {
 		{
 			Vector2 u=(polyLine[1]-polyLine[0]).normalized;
 			Vector2 up=new Vector2(-u.y,u.x);
-			// Four indices per row name one quad: the current pair and the next pair.
+			// Four indices per row name one quad, its corners in order round its edge: the current
+			// pair, then the next pair reversed.
 			indices.Add(vertices.Count);
 			indices.Add(vertices.Count+1);
-			indices.Add(vertices.Count+2);
 			indices.Add(vertices.Count+3);
+			indices.Add(vertices.Count+2);
 			vertices.Add((Vector3)(polyLine[0]-up*radius)+Vector3.forward*z);
 			vertices.Add((Vector3)(polyLine[0]+up*radius)+Vector3.forward*z);
 			uvs.Add(new Vector3(0,0));
@@ -295,8 +296,8 @@ public static class Hermite {
 				Vector2 v=(up+nup).normalized;
 				indices.Add(vertices.Count);
 				indices.Add(vertices.Count+1);
-				indices.Add(vertices.Count+2);
 				indices.Add(vertices.Count+3);
+				indices.Add(vertices.Count+2);
 				vertices.Add((Vector3)(polyLine[i]-v*radius)+Vector3.forward*z);
 				vertices.Add((Vector3)(polyLine[i]+v*radius)+Vector3.forward*z);
 				uvs.Add(new Vector2(i*inv_count,0));

@@ -332,8 +332,8 @@ public class SFX : MonoBehaviour
 		if (!Handle.IsNullOrInvalid(handle))
 		{
 			Sound sound = handle.GetSound();
-			// Picks a clip at random; if the chosen entry has no sound, nothing plays and the
-			// sound stays allocated.
+			// Picks a clip at random; if the chosen entry has no sound, nothing plays, and an
+			// auto-deleting sound is freed at once.
 			int index = Random.Range(0, sound.m_sound_effect.m_config.clips.Count);
 			SoundEffectConfig.Clip clip = sound.m_sound_effect.m_config.clips[index];
 			if (clip != null && !(clip.sound == null))
@@ -356,6 +356,10 @@ public class SFX : MonoBehaviour
 					sound.m_source.Play();
 				}
 			}
+			else if ((flags & EPlayFlags.DONT_AUTODELETE) == 0)
+			{
+				DestroySound(sound);
+			}
 		}
 	}
 
@@ -364,9 +368,16 @@ public class SFX : MonoBehaviour
 		if (!Handle.IsNullOrInvalid(handle))
 		{
 			Sound sound = handle.GetSound();
+			// A pending delayed start is dropped too; an auto-deleting sound that never started is
+			// freed at once.
+			sound.m_play_after = -1f;
 			if (sound.m_source.isPlaying)
 			{
 				sound.m_source.Stop();
+			}
+			else if (sound.m_delete_when_finished)
+			{
+				DestroySound(sound);
 			}
 		}
 	}

@@ -88,7 +88,6 @@ public class SpriteBatchSDF : MonoBehaviour
                 currentBatchInfo.BatchMeshData.ClearMeshData();
 
                 MeshFilter quickRefMeshFilter = currentBatchInfo.BatchMeshFilter;
-                quickRefMeshFilter.mesh.Clear();
 
                 for (int j = 0; j < currentBatchInfo.BatchList.Count; ++j)
                 {
@@ -117,6 +116,7 @@ public class SpriteBatchSDF : MonoBehaviour
                     // the one assigned on the previous frame.
                     quickRefMeshFilter.mesh = currentBatchInfo.useMeshA ? currentBatchInfo.MeshA : currentBatchInfo.MeshB;
                     currentBatchInfo.useMeshA = !currentBatchInfo.useMeshA;
+                    quickRefMeshFilter.mesh.Clear();
                     quickRefMeshFilter.mesh.SetVertices(currentBatchInfo.BatchMeshData.verts);
                     quickRefMeshFilter.mesh.SetUVs(0, currentBatchInfo.BatchMeshData.uv0);
                     quickRefMeshFilter.mesh.SetUVs(1, currentBatchInfo.BatchMeshData.uv1);

@@ -40,6 +40,19 @@ public class EffectsTests
 		source = Assert.Single(Playing());
 		Assert.Same(sfx.gameGroup, source.outputAudioMixerGroup);
 		Assert.NotNull(SFX.Play(ESound.UI_MENU_SMALL_POSITIVE));
+
+		// A delayed sound stopped before its delay never starts, and a sound whose picked clip has
+		// no sound plays nothing; both give their place back at once.
+		effect = sfx.m_sound_effect_list.m_slots.Find(s => s.id == ESound.SHIELD_DOWN).effect;
+		effect.max_instances = 1;
+		SFX.Stop(SFX.Play(ESound.SHIELD_DOWN, 0f, SFX.EPlayFlags.NONE, 0.1f));
+		Engine.Frames(20);
+		Assert.DoesNotContain(Playing(), s => s.clip == effect.clips[0].sound);
+		AudioClip clip = effect.clips[0].sound;
+		effect.clips[0].sound = null;
+		SFX.Play(ESound.SHIELD_DOWN);
+		effect.clips[0].sound = clip;
+		Assert.NotNull(SFX.Play(ESound.SHIELD_DOWN));
 		Assert.Equal(0, Engine.exceptionCount);
 	}
 
@@ -145,7 +158,45 @@ public class EffectsTests
 		Engine.Frames(300);
 		Assert.False(bg.m_singularity_playing);
 		Assert.Equal(0f, quad.GetFloat("_SingularityMax"));
+
+		// On a camera with no colour correction, enabling still sets up the quads.
+		UnityEngine.Object.DestroyImmediate(bg.m_camera.GetComponent<UnityStandardAssets.ImageEffects.ColorCorrectionCurves>());
+		bg.enabled = false;
+		GameSettings.bEnableHighQualityBackground = false;
+		bg.enabled = true;
+		GameSettings.bEnableHighQualityBackground = true;
+		Assert.True(bg.m_low_quality_quad_container.activeSelf);
+		Engine.Frames(1);
+		Assert.True(bg.m_high_quality_quad_container.activeSelf);
 		Assert.Equal(0, Engine.exceptionCount);
+	}
+
+	[Fact]
+	public void HermiteStripsWindTheirTrianglesOneWayAndTheirQuadsRoundTheirEdges()
+	{
+		var points = new[] { new Vector2(0f, 0f), new Vector2(4f, 1f), new Vector2(6f, 5f) };
+		var velocities = new[] { new Vector2(2f, 0f), new Vector2(2f, 2f), new Vector2(0f, 3f) };
+		var verts = new List<Vector3>();
+		var indices = new List<int>();
+		Hermite.Triangulate(points, velocities, 3, 0.5f, 0f, verts, new List<Vector2>(), indices);
+		Assert.Equal(6 * 6, indices.Count);
+		for (int i = 0; i < indices.Count; i += 3)
+		{
+			Vector3 a = verts[indices[i]], b = verts[indices[i + 1]], c = verts[indices[i + 2]];
+			Assert.True((b.x - a.x) * (c.y - a.y) - (b.y - a.y) * (c.x - a.x) < 0f);
+		}
+
+		verts.Clear();
+		indices.Clear();
+		Hermite.Rectangulate(points, velocities, 3, 0.5f, 0f, verts, new List<Vector2>(), indices);
+		Assert.Equal(6 * 4, indices.Count);
+		for (int i = 0; i < indices.Count; i += 4)
+			for (int k = 0; k < 4; ++k)
+			{
+				// Each corner turns the same way as the triangles: a quad in order round its edge.
+				Vector3 a = verts[indices[i + k]], b = verts[indices[i + (k + 1) % 4]], c = verts[indices[i + (k + 2) % 4]];
+				Assert.True((b.x - a.x) * (c.y - a.y) - (b.y - a.y) * (c.x - a.x) < 0f);
+			}
 	}
 
 	[Fact]

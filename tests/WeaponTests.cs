@@ -90,6 +90,11 @@ public class WeaponTests
 		Hold(30, new Vector2(0f, 6f));
 		Assert.Equal(2.5f, a.health, 1);
 		Assert.Equal(4f, Ammo(WeaponType.Beam), 2);
+		// The released beam fades from the width it reached.
+		Beam beam = Object.FindObjectOfType<Beam>();
+		Engine.Frames(2);
+		Vector3[] quad = ((Mesh)typeof(Beam).GetField("m_mesh", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(beam)).vertices;
+		Assert.InRange((quad[1] - quad[0]).magnitude, 1.9f * beam.GetThickness() * beam.m_visual_thickness_boost, 2f * beam.GetThickness() * beam.m_visual_thickness_boost);
 		// A full charge discharges by itself and adds the full-charge damage: 3 + 1 kills.
 		Hold(70, new Vector2(6f, 0f));
 		Assert.False(b.isActiveAndEnabled);
