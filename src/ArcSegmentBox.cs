@@ -35,6 +35,11 @@ public class ArcSegmentBox : MaskableGraphic {
 		}
 	}
 
+	protected override void OnDestroy() {
+		base.OnDestroy();
+		DestroyImmediate(m_material);
+	}
+
 	public override Color color {
 		get {
 			return materialForRendering.color;

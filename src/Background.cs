@@ -60,7 +60,8 @@ public class Background : MonoBehaviour
         // -5, 0, 5, 10.
         float y_start = -0.5f * m_block_size * (m_y_blocks - 1);
 
-        // Clone material from prefab so we can change shader parameters.
+        // Clone material from prefab so we can change shader parameters; the last clone is freed.
+        DestroyImmediate(m_material);
         m_material = new Material(m_block_prefab.GetComponent<MeshRenderer>().sharedMaterial);
 
         // Create blocks.

@@ -99,6 +99,11 @@ public class Beam : MonoBehaviour
   m_animation_time = 0;
  }
  
+ private void OnDestroy() {
+  DestroyImmediate(m_mesh);
+  DestroyImmediate(m_lighting_mesh);
+ }
+ 
  /// <summary>
  /// Stops the charge loop sound if the object is disabled mid-charge.
  /// </summary>

@@ -17,9 +17,8 @@ public class BlackHoleGfx : MonoBehaviour
 	// Update is called once per frame
 	void Update () 
 	{
-		// Keeps the phase in [0, 1), so the angle cycles through 0 to PI. It uses fixedDeltaTime
-		// inside Update, so the speed follows frame rate.
-		pos += speed * Time.fixedDeltaTime;
+		// Keeps the phase in [0, 1), so the angle cycles through 0 to PI.
+		pos += speed * Time.deltaTime;
 		pos -= Mathf.Floor(pos);
 
 		sprite_material.SetFloat("_Angle", pos *Mathf.PI);

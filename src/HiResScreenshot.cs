@@ -20,10 +20,11 @@ public class HiResScreenshot : MonoBehaviour
 			RenderTexture.active = rt;
 			image.ReadPixels(new Rect(0, 0, image.width, image.height), 0, 0);
 			image.Apply();
-			byte[] bytes = image.EncodeToPNG();
-			File.WriteAllBytes("c:\\dev\\screenshot.png", bytes);
 			// The previous active render target is restored after the read.
 			RenderTexture.active = oldRT;
+			byte[] bytes = image.EncodeToPNG();
+			Destroy(image);
+			File.WriteAllBytes("c:\\dev\\screenshot.png", bytes);
 		}		
 	}
 }

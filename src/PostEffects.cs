@@ -76,6 +76,7 @@ public class posteffects : PostEffectsBase
 					if (blurBuffers[i] != null )
 					{
 						blurBuffers[i].Release();
+						DestroyImmediate(blurBuffers[i]);
 						blurBuffers[i] = null;
 					}
 				}
@@ -89,6 +90,13 @@ public class posteffects : PostEffectsBase
 				blurBuffers[i].Create();
 			}
 		}
+	}
+
+	// Frees the history buffers; CheckBlurBuffers makes them again on the next render.
+	void OnDisable ()
+	{
+		for ( int i = 0; i != blurBuffers.Length; i++ )
+			DestroyImmediate(blurBuffers[i]);
 	}
 
 	void OnRenderImage (RenderTexture source, RenderTexture destination)

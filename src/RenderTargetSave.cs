@@ -14,6 +14,7 @@ public class RenderTargetSave : MonoBehaviour
         Texture2D image = new Texture2D(renderTextureToSave.width, renderTextureToSave.height, TextureFormat.RGB24, false);
         image.ReadPixels(new Rect(0, 0, image.width, image.height), 0, 0);
         byte[] bytes = image.EncodeToPNG();
+        Destroy(image);
         File.WriteAllBytes(Path.Combine(Application.persistentDataPath, saveName), bytes);
 
         RenderTexture.active = oldRT;

@@ -19,7 +19,7 @@ public class SDFSetter : MonoBehaviour
         public float initial_white_strength;
     }
 
-    private float m_current_fade = 0.0f;
+    private float m_current_fade = 1.0f;
     public float current_fade { get { return m_current_fade; } }
 
     void GatherElements(Transform t)

@@ -7,7 +7,7 @@ public class ShieldSprite : MonoBehaviour {
 	public float strength = 1;
 	public float pulseGrowRate = 3f;
 	public float pulseFadeRate = 1f;
-	private float pulse = -1;
+	private float pulse = 0;
 	private float pulse_fade = 0.0f;
 
 	// Use this for initialization

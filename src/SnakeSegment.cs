@@ -107,7 +107,7 @@ public class SnakeSegment : MonoBehaviour {
                 {
                     // Shrink
                     float value = (m_enemy_component.spawn_time - (m_enemy_component.initial_spawn_time - 0.1f)) * 10;
-                    m_sdf_setter.SetFades(value * 0.5f);
+                    m_sdf_setter.SetFades(value * 0.5f + 0.5f);
                 }
                 else
                 {

@@ -21,9 +21,9 @@ public class TestSpriteBounds : MonoBehaviour {
 
         // these are hacks that only work with ortho cameras
         Vector3 adjutedSizeScreenView = 0.5f * adjustedSize / Camera.main.orthographicSize;
-        adjutedSizeScreenView.y *= Camera.main.aspect;
+        adjutedSizeScreenView.x /= Camera.main.aspect;
 
-        Vector3 pixelSize = new Vector3(adjutedSizeScreenView.x * Camera.main.pixelWidth, adjutedSizeScreenView.y * Camera.main.pixelHeight, 0.0f) * 0.5f;
+        Vector3 pixelSize = new Vector3(adjutedSizeScreenView.x * Camera.main.pixelWidth, adjutedSizeScreenView.y * Camera.main.pixelHeight, 0.0f);
 
         // world view is relative to screen size
         

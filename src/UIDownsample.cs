@@ -5,6 +5,10 @@ public class UIDownsample : MonoBehaviour {
 	public Material m_downsample_material;
 	public RenderTexture m_target;
 
+	void OnDestroy () {
+		Destroy(m_target);
+	}
+
 	/// <summary>
 	/// Keeps a 1/32-size copy of the frame in m_target for blurred backgrounds, while passing the
 	/// frame through unchanged. Example: 1920x1080 gives 60x33.
@@ -20,6 +24,7 @@ public class UIDownsample : MonoBehaviour {
 			if (m_target.width != tw || m_target.height != th)
 			{
 				m_target.Release();
+				Destroy(m_target);
 				m_target = null;
 			}
 		}

@@ -50,6 +50,12 @@ public class bgnoiseanimator : MonoBehaviour {
 		sprite_renderer = GetComponent<SpriteRenderer>();
 	}
 
+	void OnDestroy()
+	{
+		Destroy(normal_material_instance);
+		Destroy(warped_material_instance);
+	}
+
 	float base_colour_interp = 1.0f;
 
 	private SpriteRenderer sprite_renderer;
