@@ -95,8 +95,9 @@ public class posteffects : PostEffectsBase
 	// Frees the history buffers; CheckBlurBuffers makes them again on the next render.
 	void OnDisable ()
 	{
-		for ( int i = 0; i != blurBuffers.Length; i++ )
-			DestroyImmediate(blurBuffers[i]);
+		if (blurBuffers != null)
+			for ( int i = 0; i != blurBuffers.Length; i++ )
+				DestroyImmediate(blurBuffers[i]);
 	}
 
 	void OnRenderImage (RenderTexture source, RenderTexture destination)
