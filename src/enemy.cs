@@ -306,7 +306,7 @@ public class enemy : MonoBehaviour {
 				float z = ((0.1f - m_spawn_time) * 10) * 0.5f + 0.5f;
 				m_sdfsetter.SetFades(z);
 			} else if (m_spawn_time > m_initial_spawn_time - 0.1f) {
-				float a = ((m_spawn_time - (m_initial_spawn_time - 0.1f)) * 10) * 0.5f;
+				float a = ((m_spawn_time - (m_initial_spawn_time - 0.1f)) * 10) * 0.5f + 0.5f;
 				m_sdfsetter.SetFades(a);
 			} else {
 				m_sdfsetter.SetFades(0.5f);
