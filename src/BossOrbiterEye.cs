@@ -155,8 +155,7 @@ public class BossOrbiterEye : MonoBehaviour
         // Award points to the player.
         if (weapon_type == WeaponType.Blaster && m_owner.m_target_score > 0f)
         {
-            game game2 = global::game.Instance;
-            game2.OnAwardPoints(WeaponType.Blaster, transform.position, m_owner.m_target_score, m_owner.m_target_multiplier);
+            game.Instance.OnAwardPoints(WeaponType.Blaster, transform.position, m_owner.m_target_score, m_owner.m_target_multiplier);
         }
         
         return false;
