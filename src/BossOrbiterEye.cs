@@ -87,7 +87,7 @@ public class BossOrbiterEye : MonoBehaviour
             m_pupil_sprite.color = Utils.MoveAlphaTowards(m_pupil_sprite.color, open_enabled, Time.deltaTime * 5f);
             m_closed_sprite.color = Utils.MoveAlphaTowards(m_closed_sprite.color, 1f - open_enabled, Time.deltaTime * 5f);
             
-            bool enabled = true;
+            bool enable_collider = true;
             float speed = Time.deltaTime * 5f;
             
             // A closed eye counts as deactivated for as long as it stays closed; the timer only
@@ -96,7 +96,7 @@ public class BossOrbiterEye : MonoBehaviour
             {
                 m_deactivate_timer = Mathf.Max(m_deactivate_timer - Time.deltaTime, 0f);
                 m_deactivate_grey = Mathf.MoveTowards(m_deactivate_grey, 1f, speed);
-                enabled = false;
+                enable_collider = false;
             }
             else
             {
@@ -109,7 +109,7 @@ public class BossOrbiterEye : MonoBehaviour
             }
             else
             {
-                enabled = false;
+                enable_collider = false;
                 m_dead_black = Mathf.MoveTowards(m_dead_black, 1f, speed);
             }
             
@@ -117,7 +117,7 @@ public class BossOrbiterEye : MonoBehaviour
     
             // Collider is off while grey, closed or dead, so hits can only land on an open,
             // active, living eye.
-            m_collider.enabled = enabled;
+            m_collider.enabled = enable_collider;
             if (m_death_smoke != null)
             {
                 // Smoke shows when dead or while the pupil is rolling.

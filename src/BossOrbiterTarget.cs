@@ -44,7 +44,7 @@ public class BossOrbiterTarget : MonoBehaviour
                 sprites[i].material.SetColor("_Color", Color.Lerp(Color.white, Color.black, m_dead_black));
             }
             
-            bool enabled = true;
+            bool enable_collider = true;
             // Fades run twice as fast as the eye's, taking about 0.1 s from 0 to 1.
             float speed = Time.deltaTime * 10f;
             
@@ -52,7 +52,7 @@ public class BossOrbiterTarget : MonoBehaviour
             {
                 m_deactivate_timer = Mathf.Max(m_deactivate_timer - Time.deltaTime, 0f);
                 m_deactivate_grey = Mathf.MoveTowards(m_deactivate_grey, 1f, speed);
-                enabled = false;
+                enable_collider = false;
                 // The reactivate effect plays once, on the frame the timer reaches zero, and not
                 // when it started at zero.
                 if (m_deactivate_timer <= 0f)
@@ -72,13 +72,13 @@ public class BossOrbiterTarget : MonoBehaviour
             else
             {
                 // A dead target keeps its collider off even after the deactivate timer ends.
-                enabled = false;
+                enable_collider = false;
                 m_dead_black = Mathf.MoveTowards(m_dead_black, 1f, speed);
             }
             
             m_hit_pulse = Mathf.MoveTowards(m_hit_pulse, 0f, Time.deltaTime * 2f);
     
-            m_collider.enabled = enabled;
+            m_collider.enabled = enable_collider;
             if (m_death_smoke != null)
             {
                 m_death_smoke.SetActive(m_health == 0f);
