@@ -234,36 +234,36 @@ public class BossOrbiter : MonoBehaviour {
     {
         // Control points with m_path_y added to every y. With the defaults the path spans x from
         // -15 to 15 around y 10.
-        Vector3 mid0 = new Vector3(0, m_path_y);
-        Vector3 end0 = new Vector3(m_path_mid0_x, m_path_mid0_y + m_path_y);
-        Vector3 mid1 = new Vector3(m_path_edge_x, m_path_y);
-        Vector3 end1 = new Vector3(m_path_mid1_x, m_path_mid1_y + m_path_y);
+        Vector3 start = new Vector3(0, m_path_y);
+        Vector3 mid0 = new Vector3(m_path_mid0_x, m_path_mid0_y + m_path_y);
+        Vector3 edge = new Vector3(m_path_edge_x, m_path_y);
+        Vector3 mid1 = new Vector3(m_path_mid1_x, m_path_mid1_y + m_path_y);
 
         Vector3[] control_points;
         if (m_figure_of_8)
         {
-            // The figure of eight goes through mid0 twice, once per lobe, with the second lobe
+            // The figure of eight goes through start twice, once per lobe, with the second lobe
             // mirrored in x.
             control_points = new Vector3[] {
+                            start,
                             mid0,
-                            end0,
+                            edge,
                             mid1,
-                            end1,
-                            mid0,
-                            NegX(end0),
+                            start,
+                            NegX(mid0),
+                            NegX(edge),
                             NegX(mid1),
-                            NegX(end1),
                         };
         }
         else
         {
             control_points = new Vector3[] {
-                            end0,
+                            mid0,
+                            edge,
                             mid1,
-                            end1,
-                            NegX(end1),
                             NegX(mid1),
-                            NegX(end0),
+                            NegX(edge),
+                            NegX(mid0),
                         };
 
         }
@@ -274,17 +274,17 @@ public class BossOrbiter : MonoBehaviour {
         float floor_tp = Mathf.Floor(tp);
         float frac_tp = tp - floor_tp;
 
-        int p0_p = (int)floor_tp;
+        int segment = (int)floor_tp;
 
         float smoothness0 = m_smoothness;
         float smoothness1 = m_smoothness;
 
         // The index wraps both ways, so t equal to 1 lands back on the first point and the loop is
         // closed.
-        Vector3 p0 = control_points[(p0_p - 1 + control_points.Length) % control_points.Length];
-        Vector3 p1 = control_points[p0_p % control_points.Length];
-        Vector3 p2 = control_points[(p0_p + 1) % control_points.Length];
-        Vector3 p3 = control_points[(p0_p + 2) % control_points.Length];
+        Vector3 p0 = control_points[(segment - 1 + control_points.Length) % control_points.Length];
+        Vector3 p1 = control_points[segment % control_points.Length];
+        Vector3 p2 = control_points[(segment + 1) % control_points.Length];
+        Vector3 p3 = control_points[(segment + 2) % control_points.Length];
 
         // Tangents are the sum of unit directions in and out of a point, scaled by m_smoothness,
         // so neighbouring segments share a tangent and join smoothly.
