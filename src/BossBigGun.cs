@@ -298,9 +298,9 @@ public class BossBigGun : MonoBehaviour {
 		}
 		
 		// Calculate the path
-		float num = (float)points.Length;
+		float num_points = points.Length;
 		// With 8 points, t = 0.3 gives scale_t 2.4: segment 2 (edge to m1) at 40% along.
-		float scale_t = t * num;
+		float scale_t = t * num_points;
 		float floor_t = Mathf.Floor(scale_t);
 		float interp_t = scale_t - floor_t;
 		int	int_t = (int)floor_t;
@@ -906,9 +906,9 @@ public class BossBigGun : MonoBehaviour {
 							curr_angle += phase.m_bullet_spread;
 							dir = -1.0f;
 						}
-						Vector3 vector = Quaternion.AngleAxis(curr_angle * dir, Vector3.forward) * m_barrel_spawn_pivot.up;
+						Vector3 shot_dir = Quaternion.AngleAxis(curr_angle * dir, Vector3.forward) * m_barrel_spawn_pivot.up;
 						GameObject go = game.SpawnEnemyImmediate(m_phase1_bullet, m_barrel_spawn_pivot.position, 0.0f);
-						go.GetComponent<enemy>().starting_velocity = vector * (m_phase1_bullet.GetBaseSpeed() + Random.Range(-m_phase1_bullet.speed_range, m_phase1_bullet.speed_range)*0.5f);
+						go.GetComponent<enemy>().starting_velocity = shot_dir * (m_phase1_bullet.GetBaseSpeed() + Random.Range(-m_phase1_bullet.speed_range, m_phase1_bullet.speed_range)*0.5f);
 						go.GetComponent<enemy>().starting_angular_velocity = 0.0f;
 						go.SetActive(true);
 						m_num_spawned++;
