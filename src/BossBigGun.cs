@@ -542,9 +542,9 @@ public class BossBigGun : MonoBehaviour {
 	{
 		Vector2 dir = m_body.position - Utils.V2(gun.instance.transform.position);
 		float face_angle = Mathf.Atan2(-dir.x, dir.y);
-		// 57.29578 turns radians into degrees; halving it makes the body tilt only half way
+		// Rad2Deg turns radians into degrees; halving it makes the body tilt only half way
 		// towards the gun.
-		m_body.rotation = face_angle * 57.29578f * 0.5f;
+		m_body.rotation = face_angle * Mathf.Rad2Deg * 0.5f;
 		
 		m_barrel.transform.rotation = Quaternion.LookRotation(Vector3.forward, m_barrel.transform.position - gun.instance.transform.position);
 	}
