@@ -60,15 +60,15 @@ public class BossOrbiterEye : MonoBehaviour
                 sprites[i].material.SetColor("_Color", Color.Lerp(Color.white, Color.black, m_dead_black));
             }
             
-            Vector2 t = Vector2.zero;
+            Vector2 look_target = Vector2.zero;
             // With no player, the target is the world origin, so the pupil still points somewhere.
             if (gun.instance != null)
             {
-                t = gun.instance.transform.position;
+                look_target = gun.instance.transform.position;
             }
 
             // Normal pupil LOOK_AT player stuff!
-            Vector2 look = (Utils.V3(t) - transform.position).normalized;
+            Vector2 look = (Utils.V3(look_target) - transform.position).normalized;
             Vector2 roll = new Vector2(Mathf.Sin(Time.time * 3f), Mathf.Cos(Time.time * 3f)).normalized;
             // Blends from looking at the player to rolling in a circle over one second, and back
             // at the same rate.
