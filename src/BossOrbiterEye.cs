@@ -60,15 +60,15 @@ public class BossOrbiterEye : MonoBehaviour
                 sprites[i].material.SetColor("_Color", Color.Lerp(Color.white, Color.black, m_dead_black));
             }
             
-            Vector2 t = Vector2.zero;
+            Vector2 look_target = Vector2.zero;
             // With no player, the target is the world origin, so the pupil still points somewhere.
             if (gun.instance != null)
             {
-                t = gun.instance.transform.position;
+                look_target = gun.instance.transform.position;
             }
 
             // Normal pupil LOOK_AT player stuff!
-            Vector2 look = (Utils.V3(t) - transform.position).normalized;
+            Vector2 look = (Utils.V3(look_target) - transform.position).normalized;
             Vector2 roll = new Vector2(Mathf.Sin(Time.time * 3f), Mathf.Cos(Time.time * 3f)).normalized;
             // Blends from looking at the player to rolling in a circle over one second, and back
             // at the same rate.
@@ -87,7 +87,7 @@ public class BossOrbiterEye : MonoBehaviour
             m_pupil_sprite.color = Utils.MoveAlphaTowards(m_pupil_sprite.color, open_enabled, Time.deltaTime * 5f);
             m_closed_sprite.color = Utils.MoveAlphaTowards(m_closed_sprite.color, 1f - open_enabled, Time.deltaTime * 5f);
             
-            bool enabled = true;
+            bool enable_collider = true;
             float speed = Time.deltaTime * 5f;
             
             // A closed eye counts as deactivated for as long as it stays closed; the timer only
@@ -96,7 +96,7 @@ public class BossOrbiterEye : MonoBehaviour
             {
                 m_deactivate_timer = Mathf.Max(m_deactivate_timer - Time.deltaTime, 0f);
                 m_deactivate_grey = Mathf.MoveTowards(m_deactivate_grey, 1f, speed);
-                enabled = false;
+                enable_collider = false;
             }
             else
             {
@@ -109,7 +109,7 @@ public class BossOrbiterEye : MonoBehaviour
             }
             else
             {
-                enabled = false;
+                enable_collider = false;
                 m_dead_black = Mathf.MoveTowards(m_dead_black, 1f, speed);
             }
             
@@ -117,7 +117,7 @@ public class BossOrbiterEye : MonoBehaviour
     
             // Collider is off while grey, closed or dead, so hits can only land on an open,
             // active, living eye.
-            m_collider.enabled = enabled;
+            m_collider.enabled = enable_collider;
             if (m_death_smoke != null)
             {
                 // Smoke shows when dead or while the pupil is rolling.
@@ -155,8 +155,7 @@ public class BossOrbiterEye : MonoBehaviour
         // Award points to the player.
         if (weapon_type == WeaponType.Blaster && m_owner.m_target_score > 0f)
         {
-            game game2 = global::game.Instance;
-            game2.OnAwardPoints(WeaponType.Blaster, transform.position, m_owner.m_target_score, m_owner.m_target_multiplier);
+            game.Instance.OnAwardPoints(WeaponType.Blaster, transform.position, m_owner.m_target_score, m_owner.m_target_multiplier);
         }
         
         return false;
