@@ -139,28 +139,28 @@ public class Carrier : MonoBehaviour
 
 	bool MoveToLaunchDistance()
 	{
-		Vector3 v3 = gun.instance.transform.position;
-		Vector2 v2 = new Vector2(v3.x, v3.y);
-		Vector2 p0 = enemy_component.body.position;
+		Vector3 gun_pos = gun.instance.transform.position;
+		Vector2 gun_pos2d = new Vector2(gun_pos.x, gun_pos.y);
+		Vector2 position = enemy_component.body.position;
 		// Target is the point on the line from the gun through the carrier at launch_distance from
 		// the gun.
-		Vector2 p1 = v2 + (p0 - v2).normalized * enemy_component.settings.launch_distance;
-		Vector2 v = p1 - enemy_component.body.position;
-		enemy_component.body.velocity = Vector2.Lerp(enemy_component.body.velocity, v.normalized * enemy_component.settings.GetBaseSpeed(), 0.01f);
+		Vector2 target = gun_pos2d + (position - gun_pos2d).normalized * enemy_component.settings.launch_distance;
+		Vector2 to_target = target - enemy_component.body.position;
+		enemy_component.body.velocity = Vector2.Lerp(enemy_component.body.velocity, to_target.normalized * enemy_component.settings.GetBaseSpeed(), 0.01f);
 
 		// True within 0.5 units of the target point.
-		return v.magnitude < 0.5f;
+		return to_target.magnitude < 0.5f;
 	}
 
 	void MoveToEscapeDistance()
 	{
-		Vector3 v3 = gun.instance.transform.position;
-		Vector2 v2 = new Vector2(v3.x, v3.y);
-		Vector2 p0 = enemy_component.body.position;
+		Vector3 gun_pos = gun.instance.transform.position;
+		Vector2 gun_pos2d = new Vector2(gun_pos.x, gun_pos.y);
+		Vector2 position = enemy_component.body.position;
 		// Retreats to 1.25 times the enemy spawn distance, beyond where enemies appear.
-		Vector2 p1 = v2 + (p0 - v2).normalized * (game.Instance.enemy_spawn_dist * 1.25f);
-		Vector2 v = p1 - enemy_component.body.position;
-		enemy_component.body.velocity = Vector2.Lerp(enemy_component.body.velocity, v.normalized * enemy_component.settings.GetBaseSpeed(), 0.01f);
+		Vector2 target = gun_pos2d + (position - gun_pos2d).normalized * (game.Instance.enemy_spawn_dist * 1.25f);
+		Vector2 to_target = target - enemy_component.body.position;
+		enemy_component.body.velocity = Vector2.Lerp(enemy_component.body.velocity, to_target.normalized * enemy_component.settings.GetBaseSpeed(), 0.01f);
 	}
 
 	public void NotifySwarmerDestroyed()

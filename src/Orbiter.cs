@@ -24,20 +24,20 @@ public class Orbiter : MonoBehaviour
        
         // gun.instance is used without a null check, unlike in Evader.
         Vector3 player_position = gun.instance.transform.position;
-        Vector2 position1 = new Vector2(player_position.x, player_position.y);
-        Vector2 position2 = GetComponent<Rigidbody2D>().position;
-        Vector2 position3 = GetComponent<Rigidbody2D>().position + GetComponent<Rigidbody2D>().velocity * Time.fixedDeltaTime;
+        Vector2 centre = new Vector2(player_position.x, player_position.y);
+        Vector2 position = GetComponent<Rigidbody2D>().position;
+        Vector2 next_position = GetComponent<Rigidbody2D>().position + GetComponent<Rigidbody2D>().velocity * Time.fixedDeltaTime;
 
-        Vector2 dir1 = position2 - position1;
-        Vector2 dir2 = position3 - position1;
+        Vector2 offset = position - centre;
+        Vector2 next_offset = next_position - centre;
 
         // Projecting the next position onto a circle at 99% of the current radius slowly spirals
         // the orbiter inward.
-        dir2 = dir2.normalized * dir1.magnitude * 0.99f;
+        next_offset = next_offset.normalized * offset.magnitude * 0.99f;
 
-        position3 = position1 + dir2;
+        next_position = centre + next_offset;
 
-        Vector2 new_vel = position3 - position2;
+        Vector2 new_vel = next_position - position;
         // Only the direction is kept, and the speed is reset to the base speed.
         new_vel = new_vel.normalized * enemy_component.settings.GetBaseSpeed();
 
