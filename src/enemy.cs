@@ -178,9 +178,9 @@ public class enemy : MonoBehaviour {
 			}
 
 			if (m_bodyspriterenderer == null) {
-				Transform child2 = transform.Find("outlinesprite");
-				if (child2 != null) {
-					m_bodyspriterenderer = child2.GetComponent<SpriteRenderer>();
+				Transform outline_child = transform.Find("outlinesprite");
+				if (outline_child != null) {
+					m_bodyspriterenderer = outline_child.GetComponent<SpriteRenderer>();
 				}
 			}
 		}
@@ -303,11 +303,11 @@ public class enemy : MonoBehaviour {
 			} else if (m_spawn_time <= 0.0f) {
 				m_sdfsetter.SetFades(1.0f);
 			} else if (m_spawn_time < 0.1f) {
-				float z = ((0.1f - m_spawn_time) * 10) * 0.5f + 0.5f;
-				m_sdfsetter.SetFades(z);
+				float fade = ((0.1f - m_spawn_time) * 10) * 0.5f + 0.5f;
+				m_sdfsetter.SetFades(fade);
 			} else if (m_spawn_time > m_initial_spawn_time - 0.1f) {
-				float a = ((m_spawn_time - (m_initial_spawn_time - 0.1f)) * 10) * 0.5f + 0.5f;
-				m_sdfsetter.SetFades(a);
+				float fade = ((m_spawn_time - (m_initial_spawn_time - 0.1f)) * 10) * 0.5f + 0.5f;
+				m_sdfsetter.SetFades(fade);
 			} else {
 				m_sdfsetter.SetFades(0.5f);
 			}
@@ -559,20 +559,20 @@ public class enemy : MonoBehaviour {
 			// Enemy hit shield/gun
 			Collider2D gun_col = null;
 			Collider2D gun_shield_col = null;
-			Collider2D[] cols2 = Physics2D.OverlapCircleAll(pos, radius, LayerMask.GetMask("Gun", "Shield"));
+			Collider2D[] gun_cols = Physics2D.OverlapCircleAll(pos, radius, LayerMask.GetMask("Gun", "Shield"));
 			float gun_dmg = 0.0f;
 
-			for (int i = 0; i < cols2.Length; ++i) {
-				if (cols2[i].gameObject.tag == "Gun") {
-					gun_col = cols2[i];
-				} else if (cols2[i].gameObject.tag == "Shield") {
-					gun_shield_col = cols2[i];
+			for (int i = 0; i < gun_cols.Length; ++i) {
+				if (gun_cols[i].gameObject.tag == "Gun") {
+					gun_col = gun_cols[i];
+				} else if (gun_cols[i].gameObject.tag == "Shield") {
+					gun_shield_col = gun_cols[i];
 				}
-				Vector2 hitpoint = cols2[i].bounds.center;
-				float radius2 = cols2[i].bounds.extents.x;
+				Vector2 hitpoint = gun_cols[i].bounds.center;
+				float col_radius = gun_cols[i].bounds.extents.x;
 
 				Vector2 diff = hitpoint - pos;
-				float dist = diff.magnitude - radius2;
+				float dist = diff.magnitude - col_radius;
 				float dmg = 0.0f;
 				if (dist < aoe.inner_radius) {
 					dmg = aoe.inner_damage;
@@ -679,8 +679,8 @@ public class enemy : MonoBehaviour {
 				// Shield surface normal effect
 				Vector3 nrm = (position3d - coll.collider.bounds.center).normalized;
 				Debug.DrawLine(position3d, position3d + (nrm * 20), Color.white);
-				Quaternion rot2 = Quaternion.FromToRotation(-Vector3.up, nrm);
-				Pools.Alloc(game.Instance.effects.shield_hit_surface_direction, position, rot2, Pools.AllocFlags.ACTIVATE);
+				Quaternion surface_rot = Quaternion.FromToRotation(-Vector3.up, nrm);
+				Pools.Alloc(game.Instance.effects.shield_hit_surface_direction, position, surface_rot, Pools.AllocFlags.ACTIVATE);
 			}
 		}
 	}
