@@ -48,19 +48,18 @@ public class Evader : MonoBehaviour
             bullet bullet_component = bullet_hits[i].GetComponent<bullet>();
             Vector2 bullet_position = bullet_hits[i].GetComponent<Rigidbody2D>().position;
 
-            // Despite its name this is the plain distance, not the squared one, and it is compared
-            // against plain radii.
-            float distance_squared = (bullet_position - position2d).magnitude;
+            // The plain distance, not the squared one, as it is compared against plain radii.
+            float distance = (bullet_position - position2d).magnitude;
             // Each bullet's weapon sets its own detection radius; bullets beyond it are ignored
             // even inside the 12-unit search.
-            if (distance_squared > bullet_component.m_weapon_config.evader_detection_radius)
+            if (distance > bullet_component.m_weapon_config.evader_detection_radius)
             {
                 continue;
             }
 
             // Closer threats count more, falling linearly from 1 at zero distance to 0 at the
             // search range; for example 3 units away gives 0.75.
-            float weight = 1.0f - Mathf.Clamp(distance_squared / bullet_evader_distance_range, 0.0f, 1.0f);
+            float weight = 1.0f - Mathf.Clamp(distance / bullet_evader_distance_range, 0.0f, 1.0f);
             avg_position += weight * bullet_position;
             total_weight += weight;
         }
@@ -81,8 +80,8 @@ public class Evader : MonoBehaviour
 
             Vector2 enemy_position = enemy_body.position;
 
-            float distance_squared = (enemy_position - position2d).magnitude;
-            float weight = 1.0f - Mathf.Clamp(distance_squared / enemy_evader_distance_range, 0.0f, 1.0f);
+            float distance = (enemy_position - position2d).magnitude;
+            float weight = 1.0f - Mathf.Clamp(distance / enemy_evader_distance_range, 0.0f, 1.0f);
             avg_position += weight * enemy_position;
             total_weight += weight;
         }
