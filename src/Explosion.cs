@@ -66,10 +66,10 @@ public class Explosion : MonoBehaviour
         // do this last so none of the stuff on the explosion gets cleaned up before we have finished
         explosion.SetActive(true);
 
-		Rigidbody2D component_rw2d = explosion.GetComponent<Rigidbody2D>();
-		if (component_rw2d != null)
+		Rigidbody2D explosion_body = explosion.GetComponent<Rigidbody2D>();
+		if (explosion_body != null)
 		{
-			component_rw2d.velocity = velocity * velocity_inheritance;
+			explosion_body.velocity = velocity * velocity_inheritance;
         }
 
         return explosion;

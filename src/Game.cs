@@ -715,10 +715,10 @@ public class game : MonoBehaviour
 			Destroy(bullets[i].gameObject);
 		}
 
-		var guns = FindObjectsOfType<BigGunBullet>();
-		for (int i=0; i<guns.Length; i++)
+		var big_gun_bullets = FindObjectsOfType<BigGunBullet>();
+		for (int i=0; i<big_gun_bullets.Length; i++)
 		{
-			Destroy(guns[i].gameObject);
+			Destroy(big_gun_bullets[i].gameObject);
 		}
 
 		var gunobjs = GameObject.FindGameObjectsWithTag("Gun");

@@ -8,10 +8,10 @@ public class PowerupCollector : MonoBehaviour
 		{
 			// The PowerUp component may sit on a parent of the hit collider, so it is searched up
 			// the hierarchy.
-			var enemy = Utils.FindParentWithComponent<PowerUp>( other.gameObject );
-			if (enemy != null)
+			var power_up = Utils.FindParentWithComponent<PowerUp>( other.gameObject );
+			if (power_up != null)
 			{
-				enemy.OnCollect();
+				power_up.OnCollect();
 			}
 		}
 	}

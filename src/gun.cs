@@ -302,10 +302,10 @@ public class gun : MonoBehaviour {
             }
         }
 
-        float a, m;
-        GetAmmo(current_weapon, out a, out m);
+        float ammo, max_ammo;
+        GetAmmo(current_weapon, out ammo, out max_ammo);
 
-        if (a < 1.0) {
+        if (ammo < 1.0) {
             m_time_with_low_ammo += Time.deltaTime;
         } else {
             m_time_with_low_ammo = 0.0f;
