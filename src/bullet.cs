@@ -270,8 +270,8 @@ public class bullet : MonoBehaviour
 
             // Sub-shots land on a circle 1.25 × the parent's outer blast radius from its centre.
             // Example: an outer radius of 4 puts them 5 units away.
-            new_obj.transform.position = position + (Vector2)(UnityEngine.Random.insideUnitCircle.normalized *
-                ((BlasterConfig)(config)).damage.outer_radius * 1.25f);
+            new_obj.transform.position = position + UnityEngine.Random.insideUnitCircle.normalized *
+                config.damage.outer_radius * 1.25f;
             // These are set before SetActive so that OnEnable picks subcluster_damage. A lifetime
             // of 0 makes each one detonate almost at once.
             new_bullet.m_sub_bullet = true;
