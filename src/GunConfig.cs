@@ -28,7 +28,7 @@ public class GunConfig : ScriptableObject
     /// </summary>
     public GunConfig CreateTempCopy()
     {
-        GunConfig copy = Object.Instantiate(this) as GunConfig;
+        GunConfig copy = Object.Instantiate(this);
         copy.blaster = copy.blaster.CreateTempCopy();
         copy.lightning = copy.lightning.CreateTempCopy();
         copy.missiles = copy.missiles.CreateTempCopy();

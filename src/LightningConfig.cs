@@ -17,7 +17,6 @@ public class LightningConfig : WeaponConfig
 	/// </summary>
 	public LightningConfig CreateTempCopy()
 	{
-		LightningConfig c = Instantiate(this) as LightningConfig;
-		return c;
+		return Instantiate(this);
 	}
 }

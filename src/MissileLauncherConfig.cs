@@ -25,7 +25,6 @@ public class MissileLauncherConfig : WeaponConfig
     /// </summary>
     public MissileLauncherConfig CreateTempCopy()
     {
-        MissileLauncherConfig c = Instantiate(this) as MissileLauncherConfig;
-        return c;
+        return Instantiate(this);
     }
 }

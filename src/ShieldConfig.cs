@@ -34,7 +34,6 @@ public class ShieldConfig : ScriptableObject
     /// </summary>
     public ShieldConfig CreateTempCopy()
     {
-        ShieldConfig c = Instantiate(this) as ShieldConfig;
-        return c;
+        return Instantiate(this);
     }
 }

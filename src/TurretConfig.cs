@@ -12,7 +12,7 @@ public class TurretConfig : ScriptableObject
 
 	public TurretConfig CreateTempCopy()
 	{
-		TurretConfig c = Instantiate(this) as TurretConfig;
+		TurretConfig c = Instantiate(this);
 		c.blaster = c.blaster.CreateTempCopy();
 		return c;
 	}
