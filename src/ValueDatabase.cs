@@ -1013,16 +1013,16 @@ public class ValueDatabase
 
 		case TokenType.kConstant:
 			{
-				Value val	= FindConstant( src_text, tokens, ref idx );
-				Value val2	= new Value();
-				val2.line	= tokens[idx].line;
-				val2.source	= tokens[idx].source;
-				val2.name	= tokens[name_idx].GetText(src_text);
+				Value constant	= FindConstant( src_text, tokens, ref idx );
+				Value val	= new Value();
+				val.line	= tokens[idx].line;
+				val.source	= tokens[idx].source;
+				val.name	= tokens[name_idx].GetText(src_text);
 				// The constant's data is shared with this value, not copied. Vectors are structs
 				// and strings are immutable, but an object constant shares its List.
-				val2.data	= val.data;
-				val2.type	= val.type;
-				GetScope( tokens[idx] ).data.Add( val2 );
+				val.data	= constant.data;
+				val.type	= constant.type;
+				GetScope( tokens[idx] ).data.Add( val );
 
 				++idx;
 				break;
