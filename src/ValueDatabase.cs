@@ -47,8 +47,7 @@ public class ValueDatabase
 
 		public string BuildErrorString( Value v )
 		{
-			Value c = v;
-			return String.Format("{0} in {1}, line {2}", c.name, c.source.name, c.line);
+			return String.Format("{0} in {1}, line {2}", v.name, v.source.name, v.line);
 		}
 	}
 
