@@ -919,7 +919,7 @@ public class ValueDatabaseDeviceRemote : ValueDatabase.SourceDevice
           int msg_id = IPAddress.NetworkToHostOrder(BitConverter.ToInt32(thdr, 4));
           int msg_size = IPAddress.NetworkToHostOrder(BitConverter.ToInt32(thdr, 8));
 
-          if (msg_version != 1)
+          if (msg_version != VDB_PROTOCOL_VERSION)
           {
             ThreadLog("Incorrect protocol version");
             VDBLog(true, "Connection error - invalid network message");
