@@ -224,9 +224,9 @@ public class ProfileManager : MonoBehaviour {
                 File.Delete(full_path);
             }
         }
-        string full_path2 = Application.persistentDataPath + "/" + "shared.prf";
-        if (File.Exists(full_path2)) {
-            File.Delete(full_path2);
+        string shared_path = Application.persistentDataPath + "/" + "shared.prf";
+        if (File.Exists(shared_path)) {
+            File.Delete(shared_path);
         }
         ++this.m_update_counter;
     }
