@@ -199,9 +199,9 @@ public class Profile : ScriptableObject {
         return this.m_data.m_played_tutorials.Contains(name);
     }
 
-    public void SetPlayedTutorial(string name, bool owns) {
-        if (owns != this.GetPlayedTutorial(name)) {
-            if (owns) {
+    public void SetPlayedTutorial(string name, bool played) {
+        if (played != this.GetPlayedTutorial(name)) {
+            if (played) {
                 this.m_data.m_played_tutorials.Add(name);
             }
             else {
