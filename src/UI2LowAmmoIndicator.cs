@@ -87,7 +87,7 @@ public class UI2LowAmmoIndicator : MonoBehaviour
 		if (m_base_image != null) {
 			Color colour = m_base_colour;
 			// The easing is chosen by direction, ease in while rising and ease out while falling.
-			colour.a = colour.a * (float) Easings.Interpolate(m_fade_level, function);
+			colour.a = colour.a * Easings.Interpolate(m_fade_level, function);
 			m_base_image.color = colour;
 		}
 
@@ -101,11 +101,11 @@ public class UI2LowAmmoIndicator : MonoBehaviour
 				// Pulses for m_pulse_hold seconds after the current weapon was last used.
 				if (Time.time - state.last_used_time < m_pulse_hold) {
 					m_highlight_level = Mathf.MoveTowards(m_highlight_level, 1f, m_pulse_fade_in_speed * Time.deltaTime);
-					colour = Color.Lerp(m_highlight_colour_0, m_highlight_colour_1, (float) Easings.Interpolate(m_highlight_level, Easings.Functions.CubicEaseIn));
+					colour = Color.Lerp(m_highlight_colour_0, m_highlight_colour_1, Easings.Interpolate(m_highlight_level, Easings.Functions.CubicEaseIn));
 				}
 				else {
 					m_highlight_level = Mathf.MoveTowards(m_highlight_level, 0f, m_pulse_fade_out_speed * Time.deltaTime);
-					colour = Color.Lerp(m_highlight_colour_0, m_highlight_colour_1, (float) Easings.Interpolate(m_highlight_level, Easings.Functions.CubicEaseOut));
+					colour = Color.Lerp(m_highlight_colour_0, m_highlight_colour_1, Easings.Interpolate(m_highlight_level, Easings.Functions.CubicEaseOut));
 				}
 			}
 			// The highlight shows only while both the warning fade and the pulse are up; outside
