@@ -25,22 +25,22 @@ public class UI2GridPopulator : MonoBehaviour
 		{
 			// Children are copied out first because freeing them changes the child list during the
 			// loop.
-			Transform[] _transform = new Transform[transform.childCount];
-			for(int i=0; i<_transform.Length; ++i)
+			Transform[] children = new Transform[transform.childCount];
+			for(int i=0; i<children.Length; ++i)
 			{
-				_transform[i] = transform.GetChild(i);
+				children[i] = transform.GetChild(i);
 			}
 
-			for(int i=0; i<_transform.Length; ++i)
+			for(int i=0; i<children.Length; ++i)
 			{
 				// Pools are used only in play mode; in the editor children are destroyed at once.
 				if(Application.isPlaying)
 				{
-					Pools.Free(_transform[i].gameObject);
+					Pools.Free(children[i].gameObject);
 				}
 				else
 				{
-					DestroyImmediate(_transform[i].gameObject);
+					DestroyImmediate(children[i].gameObject);
 				}
 			}
 		}
