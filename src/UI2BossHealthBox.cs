@@ -113,16 +113,16 @@ public class UI2BossHealthBox : MonoBehaviour
 				0.1f);
 
 		// The bar grows along the vertical axis, so its length comes from the height of sizeDelta.
-		float width = m_rect_transform.sizeDelta.y;
+		float length = m_rect_transform.sizeDelta.y;
 
 		// Actual bar
-		float health_amount = width * m_fast_fill_amount;
-		m_fast_fill_transform.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, width * m_fast_fill_amount);
+		float health_amount = length * m_fast_fill_amount;
+		m_fast_fill_transform.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, length * m_fast_fill_amount);
 
 		// Shadow/flare
 		m_slow_fill_transform.anchoredPosition = new Vector2(0, health_amount);
 		float health_delta = (m_slow_fill_amount - m_fast_fill_amount);
-		m_slow_fill_transform.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, width * (m_slow_fill_amount - m_fast_fill_amount));
+		m_slow_fill_transform.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, length * (m_slow_fill_amount - m_fast_fill_amount));
 
 		// Position
 		float target_xpos = (m_on_screen ? m_screen_edge_offset : 0.5f);
