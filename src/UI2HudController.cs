@@ -12,7 +12,7 @@ using UnityEngine.UI;
 public class UI2HudController : MonoBehaviour
 {
 	/// <summary>
-	/// Never set true in the shown code, so the side bars always move at m_sidebar_move_speed
+	/// Never set true, so the side bars always move at m_sidebar_move_speed
 	/// rather than snapping on the first refresh.
 	/// </summary>
 	bool m_first_refresh;
