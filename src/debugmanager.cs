@@ -119,25 +119,25 @@ public class debugmanager : MonoBehaviour
    /// </summary>
    public static void RemovePath(string path)
    {
-      List<string> paths = new List<string>();
-      List<string> panels = new List<string>();
+      List<string> panel_paths = new List<string>();
+      List<string> variable_paths = new List<string>();
 
       foreach (string p in variables.Keys)
       {
          if (PathContainsPath (path, p))
          {
-            panels.Add (p);
+            variable_paths.Add (p);
          }
       }
       foreach (string p in contentpanels.Keys)
       {
          if (PathContainsPath (path, p))
          {
-            paths.Add (p);
+            panel_paths.Add (p);
          }
       }
 
-      foreach (string p in panels)
+      foreach (string p in variable_paths)
       {
          DebugVariable v = variables [p];
          if (v.listnode != null)
@@ -146,7 +146,7 @@ public class debugmanager : MonoBehaviour
          }
          variables.Remove (p);
       }
-      foreach (string p in paths)
+      foreach (string p in panel_paths)
       {
          var go = contentpanels [p];
 
