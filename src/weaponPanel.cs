@@ -67,10 +67,10 @@ public class WeaponPanel : MonoBehaviour
 					lastHeld = Time.frameCount;
 				}
 			}
-			float cur_ammo,cur_half_space;
-			gun.instance.GetAmmo(weapon_type, out cur_ammo, out cur_half_space);
+			float cur_ammo,max_ammo;
+			gun.instance.GetAmmo(weapon_type, out cur_ammo, out max_ammo);
 			// Fill starts at 0.75, so only the last quarter tracks ammo: 5 of 10 gives 0.875.
-			float ratio = cur_ammo / cur_half_space;
+			float ratio = cur_ammo / max_ammo;
 			fill.fillAmount = 0.75f + ratio * 0.25f;
 		}
 		else
