@@ -31,9 +31,9 @@ public class UITextAppearAnimationComponent : UIBaseAnimationComponent {
   int l = ele.m_text.Length;
   // Rounded share of the characters; for example t = 0.5 on a 7-character text shows 4. t must
   // stay in 0..1 or Substring throws.
-  int clamped_l = (int)Mathf.Round(t * l);
+  int shown_l = (int)Mathf.Round(t * l);
   if (ele.m_text_box != null) {
-   ele.m_text_box.text = ele.m_text.Substring(0, clamped_l);
+   ele.m_text_box.text = ele.m_text.Substring(0, shown_l);
   }
  }
 }
