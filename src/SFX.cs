@@ -233,37 +233,37 @@ public class SFX : MonoBehaviour
 	/// </summary>
 	private void RefreshSoundEffectList()
 	{
-		SoundEffectConfig[] array = new SoundEffectConfig[66];
+		SoundEffectConfig[] configs = new SoundEffectConfig[66];
 		List<SoundEffectListConfig.SoundEffectSlot> slots = m_sound_effect_list.m_slots;
 		foreach (SoundEffectListConfig.SoundEffectSlot soundEffectSlot in slots)
 		{
 			if (!(soundEffectSlot.effect == null))
 			{
-				ESound eSound = ESound.INVALID;
+				ESound sound_id = ESound.INVALID;
 				if (!string.IsNullOrEmpty(soundEffectSlot.name))
 				{
 					try
 					{
-						eSound = (ESound)System.Enum.Parse(typeof(ESound), soundEffectSlot.name);
+						sound_id = (ESound)System.Enum.Parse(typeof(ESound), soundEffectSlot.name);
 					}
 					catch (System.Exception)
 					{
-						eSound = ESound.INVALID;
+						sound_id = ESound.INVALID;
 					}
 				}
 				// Id 0 is treated as invalid and never receives a config.
-				if (eSound != 0)
+				if (sound_id != 0)
 				{
-					array[(int)eSound] = soundEffectSlot.effect;
+					configs[(int)sound_id] = soundEffectSlot.effect;
 				}
 			}
 		}
 		for (int j = 0; j < 66; j++)
 		{
-			if (m_sound_effects[j] == null || m_sound_effects[j].m_config != array[j])
+			if (m_sound_effects[j] == null || m_sound_effects[j].m_config != configs[j])
 			{
 				m_sound_effects[j] = new SoundEffect();
-				m_sound_effects[j].m_config = array[j];
+				m_sound_effects[j].m_config = configs[j];
 			}
 		}
 	}
@@ -650,8 +650,8 @@ public class SFX : MonoBehaviour
 	{
 		if (clips != null && clips.Length > 0)
 		{
-			int num = Random.Range(0, clips.Length);
-			PlayMenuClip(clips[num]);
+			int index = Random.Range(0, clips.Length);
+			PlayMenuClip(clips[index]);
 		}
 	}
 
@@ -659,8 +659,8 @@ public class SFX : MonoBehaviour
 	{
 		if (clips != null && clips.Length > 0)
 		{
-			int num = Random.Range(0, clips.Length);
-			PlayGameClip(clips[num], pan);
+			int index = Random.Range(0, clips.Length);
+			PlayGameClip(clips[index], pan);
 		}
 	}
 }
