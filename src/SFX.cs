@@ -27,7 +27,7 @@ public class SFX : MonoBehaviour
 			m_sound = s;
 			// A null or free sound gets counter -1, which never matches a live counter because
 			// live counters start at 1.
-			m_counter = ((!Sound.IsNullOrFree(s)) ? s.m_counter : (-1));
+			m_counter = !Sound.IsNullOrFree(s) ? s.m_counter : -1;
 		}
 
 		public void Clear()
@@ -145,7 +145,7 @@ public class SFX : MonoBehaviour
 		m_mixers[1] = gameGroup;
 		m_mixers[0] = menuGroup;
 		m_clip_owner = new GameObject("ClipOwner");
-		m_clip_owner.transform.parent = base.transform;
+		m_clip_owner.transform.parent = transform;
 		m_clip_owner.transform.localPosition = Vector3.zero;
 		m_clip_owner.transform.localRotation = Quaternion.identity;
 		// Starts at 1 so no allocated sound ever has a counter of 0 or below.
@@ -237,7 +237,7 @@ public class SFX : MonoBehaviour
 		List<SoundEffectListConfig.SoundEffectSlot> slots = m_sound_effect_list.m_slots;
 		foreach (SoundEffectListConfig.SoundEffectSlot soundEffectSlot in slots)
 		{
-			if (!(soundEffectSlot.effect == null))
+			if (soundEffectSlot.effect != null)
 			{
 				ESound sound_id = ESound.INVALID;
 				if (!string.IsNullOrEmpty(soundEffectSlot.name))
@@ -252,7 +252,7 @@ public class SFX : MonoBehaviour
 					}
 				}
 				// Id 0 is treated as invalid and never receives a config.
-				if (sound_id != 0)
+				if (sound_id != ESound.INVALID)
 				{
 					configs[(int)sound_id] = soundEffectSlot.effect;
 				}
@@ -336,7 +336,7 @@ public class SFX : MonoBehaviour
 			// auto-deleting sound is freed at once.
 			int index = Random.Range(0, sound.m_sound_effect.m_config.clips.Count);
 			SoundEffectConfig.Clip clip = sound.m_sound_effect.m_config.clips[index];
-			if (clip != null && !(clip.sound == null))
+			if (clip != null && clip.sound != null)
 			{
 				sound.m_clip_idx = index;
 				// Auto-delete is the default; pass DONT_AUTODELETE to keep the slot after playback
@@ -609,7 +609,7 @@ public class SFX : MonoBehaviour
 		}
 		if (audioSource == null)
 		{
-			audioSource = base.gameObject.AddComponent<AudioSource>();
+			audioSource = gameObject.AddComponent<AudioSource>();
 			audioSource.outputAudioMixerGroup = group;
 			audioSource.playOnAwake = false;
 			audioSource.volume = 0.5f;
