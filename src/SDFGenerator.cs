@@ -171,31 +171,31 @@ public static class SDFGenerator
 
 		// Accumulate an SDF to a buffer with a suitable default value
 		Buffer accum = new Buffer ( sparse_field.m_width, sparse_field.m_height, UNDEFINED_OUTSIDE );
-		int current_list	= 1;
-		int src_list		= 0;
-		BuildSparseFieldInitialEdges( sparse_field, accum, processed_pix_lists[src_list], processed );
+		int src_list		= 1;
+		int dest_list		= 0;
+		BuildSparseFieldInitialEdges( sparse_field, accum, processed_pix_lists[dest_list], processed );
 
 		// Caps the number of rings; a 512 field needs far fewer.
 		for ( int num_its=0; num_its<10000; num_its++ )	//safety escape
 		{
-			current_list = 1 - current_list;
 			src_list = 1 - src_list;
+			dest_list = 1 - dest_list;
 			// Each new ring is gathered apart from the ring it grows from and written back only
 			// after, so pixels in one ring do not read each other's new values.
-			processed_pix_lists[ src_list ].Clear();
+			processed_pix_lists[ dest_list ].Clear();
 
 			// Iterate over all the processed pixels, processing their unprocessed neighbours
-			Iterate( accum, processed_pix_lists[current_list], processed_pix_lists[src_list], processed );
+			Iterate( accum, processed_pix_lists[src_list], processed_pix_lists[dest_list], processed );
 
 			// All the new cells generated this iteration are pushed back into the accumulator
-			for ( int i=0; i<processed_pix_lists[src_list].Count; i++ )
+			for ( int i=0; i<processed_pix_lists[dest_list].Count; i++ )
 			{
-				PixCoord pix = processed_pix_lists[src_list][i];
+				PixCoord pix = processed_pix_lists[dest_list][i];
 				accum[pix.x, pix.y] = pix.val;
 			}
 
 			// If no new cells are generated, the accumulator is done
-			if ( processed_pix_lists[src_list].Count == 0 )
+			if ( processed_pix_lists[dest_list].Count == 0 )
 			{
 				break;
 			}
