@@ -10,8 +10,7 @@ public class VisualsConfig : ScriptableObject
 	/// </summary>
 	public VisualsConfig CreateTempCopy()
 	{
-		VisualsConfig c = Instantiate(this) as VisualsConfig;
-		return c;
+		return Instantiate(this);
 	}
 
 }

@@ -105,8 +105,7 @@ public class bgnoiseanimator : MonoBehaviour {
 	
 	Color CalcCurrentColor()
 	{
-		Color ret = Color.Lerp(prev_base_colour, GetColour(base_colour), base_colour_interp);
-		return ret;
+		return Color.Lerp(prev_base_colour, GetColour(base_colour), base_colour_interp);
 	}
 	
 	public void SetBaseColour(string col_name)
