@@ -14,8 +14,6 @@ namespace UnityEngine.EventSystems
 		protected virtual void OnDisable() { }
 		protected virtual void OnDestroy() { }
 		public virtual bool IsActive() { return isActiveAndEnabled; }
-		protected virtual void OnValidate() { }
-		protected virtual void OnRectTransformDimensionsChange() { }
 	}
 
 	public class EventSystem : UIBehaviour
@@ -25,8 +23,6 @@ namespace UnityEngine.EventSystems
 		/// <summary>Stand-in harness: what IsPointerOverGameObject answers, set by the start program or a test.</summary>
 		public static bool pointerOverUI;
 
-		[SerializeField] GameObject m_FirstSelected;
-		[SerializeField] bool m_sendNavigationEvents = true;
 		[NonSerialized] GameObject m_CurrentSelected;
 
 		// The first enabled event system, as in the engine.
@@ -39,8 +35,6 @@ namespace UnityEngine.EventSystems
 			}
 		}
 
-		public GameObject firstSelectedGameObject { get { return m_FirstSelected; } set { m_FirstSelected = value; } }
-		public bool sendNavigationEvents { get { return m_sendNavigationEvents; } set { m_sendNavigationEvents = value; } }
 		public GameObject currentSelectedGameObject { get { return m_CurrentSelected; } }
 
 		// The first active input module on this object.

@@ -17,8 +17,6 @@ namespace UnityEngine.UI
 
 			public OptionData() { }
 			public OptionData(string text) { m_Text = text; }
-			public OptionData(Sprite image) { m_Image = image; }
-			public OptionData(string text, Sprite image) { m_Text = text; m_Image = image; }
 
 			public string text { get { return m_Text; } set { m_Text = value; } }
 			public Sprite image { get { return m_Image; } set { m_Image = value; } }
@@ -75,12 +73,6 @@ namespace UnityEngine.UI
 				m_CaptionImage.sprite = data != null ? data.image : null;
 				m_CaptionImage.enabled = m_CaptionImage.sprite != null;
 			}
-		}
-
-		public void AddOptions(List<OptionData> options)
-		{
-			this.options.AddRange(options);
-			RefreshShownValue();
 		}
 
 		public void AddOptions(List<string> options)

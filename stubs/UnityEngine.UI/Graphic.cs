@@ -15,7 +15,6 @@ namespace UnityEngine.UI
 
 		[SerializeField] protected Material m_Material;
 		[SerializeField] Color m_Color = Color.white;
-		[SerializeField] bool m_RaycastTarget = true;
 		[NonSerialized] bool m_VertsDirty = true;
 		[NonSerialized] bool m_MaterialDirty = true;
 		[NonSerialized] CanvasRenderer m_CanvasRenderer;
@@ -156,14 +155,10 @@ namespace UnityEngine.UI
 			base.OnEnable();
 			SetAllDirty();
 		}
-
-		protected override void OnRectTransformDimensionsChange() { SetVerticesDirty(); }
-		protected override void OnValidate() { SetAllDirty(); }
 	}
 
 	public abstract class MaskableGraphic : Graphic
 	{
-		[SerializeField] bool m_Maskable = true;
 	}
 
 	// Collects the vertices and triangle indices a graphic builds.

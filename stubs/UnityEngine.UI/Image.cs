@@ -1,6 +1,5 @@
 // Stand-in for the Unity engine's UI module (UnityEngine.UI.Image): keeps its sprite and fill settings
 // and draws nothing; its mesh is a quad, cut down by the fill amount for horizontal and vertical fills.
-using System;
 
 namespace UnityEngine.UI
 {
@@ -10,9 +9,7 @@ namespace UnityEngine.UI
 		public enum FillMethod { Horizontal, Vertical, Radial90, Radial180, Radial360 }
 
 		[SerializeField] Sprite m_Sprite;
-		[NonSerialized] Sprite m_OverrideSprite;
 		[SerializeField] Type m_Type = Type.Simple;
-		[SerializeField] bool m_PreserveAspect;
 		[SerializeField] FillMethod m_FillMethod = FillMethod.Radial360;
 		[SerializeField] float m_FillAmount = 1f;
 		[SerializeField] int m_FillOrigin;

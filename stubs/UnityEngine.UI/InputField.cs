@@ -1,6 +1,5 @@
 // Stand-in for the Unity engine's UI module (UnityEngine.UI.InputField): keeps its text (cut to the
-// character limit), fires onValueChanged when it changes and its end-edit event when editing ends. No keys are
-// typed into it.
+// character limit) and fires onValueChanged when it changes. No keys are typed into it.
 using System;
 using UnityEngine.Events;
 
@@ -9,16 +8,11 @@ namespace UnityEngine.UI
 	public class InputField : Selectable
 	{
 		[Serializable]
-		public class SubmitEvent : UnityEvent<string> { }
-
-		[Serializable]
 		public class OnChangeEvent : UnityEvent<string> { }
 
 		[SerializeField] int m_CharacterLimit;
-		[SerializeField] SubmitEvent m_OnEndEdit = new SubmitEvent();
 		[SerializeField] OnChangeEvent m_OnValueChanged = new OnChangeEvent();
 		[SerializeField] protected string m_Text = "";
-		[NonSerialized] bool m_HasFocus;
 
 		public OnChangeEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
 
@@ -32,13 +26,6 @@ namespace UnityEngine.UI
 				m_Text = m_CharacterLimit > 0 && value.Length > m_CharacterLimit ? value.Substring(0, m_CharacterLimit) : value;
 				m_OnValueChanged.Invoke(m_Text);
 			}
-		}
-
-		public void DeactivateInputField()
-		{
-			if (!m_HasFocus) return;
-			m_HasFocus = false;
-			m_OnEndEdit.Invoke(m_Text);
 		}
 	}
 }

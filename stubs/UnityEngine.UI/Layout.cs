@@ -10,8 +10,6 @@ namespace UnityEngine.UI
 	[RequireComponent(typeof(RectTransform))]
 	public abstract class LayoutGroup : UIBehaviour
 	{
-		[SerializeField] protected TextAnchor m_ChildAlignment = TextAnchor.UpperLeft;
-
 		protected RectTransform rectTransform { get { return transform as RectTransform; } }
 
 		public virtual float preferredWidth { get { return GetPreferred(0); } }
@@ -106,10 +104,6 @@ namespace UnityEngine.UI
 	[RequireComponent(typeof(RectTransform))]
 	public class ContentSizeFitter : UIBehaviour
 	{
-		public enum FitMode { Unconstrained, MinSize, PreferredSize }
-
-		[SerializeField] protected FitMode m_HorizontalFit = FitMode.Unconstrained;
-		[SerializeField] protected FitMode m_VerticalFit = FitMode.Unconstrained;
 	}
 
 	[RequireComponent(typeof(RectTransform))]

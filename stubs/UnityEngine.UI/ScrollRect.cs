@@ -10,8 +10,6 @@ namespace UnityEngine.UI
 	public class ScrollRect : UIBehaviour
 	{
 		[SerializeField] RectTransform m_Content;
-		[SerializeField] bool m_Horizontal = true;
-		[SerializeField] bool m_Vertical = true;
 		[SerializeField] RectTransform m_Viewport;
 		[NonSerialized] Vector2 m_Velocity;
 

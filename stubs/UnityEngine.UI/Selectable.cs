@@ -58,7 +58,6 @@ namespace UnityEngine.UI
 		public Navigation navigation { get { return m_Navigation; } set { m_Navigation = value; } }
 		public ColorBlock colors { get { return m_Colors; } set { m_Colors = value; OnSetProperty(); } }
 		public Graphic targetGraphic { get { return m_TargetGraphic; } set { m_TargetGraphic = value; OnSetProperty(); } }
-		public Image image { get { return m_TargetGraphic as Image; } set { targetGraphic = value; } }
 
 		public bool interactable
 		{
@@ -88,12 +87,6 @@ namespace UnityEngine.UI
 				if (stop) break;
 			}
 			return true;
-		}
-
-		public virtual void Select()
-		{
-			if (EventSystem.current == null) return;
-			EventSystem.current.SetSelectedGameObject(gameObject);
 		}
 
 		protected override void Awake()

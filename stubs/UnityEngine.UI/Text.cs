@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine's UI module (UnityEngine.UI.Text): keeps its text and font settings
-// and draws nothing; its preferred size comes from the stand-in TextGenerator's metrics.
+// and draws nothing.
 using System;
 
 namespace UnityEngine.UI
@@ -42,16 +42,6 @@ namespace UnityEngine.UI
 		public int fontSize { get { return m_FontSize; } set { if (m_FontSize != value) { m_FontSize = value; SetVerticesDirty(); SetLayoutDirty(); } } }
 
 		public float pixelsPerUnit { get { return 1f; } }
-
-		public virtual float preferredWidth
-		{
-			get { return new TextGenerator().GetPreferredWidth(m_Text, GetGenerationSettings(Vector2.zero)) / pixelsPerUnit; }
-		}
-
-		public virtual float preferredHeight
-		{
-			get { return new TextGenerator().GetPreferredHeight(m_Text, GetGenerationSettings(new Vector2(GetPixelAdjustedRect().size.x, 0f))) / pixelsPerUnit; }
-		}
 
 		public TextGenerationSettings GetGenerationSettings(Vector2 extents)
 		{

@@ -91,8 +91,8 @@ namespace UnityEngine
 		public Vector2 pivot;
 	}
 
-	// Stand-in metrics: a character is half the font size wide and a line is the font size times the
-	// line spacing high, both times the scale factor; rich text tags take no room.
+	// Stand-in metrics: a character is half the font size wide, times the scale factor; rich text tags
+	// take no room.
 	public sealed class TextGenerator
 	{
 		static string[] Lines(string str, TextGenerationSettings settings)
@@ -110,18 +110,6 @@ namespace UnityEngine
 			int longest = 0;
 			foreach (string line in Lines(str, settings)) longest = Math.Max(longest, line.Length);
 			return longest * CharWidth(settings);
-		}
-
-		// Lines wrap at the width of generationExtents when the text wraps.
-		public float GetPreferredHeight(string str, TextGenerationSettings settings)
-		{
-			float width = settings.generationExtents.x;
-			bool wrap = settings.horizontalOverflow == HorizontalWrapMode.Wrap && width > 0f;
-			int lines = 0;
-			foreach (string line in Lines(str, settings))
-				lines += wrap ? Math.Max(1, (int)Math.Ceiling(line.Length * CharWidth(settings) / width)) : 1;
-			float spacing = settings.lineSpacing != 0f ? settings.lineSpacing : 1f;
-			return lines * settings.fontSize * spacing * Scale(settings);
 		}
 	}
 
