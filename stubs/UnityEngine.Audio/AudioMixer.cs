@@ -29,14 +29,14 @@ namespace UnityEngine.Audio
 		/// An empty path gives every group.</summary>
 		public AudioMixerGroup[] FindMatchingGroups(string subPath)
 		{
-			if (m_groups.Count == 0) m_groups.Add(new AudioMixerGroup("Master", "Master", this));
+			if (m_groups.Count == 0) m_groups.Add(new AudioMixerGroup("Master", "Master"));
 			if (string.IsNullOrEmpty(subPath)) return m_groups.ToArray();
 			string path = subPath.Trim('/');
 			var found = m_groups.FindAll(g => g.m_path == path || g.m_path.EndsWith("/" + path, StringComparison.Ordinal));
 			if (found.Count == 0)
 			{
 				string full = path.StartsWith("Master/", StringComparison.Ordinal) || path == "Master" ? path : "Master/" + path;
-				var group = new AudioMixerGroup(path.Substring(path.LastIndexOf('/') + 1), full, this);
+				var group = new AudioMixerGroup(path.Substring(path.LastIndexOf('/') + 1), full);
 				m_groups.Add(group);
 				found.Add(group);
 			}
@@ -47,17 +47,13 @@ namespace UnityEngine.Audio
 	public class AudioMixerGroup : Object
 	{
 		internal string m_path;
-		AudioMixer m_mixer;
 
 		AudioMixerGroup() { }
 
-		internal AudioMixerGroup(string name, string path, AudioMixer mixer)
+		internal AudioMixerGroup(string name, string path)
 		{
 			this.name = name;
 			m_path = path;
-			m_mixer = mixer;
 		}
-
-		public AudioMixer audioMixer { get { return m_mixer; } }
 	}
 }

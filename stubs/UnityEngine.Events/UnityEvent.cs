@@ -9,7 +9,6 @@ namespace UnityEngine.Events
 {
 	public delegate void UnityAction();
 	public delegate void UnityAction<T0>(T0 arg0);
-	public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
 
 	// A call wired as the scene would: a method found by name on the target when the event fires,
 	// given the object argument if the call has one, else the event's own argument.
@@ -31,9 +30,6 @@ namespace UnityEngine.Events
 		public void AddPersistentListener(UnityEngine.Object target, string methodName, UnityEngine.Object argument) { AddPersistent(new PersistentCall { target = target, methodName = methodName, objectArgument = argument }); }
 
 		void AddPersistent(PersistentCall call) { m_PersistentCalls.Add(call); }
-
-		// Removes the listeners added at run time; persistent calls stay, as in the engine.
-		public void RemoveAllListeners() { m_Calls.Clear(); }
 
 		internal void AddCall(Delegate call) { m_Calls.Add(call); }
 		internal void RemoveCall(Delegate call) { m_Calls.RemoveAll(d => d.Equals(call)); }

@@ -36,8 +36,6 @@ namespace UnityEngine.Networking
 		public DownloadHandler downloadHandler { get; set; }
 		public UploadHandler uploadHandler { get; set; }
 
-		public UnityWebRequest() : this(null, kHttpVerbGET) { }
-		public UnityWebRequest(string url) : this(url, kHttpVerbGET) { }
 		public UnityWebRequest(string url, string method) : this(url, method, null, null) { }
 
 		public UnityWebRequest(string url, string method, DownloadHandler downloadHandler, UploadHandler uploadHandler)
@@ -46,11 +44,6 @@ namespace UnityEngine.Networking
 			this.method = method;
 			this.downloadHandler = downloadHandler;
 			this.uploadHandler = uploadHandler;
-		}
-
-		public static UnityWebRequest Get(string uri)
-		{
-			return new UnityWebRequest(uri, kHttpVerbGET, new DownloadHandlerBuffer(), null);
 		}
 
 		public static UnityWebRequest Put(string uri, string bodyData)
@@ -166,7 +159,6 @@ namespace UnityEngine.Networking
 
 		internal void Receive(byte[] data) { m_data = data; }
 
-		public byte[] data { get { return m_data; } }
 		public string text { get { byte[] d = m_data; return d != null ? Encoding.UTF8.GetString(d) : ""; } }
 		public void Dispose() { }
 	}

@@ -13,7 +13,6 @@ namespace UnityEngine.SceneManagement
 		internal string m_name;
 		public string name { get { return m_name; } }
 		public bool isLoaded { get { return m_name != null && SceneManager.s_loaded.Contains(m_name); } }
-		public bool IsValid() { return m_name != null; }
 	}
 
 	public static class SceneManager
