@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine's player loop. This class is the stand-in's own harness, not an
 // engine API: the start program and the tests call Frame() to run one frame (Start, FixedUpdate
-// steps with the 2D physics, Update, coroutines and invokes, LateUpdate, the render's messages,
+// steps with the 2D physics, Update, coroutines, LateUpdate, the render's messages,
 // end-of-frame coroutines, destruction) and Reset() to begin a fresh world. It also holds the scene's objects and calls the
 // scripts' messages (Awake, OnEnable, ...) by name as the engine does.
 using System;
@@ -18,11 +18,8 @@ namespace UnityEngine
 		static readonly List<Component> s_pending_start = new List<Component>();
 		static readonly List<KeyValuePair<Object, float>> s_destroy_queue = new List<KeyValuePair<Object, float>>();
 		static readonly List<Coroutine> s_coroutines = new List<Coroutine>();
-		static readonly List<InvokeCall> s_invokes = new List<InvokeCall>();
 		static readonly Dictionary<Type, Dictionary<string, MethodInfo>> s_methods = new Dictionary<Type, Dictionary<string, MethodInfo>>();
 		static float s_fixed_accumulator;
-
-		class InvokeCall { public MonoBehaviour owner; public string method; public float time; public float repeat; }
 
 		/// <summary>Exceptions thrown by scripts during messages; logged and counted as the engine does.</summary>
 		public static int exceptionCount;
@@ -49,7 +46,6 @@ namespace UnityEngine
 			s_pending_start.Clear();
 			s_destroy_queue.Clear();
 			s_coroutines.Clear();
-			s_invokes.Clear();
 			s_fixed_accumulator = 0f;
 			exceptionCount = 0;
 			lastException = null;
@@ -171,7 +167,7 @@ namespace UnityEngine
 			if (s_awoken.Remove(c)) CallMessage(c, "OnDestroy", null);
 			s_started.Remove(c);
 			s_pending_start.Remove(c);
-			if (c is MonoBehaviour) { StopAllCoroutines((MonoBehaviour)c); CancelInvoke((MonoBehaviour)c, null); }
+			if (c is MonoBehaviour) StopAllCoroutines((MonoBehaviour)c);
 		}
 
 		internal static void QueueDestroy(Object obj, float when) { s_destroy_queue.Add(new KeyValuePair<Object, float>(obj, when)); }
@@ -244,7 +240,7 @@ namespace UnityEngine
 			}
 		}
 
-		// ---- coroutines and invokes ----
+		// ---- coroutines ----
 
 		internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine, string method)
 		{
@@ -319,32 +315,6 @@ namespace UnityEngine
 				if (ReferenceEquals(co.m_owner, owner)) co.m_done = true;
 		}
 
-		internal static void Invoke(MonoBehaviour owner, string method, float time, float repeat)
-		{
-			s_invokes.Add(new InvokeCall { owner = owner, method = method, time = Time.time + time, repeat = repeat });
-		}
-
-		internal static void CancelInvoke(MonoBehaviour owner, string method)
-		{
-			s_invokes.RemoveAll(i => ReferenceEquals(i.owner, owner) && (method == null || i.method == method));
-		}
-
-		internal static bool IsInvoking(MonoBehaviour owner, string method)
-		{
-			return s_invokes.Exists(i => ReferenceEquals(i.owner, owner) && i.method == method);
-		}
-
-		static void RunInvokes()
-		{
-			foreach (InvokeCall call in s_invokes.ToArray())
-			{
-				if (Time.time < call.time) continue;
-				if (!call.owner) { s_invokes.Remove(call); continue; }
-				if (call.repeat > 0f) call.time += call.repeat; else s_invokes.Remove(call);
-				if (call.owner.isActiveAndEnabled) CallMessage(call.owner, call.method, null);
-			}
-		}
-
 		// ---- the frame ----
 
 		/// <summary>Runs frames one after another.</summary>
@@ -377,7 +347,6 @@ namespace UnityEngine
 
 			RunStarts();
 			Broadcast("Update");
-			RunInvokes();
 			RunCoroutines("update");
 			Broadcast("LateUpdate");
 			Render();

@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine's GameObject, Component, Behaviour, MonoBehaviour and
 // ScriptableObject: components, activation with the engine's Awake/OnEnable/OnDisable calls,
-// messages by method name, coroutines and invokes run by the frame loop in Engine.cs.
+// messages by method name, coroutines run by the frame loop in Engine.cs.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -19,7 +19,6 @@ namespace UnityEngine
 		[NonSerialized] internal int m_layer;
 		[NonSerialized] internal bool m_is_asset;
 
-		public GameObject() : this("New Game Object") { }
 		public GameObject(string name) : this(name, true) { }
 
 		internal GameObject(string name, bool add_to_scene)
@@ -115,14 +114,6 @@ namespace UnityEngine
 
 		public T GetComponent<T>() { return (T)(object)GetComponent(typeof(T)); }
 
-		public Component[] GetComponents(Type type)
-		{
-			var r = new List<Component>();
-			foreach (Component c in m_components)
-				if (!c.m_destroyed && type.IsInstanceOfType(c)) r.Add(c);
-			return r.ToArray();
-		}
-
 		public T[] GetComponents<T>()
 		{
 			var r = new List<T>();
@@ -130,14 +121,6 @@ namespace UnityEngine
 				if (!c.m_destroyed && c is T) r.Add((T)(object)c);
 			return r.ToArray();
 		}
-
-		public void GetComponents<T>(List<T> results)
-		{
-			results.Clear();
-			results.AddRange(GetComponents<T>());
-		}
-
-		public Component GetComponentInChildren(Type type) { return GetComponentInChildren(type, false); }
 
 		public Component GetComponentInChildren(Type type, bool includeInactive)
 		{
@@ -164,19 +147,6 @@ namespace UnityEngine
 			return r.ToArray();
 		}
 
-		public void GetComponentsInChildren<T>(bool includeInactive, List<T> results)
-		{
-			results.Clear();
-			CollectInChildren(results, includeInactive);
-		}
-
-		public Component[] GetComponentsInChildren(Type type, bool includeInactive = false)
-		{
-			var all = new List<Component>();
-			CollectInChildren(all, includeInactive);
-			return all.FindAll(c => type.IsInstanceOfType(c)).ToArray();
-		}
-
 		void CollectInChildren<T>(List<T> r, bool includeInactive)
 		{
 			if (!includeInactive && !activeInHierarchy) return;
@@ -198,8 +168,6 @@ namespace UnityEngine
 
 		public T GetComponentInParent<T>() { return (T)(object)GetComponentInParent(typeof(T)); }
 
-		public void SendMessage(string methodName) { SendMessage(methodName, null, SendMessageOptions.RequireReceiver); }
-		public void SendMessage(string methodName, object value) { SendMessage(methodName, value, SendMessageOptions.RequireReceiver); }
 		public void SendMessage(string methodName, SendMessageOptions options) { SendMessage(methodName, null, options); }
 
 		public void SendMessage(string methodName, object value, SendMessageOptions options)
@@ -265,12 +233,10 @@ namespace UnityEngine
 
 		public GameObject gameObject { get { return m_game_object; } }
 		public Transform transform { get { return m_game_object?.m_transform; } }
-		public string tag { get { return gameObject.tag; } set { gameObject.tag = value; } }
 
 		public bool CompareTag(string tag) { return gameObject.tag == tag; }
 		public override string name { get { return m_game_object != null ? m_game_object.name : base.name; } set { if (m_game_object != null) m_game_object.name = value; else base.name = value; } }
 
-		public Component GetComponent(Type type) { return gameObject.GetComponent(type); }
 		public T GetComponent<T>() { return gameObject.GetComponent<T>(); }
 		public T[] GetComponents<T>() { return gameObject.GetComponents<T>(); }
 		public T GetComponentInChildren<T>() { return gameObject.GetComponentInChildren<T>(); }
@@ -326,9 +292,6 @@ namespace UnityEngine
 		public void StopCoroutine(Coroutine routine) { Engine.StopCoroutine(this, routine); }
 		public void StopCoroutine(IEnumerator routine) { Engine.StopCoroutine(this, routine); }
 		public void StopCoroutine(string methodName) { Engine.StopCoroutine(this, methodName); }
-		public void StopAllCoroutines() { Engine.StopAllCoroutines(this); }
-
-		public void Invoke(string methodName, float time) { Engine.Invoke(this, methodName, time, -1f); }
 	}
 
 	public class ScriptableObject : Object
@@ -377,7 +340,6 @@ namespace UnityEngine
 	public class AsyncOperation : YieldInstruction
 	{
 		public bool isDone { get; internal set; }
-		public float progress { get { return isDone ? 1f : 0f; } }
 		internal void Complete() { isDone = true; }
 	}
 }
