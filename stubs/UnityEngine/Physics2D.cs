@@ -15,11 +15,6 @@ namespace UnityEngine
 
 		static LayerMask() { SetLayerNames(); }
 
-		int m_Mask;
-
-		public static implicit operator int(LayerMask mask) { return mask.m_Mask; }
-		public static implicit operator LayerMask(int intVal) { LayerMask m; m.m_Mask = intVal; return m; }
-
 		/// <summary>The project's layer names (the stand-in's harness, not an engine API): index = layer
 		/// number. The engine's built-in layers stay where names leaves them null.</summary>
 		public static void SetLayerNames(params string[] names)
@@ -58,7 +53,6 @@ namespace UnityEngine
 		float m_mass = 1f;
 		float m_drag;
 		float m_angular_drag = 0.05f;
-		float m_gravity_scale = 1f;
 		RigidbodyType2D m_body_type;
 		bool m_simulated = true;
 		RigidbodyConstraints2D m_constraints;
@@ -194,7 +188,6 @@ namespace UnityEngine
 	public class Joint2D : Behaviour
 	{
 		Rigidbody2D m_connected_body;
-		bool m_enable_collision;
 
 		public Rigidbody2D connectedBody { get { return m_connected_body; } set { m_connected_body = value; Reconfigure(); } }
 		public Rigidbody2D attachedRigidbody { get { return GetComponent<Rigidbody2D>(); } }
@@ -284,8 +277,6 @@ namespace UnityEngine
 		public Vector2 centroid { get; set; }
 		public float distance { get; set; }
 		public float fraction { get; set; }
-
-		public static implicit operator bool(RaycastHit2D hit) { return hit.m_collider != null; }
 	}
 
 	public static class Physics2D
