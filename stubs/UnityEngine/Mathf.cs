@@ -236,22 +236,6 @@ namespace UnityEngine
 
 		public Keyframe this[int index] { get { return m_Keys[index]; } }
 
-		// Returns the index of the new key, or -1 when a key already sits at that time.
-		public int AddKey(Keyframe key)
-		{
-			int i = 0;
-			while (i < m_Keys.Count && m_Keys[i].time < key.time)
-			{
-				i++;
-			}
-			if (i < m_Keys.Count && m_Keys[i].time == key.time)
-			{
-				return -1;
-			}
-			m_Keys.Insert(i, key);
-			return i;
-		}
-
 		// Cubic Hermite between neighbouring keys using their tangents; clamped outside the keys.
 		public float Evaluate(float time)
 		{
