@@ -123,20 +123,14 @@ namespace UnityEngine
 	{
 		internal PropertyStore m_props = new PropertyStore();
 
-		public void Clear() { m_props.ids.Clear(); m_props.values.Clear(); }
-
 		public void SetFloat(string name, float value) { SetFloat(Shader.PropertyToID(name), value); }
 		public void SetFloat(int nameID, float value) { m_props.Set(nameID, value); }
 		public void SetColor(string name, Color value) { SetColor(Shader.PropertyToID(name), value); }
 		public void SetColor(int nameID, Color value) { m_props.Set(nameID, value); }
-		public Color GetColor(string name) { return GetColor(Shader.PropertyToID(name)); }
-		public Color GetColor(int nameID) { return m_props.GetVector(nameID); }
 		public void SetVector(string name, Vector4 value) { SetVector(Shader.PropertyToID(name), value); }
 		public void SetVector(int nameID, Vector4 value) { m_props.Set(nameID, value); }
 		public void SetTexture(string name, Texture value) { SetTexture(Shader.PropertyToID(name), value); }
 		public void SetTexture(int nameID, Texture value) { m_props.Set(nameID, value); }
-		public Texture GetTexture(string name) { return GetTexture(Shader.PropertyToID(name)); }
-		public Texture GetTexture(int nameID) { return m_props.Get(nameID) as Texture; }
 	}
 
 	// ---- renderers ----
@@ -145,7 +139,6 @@ namespace UnityEngine
 	{
 		bool m_enabled = true;
 		Material[] m_materials = new Material[1];
-		int m_sorting_order;
 		string m_sorting_layer_name = "Default";
 		PropertyStore m_block = new PropertyStore();
 		[NonSerialized] Material m_owned;
@@ -158,8 +151,6 @@ namespace UnityEngine
 			get { return m_materials.Length > 0 ? m_materials[0] : null; }
 			set { if (m_materials.Length == 0) m_materials = new Material[1]; m_materials[0] = value; }
 		}
-
-		public Material[] sharedMaterials { get { return (Material[])m_materials.Clone(); } set { m_materials = (Material[])(value ?? new Material[0]).Clone(); } }
 
 		/// <summary>This renderer's own copy of its material, made on first use.</summary>
 		public Material material
@@ -176,16 +167,6 @@ namespace UnityEngine
 				return m_owned;
 			}
 			set { sharedMaterial = value; m_owned = value; }
-		}
-
-		public Material[] materials
-		{
-			get
-			{
-				if (m_materials.Length > 0 && material == null) return new Material[0];
-				return (Material[])m_materials.Clone();
-			}
-			set { sharedMaterials = value; m_owned = sharedMaterial; }
 		}
 
 		public void SetPropertyBlock(MaterialPropertyBlock properties)
@@ -284,7 +265,6 @@ namespace UnityEngine
 
 		public Vector3[] vertices { get { return (Vector3[])m_vertices.Clone(); } set { m_vertices = (Vector3[])(value ?? new Vector3[0]).Clone(); RecalculateBounds(); } }
 		public Color[] colors { get { return (Color[])m_colors.Clone(); } set { m_colors = (Color[])(value ?? new Color[0]).Clone(); } }
-		public Vector2[] uv { get { return UV2(0); } set { SetUVs(0, value); } }
 		public Vector2[] uv2 { get { return UV2(1); } set { SetUVs(1, value); } }
 		public Bounds bounds { get { return m_bounds; } set { m_bounds = value; } }
 
@@ -296,17 +276,6 @@ namespace UnityEngine
 				while (m_indices.Count < value) { m_indices.Add(new int[0]); m_topologies.Add(MeshTopology.Triangles); }
 				while (m_indices.Count > Math.Max(value, 1)) { m_indices.RemoveAt(m_indices.Count - 1); m_topologies.RemoveAt(m_topologies.Count - 1); }
 			}
-		}
-
-		public int[] triangles
-		{
-			get
-			{
-				var all = new List<int>();
-				for (int i = 0; i < m_indices.Count; ++i) if (m_topologies[i] == MeshTopology.Triangles) all.AddRange(m_indices[i]);
-				return all.ToArray();
-			}
-			set { subMeshCount = 1; SetIndices(value, MeshTopology.Triangles, 0); }
 		}
 
 		Vector2[] UV2(int channel)
@@ -381,8 +350,6 @@ namespace UnityEngine
 
 		public Texture2D texture { get { return m_texture; } }
 		public Rect rect { get { return m_rect; } }
-		/// <summary>In pixels from the rect's corner.</summary>
-		public Vector2 pivot { get { return m_pivot; } }
 		public float pixelsPerUnit { get { return m_pixels_per_unit; } }
 
 		/// <summary>In world units about the pivot.</summary>
@@ -438,7 +405,6 @@ namespace UnityEngine
 			m_pixels = new Color[width * height];
 		}
 
-		public TextureFormat format { get { return m_format; } }
 		public override int width { get { return base.width; } set { throw new InvalidOperationException("Texture2D width is read-only; use Resize"); } }
 		public override int height { get { return base.height; } set { throw new InvalidOperationException("Texture2D height is read-only; use Resize"); } }
 
@@ -630,8 +596,6 @@ namespace UnityEngine
 
 		public override int width { get { return base.width; } set { if (value != base.width) { base.width = value; m_pixels = null; } } }
 		public override int height { get { return base.height; } set { if (value != base.height) { base.height = value; m_pixels = null; } } }
-		public int depth { get { return m_depth; } set { m_depth = value; } }
-		public RenderTextureFormat format { get { return m_format; } set { m_format = value; } }
 
 		// Blank (clear) until something is copied in.
 		internal override Color[] Pixels { get { return m_pixels ?? (m_pixels = new Color[Math.Max(0, width * height)]); } }
@@ -699,15 +663,8 @@ namespace UnityEngine
 	{
 		public struct Burst
 		{
-			float m_time;
 			short m_min, m_max;
-			int m_cycles;
-			float m_interval;
 
-			public Burst(float _time, short _count) : this(_time, _count, _count) { }
-			public Burst(float _time, short _minCount, short _maxCount) { m_time = _time; m_min = _minCount; m_max = _maxCount; m_cycles = 1; m_interval = 0.01f; }
-
-			public float time { get { return m_time; } set { m_time = value; } }
 			public short minCount { get { return m_min; } set { m_min = value; } }
 			public short maxCount { get { return m_max; } set { m_max = value; } }
 		}
@@ -747,7 +704,6 @@ namespace UnityEngine
 		float m_start_lifetime = 5f;
 		float m_start_speed = 5f;
 		float m_start_size = 1f;
-		int m_max_particles = 1000;
 		bool m_emission_enabled = true;
 		float m_rate_over_time = 10f;
 		List<Burst> m_bursts = new List<Burst>();
@@ -822,24 +778,6 @@ namespace UnityEngine
 				if (ps.m_cycle && Time.time < ps.m_stop) ps.m_stop = Time.time;
 		}
 
-		public void Clear() { Clear(true); }
-		public void Clear(bool withChildren) { foreach (ParticleSystem ps in Systems(withChildren)) ps.ClearOne(); }
-
-		void ClearOne()
-		{
-			m_emitted_until = float.NegativeInfinity;
-			if (!isEmitting) m_cycle = false;
-		}
-
-		public bool IsAlive() { return IsAlive(true); }
-
-		public bool IsAlive(bool withChildren)
-		{
-			foreach (ParticleSystem ps in Systems(withChildren))
-				if (ps.isPlaying) return true;
-			return false;
-		}
-
 		void OnEnable() { if (m_play_on_awake) PlayOne(); }
 
 		// A deactivated system is stopped and cleared.
@@ -854,7 +792,6 @@ namespace UnityEngine
 
 	public sealed class AnimationClip : Object
 	{
-		float m_frame_rate = 60f;
 		List<AnimationCurve> m_curves = new List<AnimationCurve>();
 
 		public AnimationClip() { }
@@ -871,8 +808,6 @@ namespace UnityEngine
 			}
 		}
 
-		public float frameRate { get { return m_frame_rate; } set { m_frame_rate = value; } }
-		public bool empty { get { return m_curves.Count == 0; } }
 	}
 
 	public sealed class AnimationState
@@ -883,11 +818,8 @@ namespace UnityEngine
 		internal float m_time_base, m_set_at;
 		float m_speed = 1f;
 
-		public AnimationClip clip { get { return m_clip; } }
 		public string name { get { return m_name; } set { m_name = value; } }
 		public float length { get { return m_clip != null ? m_clip.length : 0f; } }
-		public float weight { get; set; } = 1f;
-		public bool enabled { get { return m_playing; } set { if (value && !m_playing) Rebase(0f); m_playing = value; } }
 
 		public float speed
 		{
@@ -971,8 +903,6 @@ namespace UnityEngine
 	/// <summary>Keeps its parameters and the state last played; there is no state machine.</summary>
 	public sealed class Animator : Behaviour
 	{
-		static readonly Dictionary<int, string> s_names = new Dictionary<int, string>();
-
 		float m_speed = 1f;
 		[NonSerialized] Dictionary<int, object> m_params = new Dictionary<int, object>();
 		[NonSerialized] string m_state = "";
@@ -982,25 +912,15 @@ namespace UnityEngine
 		public static int StringToHash(string name)
 		{
 			byte[] b = Encoding.UTF8.GetBytes(name ?? "");
-			int h = (int)Png.Crc32(b, 0, b.Length);
-			s_names[h] = name;
-			return h;
+			return (int)Png.Crc32(b, 0, b.Length);
 		}
 
 		public float speed { get { return m_speed; } set { m_speed = value; } }
 
 		object Param(int id) { object v; return m_params.TryGetValue(id, out v) ? v : null; }
 
-		public void SetBool(string name, bool value) { SetBool(StringToHash(name), value); }
 		public void SetBool(int id, bool value) { m_params[id] = value; }
 		public bool GetBool(int id) { object v = Param(id); return v is bool && (bool)v; }
-		public void SetFloat(string name, float value) { SetFloat(StringToHash(name), value); }
-		public void SetFloat(int id, float value) { m_params[id] = value; }
-		public float GetFloat(string name) { return GetFloat(StringToHash(name)); }
-		public float GetFloat(int id) { object v = Param(id); return v is float ? (float)v : 0f; }
-
-		public void Play(string stateName) { Play(stateName, -1, float.NegativeInfinity); }
-		public void Play(string stateName, int layer) { Play(stateName, layer, float.NegativeInfinity); }
 
 		public void Play(string stateName, int layer, float normalizedTime)
 		{
@@ -1010,8 +930,6 @@ namespace UnityEngine
 			m_state_start = Time.time;
 			m_state_offset = float.IsNegativeInfinity(normalizedTime) ? 0f : normalizedTime;
 		}
-
-		public void Play(int stateNameHash, int layer, float normalizedTime) { string n; Play(s_names.TryGetValue(stateNameHash, out n) ? n : "", layer, normalizedTime); }
 
 		public bool IsInTransition(int layerIndex) { return false; }
 
