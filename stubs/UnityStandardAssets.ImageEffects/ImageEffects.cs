@@ -6,8 +6,6 @@ namespace UnityStandardAssets.ImageEffects
 {
 	public class PostEffectsBase : MonoBehaviour
 	{
-		protected bool supportHDRTextures = true;
-		protected bool supportDX11 = false;
 		protected bool isSupported = true;
 
 		// The given material, or a new one made from the shader (none without a shader).
@@ -23,28 +21,16 @@ namespace UnityStandardAssets.ImageEffects
 
 		public virtual bool CheckResources() { return isSupported; }
 
-		protected bool CheckSupport() { return CheckSupport(false); }
-
 		protected bool CheckSupport(bool needDepth) { isSupported = true; return true; }
-
-		protected bool CheckSupport(bool needDepth, bool needHdr) { return CheckSupport(needDepth); }
 
 		protected void ReportAutoDisable()
 		{
 			Debug.LogWarning("The image effect " + ToString() + " has been disabled as it's not supported on the current platform.");
 		}
-
-		protected void NotSupported()
-		{
-			enabled = false;
-			isSupported = false;
-		}
 	}
 
 	public class MotionBlur : MonoBehaviour
 	{
-
-		void OnRenderImage(RenderTexture source, RenderTexture destination) { }
 	}
 
 	public class Bloom : PostEffectsBase
@@ -54,37 +40,24 @@ namespace UnityStandardAssets.ImageEffects
 		public BloomQuality quality = BloomQuality.High;
 
 		public override bool CheckResources() { return isSupported; }
-
-		void OnRenderImage(RenderTexture source, RenderTexture destination) { }
 	}
-
-	public enum AAMode { FXAA2 = 0, FXAA3Console = 1, FXAA1PresetA = 2, FXAA1PresetB = 3, NFAA = 4, SSAA = 5, DLAA = 6 }
 
 	public class Antialiasing : PostEffectsBase
 	{
-		public AAMode mode = AAMode.FXAA3Console;
-
 		public override bool CheckResources() { return isSupported; }
-
-		void OnRenderImage(RenderTexture source, RenderTexture destination) { }
 	}
 
 	public class ColorCorrectionCurves : PostEffectsBase
 	{
-		public enum ColorCorrectionMode { Simple = 0, Advanced = 1 }
-
 		public AnimationCurve redChannel = AnimationCurve.Linear(0f, 0f, 1f, 1f);
 		public AnimationCurve greenChannel = AnimationCurve.Linear(0f, 0f, 1f, 1f);
 		public AnimationCurve blueChannel = AnimationCurve.Linear(0f, 0f, 1f, 1f);
 		public float saturation = 1f;
-		public ColorCorrectionMode mode = ColorCorrectionMode.Simple;
 		public bool updateTextures = true;
 
 		public override bool CheckResources() { return isSupported; }
 
 		// The curves would be baked into lookup textures here; nothing is drawn, so it only marks them done.
 		public void UpdateParameters() { updateTextures = false; }
-
-		void OnRenderImage(RenderTexture source, RenderTexture destination) { }
 	}
 }
