@@ -94,11 +94,10 @@ namespace UnityEngine
 
 		// ---- instantiation ----
 
-		public static Object Instantiate(Object original) { return Clone(original, null, null, null, false); }
-		public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace) { return Clone(original, parent, null, null, instantiateInWorldSpace); }
-		public static T Instantiate<T>(T original) where T : Object { return (T)Clone(original, null, null, null, false); }
+		public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace) { return Clone(original, parent, instantiateInWorldSpace); }
+		public static T Instantiate<T>(T original) where T : Object { return (T)Clone(original, null, false); }
 
-		static Object Clone(Object original, Transform parent, Vector3? position, Quaternion? rotation, bool world_space)
+		static Object Clone(Object original, Transform parent, bool world_space)
 		{
 			if (!IsAlive(original))
 				throw new ArgumentException("The Object you want to instantiate is null.");
@@ -122,10 +121,9 @@ namespace UnityEngine
 			Transform t = clone.transform;
 			if (parent != null)
 			{
-				t.SetParent(parent, world_space && position.HasValue ? true : world_space);
+				t.SetParent(parent, world_space);
 			}
-			if (position.HasValue) { t.position = position.Value; t.rotation = rotation.Value; }
-			else if (parent != null && world_space)
+			if (parent != null && world_space)
 			{
 				t.position = source_go.transform.position;
 				t.rotation = source_go.transform.rotation;
