@@ -1,5 +1,5 @@
 // Stand-in for the PaperPlaneTools Rate Box plugin: there is no store to rate in, so Show only
-// logs that the rating prompt was asked for and counts it.
+// logs that the rating prompt was asked for.
 using UnityEngine;
 
 namespace PaperPlaneTools
@@ -10,12 +10,8 @@ namespace PaperPlaneTools
 
 		public static RateBox Instance { get { return s_instance ?? (s_instance = new RateBox()); } }
 
-		/// <summary>How many times Show was called.</summary>
-		public int ShowRequests { get; private set; }
-
 		public void Show()
 		{
-			ShowRequests++;
 			Debug.Log("RateBox: asked to show the rating prompt");
 		}
 	}
